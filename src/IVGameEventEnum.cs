@@ -1,0 +1,41 @@
+/// <summary>
+/// No explicit values, so members number by position and inserting one shifts every later value.
+/// </summary>
+public enum IVGameEventEnum
+{
+    SceneLoaded,
+    SetHole,
+    SetPlayer,
+    InitializedScene,
+    TargetRotated,
+    SwitchDataMode,
+    SwitchGraphicMode,
+    ShotReady,
+    ShotUnready,
+    Shot,
+    StartBoundView,
+    ShotSimulated,
+    Apex,
+    Carry,
+    BallStop,
+    ShotDone,
+    Hazard,
+    OB,
+    MoveStopBall,
+    Concede,
+    HoleIn,
+    HoleOut,
+    ChangeHole,
+    ReplayStart,
+    ReplayDone,
+    PopupOpend,
+    PopupClosed,
+    ModalPopupOpend,
+    ModalPopupClosed,
+    Mulligan,
+    GameEnd,
+    ExitGame,
+    ClubChanged,
+    DeviceConnected,
+    DeviceDisconnected
+}

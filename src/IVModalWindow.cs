@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class IVModalWindow : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class IVSoundOnButtonClick : MonoBehaviour
+{
+    [SerializeField] private AudioClip _clip;
+    [SerializeField] private Button _button;
+    
+    private void Awake()
+    {
+        // The setting is read once in Awake, so a later change to the option neither adds nor
+        // removes the sound.
+        if (IVGameSettingManager.SoundEffect == SoundEffectOption.On)
+        {
+            _button.onClick.AddListener(() =>
+            {
+                IVSoundManager.PlayOneShot(_clip.name, 1f);
+            });
+        }
+    }
+}
