@@ -176,6 +176,30 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(406, Call(cb => Api.ExistID(id, cb)).statusCode);
     }
 
+    // A server that answers 506 ("not connected") to the ID check turns the field red with the not-connected text.
+    [Fact]
+    public void IdCheckAnsweredNotConnectedTurnsRed()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        var http = new HttpListener();
+        http.Prefixes.Add($"http://127.0.0.1:{port}/");
+        http.Start();
+        http.BeginGetContext(r => { var c = http.EndGetContext(r); c.Response.StatusCode = 506; c.Response.Close(); }, null);
+        var url = HostSettings.ServerUrl;
+        HostSettings.ServerUrl = $"http://127.0.0.1:{port}";
+        try
+        {
+            var popup = Popup<IVSignupPopup, (bool, string)>();
+            popup.OnIDInput(NewId());
+            Assert.True(Run(() => Tpl(popup, "_idInputTPL")._filed.color == IVGlobalConstants.IV_COLOR_ACCENT_RED));
+            Assert.Equal("Network.Server.Error.NotConnected", Tpl(popup, "_idInputTPL")._description.GetComponent<IVLocalizedText>().LocalizationKey);
+        }
+        finally { HostSettings.ServerUrl = url; http.Close(); }
+    }
+
     [Fact]
     public void LogInShowsTheErrorAndRetriesAnOpenSession()
     {
@@ -335,10 +359,19 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         find._findButton.onClick.Invoke();
         CloseDescription();
         Assert.True(closed);
-        // J16, J17: the same server check with the ID as well.
+        // J16: the same server check with the ID as well.
         Assert.True(Call(cb => Api.FindPW(id, id + "@example.invalid", cb)).IsSuccess);
         Assert.Equal("610", Call(cb => Api.FindPW(NewId(), id + "@example.invalid", cb)).detailCode);
-        Assert.True(Call(cb => Api.ResendToken(id, id + "@example.invalid", cb)).IsSuccess);
+        // J17: the resend popup (the login popup's resend button opens it) sends the ID and e-mail; an empty e-mail is refused.
+        bool? sent = null;
+        var resend = Popup<IVResendTokenPopup>(r => sent = r);
+        resend.OnIDInput(id);
+        resend._findButton.onClick.Invoke();
+        Assert.Equal(IVGlobalConstants.IV_COLOR_ACCENT_RED, resend._emailInputTPL._filed.color);
+        resend.OnEmailInput(id + "@example.invalid");
+        resend._findButton.onClick.Invoke();
+        CloseDescription();
+        Assert.True(sent);
     }
 
     [Fact]
