@@ -221,6 +221,32 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         Assert.True(Run(() => server.Log.Count(l => l.StartsWith("POST /v1/auth/signout")) > signouts));
     }
 
+    // J23 the account page shows the signed-in user; J13 a guest (from the login popup's guest button) gets dimmed sections.
+    [Fact]
+    public void AccountPageShowsTheUserAndDimsItForAGuest()
+    {
+        var id = Register();
+        Assert.True(LogIn(id, "password1", out _));
+        var page = HostObjects.Build(typeof(IVMyAccount), "IVMyAccount", false).GetComponent<IVMyAccount>();
+        HostLoop.Step(1 / 60f);
+        Assert.Equal((User.Nickname, id + "@example.invalid", "0"), (Get<TMP_Text>(page, "_idText").text, Get<TMP_Text>(page, "_emailText").text, Get<TMP_Text>(page, "_pointText").text));
+        Assert.True(Get<UnityEngine.UI.Button>(page, "_deleteAccountButton").gameObject.activeSelf);
+        Call(cb => Api.Logout(id, cb));
+        User.LogOut();
+
+        bool clubs = false;
+        Manager<IVClubInfoManager>().GetClubInfosFromAddressable(() => clubs = true);
+        Assert.True(Run(() => clubs));
+        bool? closed = null;
+        var login = Popup<IVLoginPopup>(r => closed = r);
+        Get<UnityEngine.UI.Button>(login, "_guestButton").onClick.Invoke();
+        Assert.True(closed == true && User.IsGuest);
+        page.gameObject.SetActive(false);
+        page.gameObject.SetActive(true);
+        Assert.All(Get<TMP_Text[]>(page, "_sectionTexts"), t => Assert.Equal("-", t.text));
+        Assert.False(Get<UnityEngine.UI.Button>(page, "_deleteAccountButton").gameObject.activeSelf);
+    }
+
     [Fact]
     public void LogOutThenChangePassword()
     {
