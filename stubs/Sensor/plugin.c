@@ -10,7 +10,8 @@
  * Extra exports (never called by the client; for the Player's `sensor` commands and tests):
  *   int standin_send_shot(double speed_ms, double launch_deg, double direction_deg, double spin_rpm,
  *                         double spin_axis_deg, double back_rpm, double side_rpm)
- *       shot event 0x02 (NaN back/side: computed from spin and axis). Returns 0 sent while the client
+ *       shot event 0x02 (NaN back/side: computed from spin and axis; NaN speed, spin or axis: sent as 0 with
+ *       its valid flag cleared, which a client of LM <= 1.6.18 reads). Returns 0 sent while the client
  *       armed detection (0x81 mode 1), 1 sent but not armed (the client ignores it), -1 no link.
  *   int standin_set_club_data(double path, double face, double attack, double loft)  reply to 0x87
  *   int standin_set_ball(int status, double x, double y, double z)
@@ -351,12 +352,16 @@ int _writeChunk(const uint16_t *uuid, int len, const uint8_t *data, int n, const
 /* stand-in control exports */
 int standin_send_shot(double speed, double angle, double dir, double spin, double axis, double back, double side) {
   const double r = 3.14159265358979 / 180.0;
+  int valid = 0x3F;
+  if (isnan(speed)) { valid &= ~1; speed = 0; }
+  if (isnan(spin)) { valid &= ~2; spin = 0; }
+  if (isnan(axis)) { valid &= ~4; axis = 0; }
   if (isnan(back)) back = spin * cos(axis * r);
   if (isnan(side)) side = spin * sin(axis * r);
   pthread_mutex_lock(&mu);
   int rc = state == 2 && notify102 ? (armed == 1 ? 0 : 1) : -1;
   if (rc >= 0) {
-    uint8_t m[17] = {EVT, 0x02, (uint8_t)(0x3F | (++seq & 1) << 7)};
+    uint8_t m[17] = {EVT, 0x02, (uint8_t)(valid | (++seq & 1) << 7)};
     put16(m + 3, x100(speed)); put16(m + 5, x100(angle)); put16(m + 7, x100(dir));
     put16(m + 9, s16(spin)); put16(m + 11, x100(axis)); put16(m + 13, s16(back)); put16(m + 15, s16(side));
     msg(m, 17, 0);

@@ -173,6 +173,33 @@ public class FlightTests : IDisposable
         Assert.True(r.Points > 100);
     }
 
+    // The sensor's valid flags: a shot without a valid speed is dropped; an invalid spin rate flies as no spin.
+    [Fact]
+    public void ShotWithoutAValidSpeedIsDroppedAndAnInvalidSpinFliesAsNone()
+    {
+        var simulated = 0;
+        UnityEngine.Events.UnityAction count = () => simulated++;
+        IVGameEvent.AddListener(IVGameEventEnum.ShotSimulated, count);
+        var s = IVGameData.ShotData;
+        try
+        {
+            s.IsValidSpeed = false;
+            IVGameData.BallStartPosition = IVUtil.GetFieldBallPosition(Tee);
+            s.Speed = 50; s.Angle = 16; s.SpinRate = 6000;
+            IVGameEvent.RaiseEvent(IVGameEventEnum.Shot);
+            for (int i = 0; i < 10; i++) HostLoop.Step(Dt);
+            Assert.Equal(0, simulated);
+            s.IsValidSpeed = true;
+            s.IsValidSpinRate = false;
+            var bad = Shoot(Tee, 50, 16, 6000);
+            s.IsValidSpinRate = true;
+            var none = Shoot(Tee, 50, 16, 0);
+            Assert.Equal(none.Carry, bad.Carry, 2);
+            Assert.Equal(2, simulated);
+        }
+        finally { s.IsValidSpeed = s.IsValidSpinRate = true; IVGameEvent.RemoveListener(IVGameEventEnum.ShotSimulated, count); }
+    }
+
     [Fact]
     public void J88_LiveShotFliesLandsRollsAndStopsWhereTheSimulationSays()
     {
