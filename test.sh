@@ -8,6 +8,8 @@ dotnet build Program.sln -nologo -v q -clp:ErrorsOnly
 runner="$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 dll=tests/Program.Tests/bin/Debug/netstandard2.1/Program.Tests.dll
 log=$(mktemp)
+# The name-service stand-in (stubs/Mail/hosts.c) loads at a process's start; it answers only names a test lists in STANDIN_HOSTS.
+export LD_PRELOAD="$PWD/stubs/Mail/bin/Debug/netstandard2.1/libhosts.so"
 rc=0
 for class in $(grep -ohE '^public (sealed )?class [A-Za-z0-9_]+Tests\b' tests/Program.Tests/*.cs | awk '{print $NF}' | sort); do
   mono "$runner" "$dll" -noshadow -class "$class" 2>&1 | tee -a "$log" || rc=1
