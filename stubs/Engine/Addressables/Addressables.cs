@@ -1,8 +1,9 @@
-// Stand-in for UnityEngine.AddressableAssets.Addressables (Addressables package): assets from files under ContentPath/Addressables, blank placeholders for missing art; a GameObject key with a JSON file is an object tree (placeholder course parts).
+// Stand-in for UnityEngine.AddressableAssets.Addressables (Addressables package): assets from files under ContentPath/Addressables, blank placeholders for missing art; a GameObject key with a JSON file is an object tree (placeholder course parts); a download copies a key's files into Caching.defaultCache.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Host;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -28,24 +29,53 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<TObject>(new Operation(result, error));
         }
 
-        // A key that names a folder loads every file in it; otherwise it is the single asset of that key.
+        // A label: the files in its folder and its own file, and the files in the folder of its layout (a hole's minimap images);
+        // JSON files are GameObjects (object trees), other files TextAssets.
         public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback)
         {
-            string k = key.ToString(), dir = Path.Combine(Root, k);
+            string k = key.ToString();
             IList<TObject> result = null; Exception error = null;
             try
             {
-                result = Directory.Exists(dir)
-                    ? Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).SelectMany(f => Assets(f, Path.GetFileNameWithoutExtension(f), typeof(TObject))).Cast<TObject>().ToList()
-                    : Assets(File(k), k, typeof(TObject)).Cast<TObject>().ToList();
+                var files = Files(k).Where(f => typeof(TObject) == typeof(TextAsset) ? !f.EndsWith(".json") : typeof(TObject) != typeof(GameObject) || f.EndsWith(".json")).ToList();
+                if (files.Count == 0) throw new InvalidKeyException(k, typeof(TObject));
+                result = files.SelectMany(f => Assets(f, Path.GetFileNameWithoutExtension(f), typeof(TObject))).Cast<TObject>().ToList();
             }
             catch (Exception e) { error = e; }
             return new AsyncOperationHandle<IList<TObject>>(new Operation(result, error, () => { if (result != null) foreach (var a in result) callback?.Invoke(a); }));
         }
 
-        public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key) => new AsyncOperationHandle<long>(new Operation(0L, null));
-        public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false) => new AsyncOperationHandle(new Operation(null, null));
-        public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key, bool autoReleaseHandle) => new AsyncOperationHandle<bool>(new Operation(true, null));
+        static List<string> Files(string key)
+        {
+            IEnumerable<string> In(string k) => Directory.Exists(Path.Combine(Root, k)) ? Directory.GetFiles(Path.Combine(Root, k)).OrderBy(f => f, StringComparer.Ordinal) : Enumerable.Empty<string>();
+            var files = In(key).ToList();
+            if (File(key) is string f && !Directory.Exists(f))
+            {
+                files.Add(f);
+                if (f.EndsWith(".json") && JToken.Parse(System.IO.File.ReadAllText(f)) is JObject o && o["layout"] != null) files.AddRange(In((string)o["layout"]));
+            }
+            return files;
+        }
+
+        // The download cache: a key's files, copied into <cache>/<key> by a download.
+        static string Cached(object key) => Path.Combine(Caching.defaultCache.path, key.ToString());
+
+        public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key) =>
+            new AsyncOperationHandle<long>(new Operation(Directory.Exists(Cached(key)) ? 0L : Files(key.ToString()).Sum(f => new FileInfo(f).Length), null));
+
+        public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false)
+        {
+            var files = Files(key.ToString());
+            if (files.Count > 0) Directory.CreateDirectory(Cached(key));
+            foreach (var f in files) System.IO.File.Copy(f, Path.Combine(Cached(key), Path.GetFileName(f)), true);
+            return new AsyncOperationHandle(new Operation(null, null));
+        }
+
+        public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key, bool autoReleaseHandle)
+        {
+            if (Directory.Exists(Cached(key))) Directory.Delete(Cached(key), true);
+            return new AsyncOperationHandle<bool>(new Operation(true, null));
+        }
 
         public static void Release(AsyncOperationHandle handle) { if (handle.op != null) handle.op.Released = true; }
         public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => Release((AsyncOperationHandle)handle);
@@ -57,19 +87,21 @@ namespace UnityEngine.AddressableAssets
         }
 
         static IEnumerable<object> Assets(string file, string name, Type type) =>
-            type == typeof(GameObject) && file != null && file.EndsWith(".json") ? Tree(JToken.Parse(System.IO.File.ReadAllText(file)), "") : new[] { Load(file, name, type) };
+            type == typeof(GameObject) && file != null && file.EndsWith(".json") ? Tree(JToken.Parse(System.IO.File.ReadAllText(file)), null) : new[] { Load(file, name, type) };
 
-        // An array of root nodes, or {"layout": key of such a file, "prefix": text for each '*' in its names}. A node: name, layer,
-        // tag, pos [x,y,z], ground (flat rectangles [material, x0, z0, x1, z1, y?] as one mesh collider, a submesh each), children.
-        static IEnumerable<GameObject> Tree(JToken t, string prefix)
+        // An array of root nodes, or {"layout": key of such a file, "prefix": text for each '*' in its names, "hole": text for each '#'}.
+        // A node: name, layer, tag, pos [x,y,z], ground (flat rectangles [material, x0, z0, x1, z1, y?] as one mesh collider, a submesh
+        // each), children, add ({component type: {field: a node's name under it, or a value}}; other fields filled as a prefab's).
+        static IEnumerable<GameObject> Tree(JToken t, JObject names)
         {
-            if (t is JObject o && o["layout"] != null) return Tree(JToken.Parse(System.IO.File.ReadAllText(File((string)o["layout"]))), (string)o["prefix"]);
-            return t.Select(n => Node((JObject)n, prefix, null)).ToList();
+            if (t is JObject o && o["layout"] != null) return Tree(JToken.Parse(System.IO.File.ReadAllText(File((string)o["layout"]))), o);
+            return t.Select(n => Node((JObject)n, names, null)).ToList();
         }
 
-        static GameObject Node(JObject n, string prefix, Transform parent)
+        static GameObject Node(JObject n, JObject names, Transform parent)
         {
-            var go = new GameObject(((string)n["name"]).Replace("*", prefix), true, false) { tag = (string)n["tag"] ?? "Untagged" };
+            string Name(string s) => s.Replace("*", (string)names?["prefix"] ?? "").Replace("#", (string)names?["hole"] ?? "");
+            var go = new GameObject(Name((string)n["name"]), true, false) { tag = (string)n["tag"] ?? "Untagged" };
             if (n["layer"] != null) go.layer = LayerMask.NameToLayer((string)n["layer"]);
             go.transform.SetParent(parent, false);
             if (n["pos"] is JArray p) go.transform.position = new Vector3((float)p[0], (float)p[1], (float)p[2]);
@@ -84,7 +116,18 @@ namespace UnityEngine.AddressableAssets
                 go.AddComponent<MeshCollider>().sharedMesh = mesh;
                 go.AddComponent<MeshRenderer>().sharedMaterials = g.Select(r => new Material((Shader)null) { name = (string)r[0] }).ToArray();
             }
-            foreach (JObject c in n["children"] ?? new JArray()) Node(c, prefix, go.transform);
+            foreach (JObject c in n["children"] ?? new JArray()) Node(c, names, go.transform);
+            foreach (var add in (n["add"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                var c = go.AddComponent(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(add.Name)).First(x => x != null));
+                foreach (var fv in ((JObject)add.Value).Properties())
+                {
+                    var f = c.GetType().GetField(fv.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    var part = fv.Value.Type == JTokenType.String ? go.GetComponentsInChildren<Transform>(true).First(x => x.name == Name((string)fv.Value)) : null;
+                    f.SetValue(c, part == null ? fv.Value.ToObject(f.FieldType) : f.FieldType == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(f.FieldType));
+                }
+                HostObjects.Fill(c, go, 0, null);
+            }
             return go;
         }
 
