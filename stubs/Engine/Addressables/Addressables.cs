@@ -90,7 +90,7 @@ namespace UnityEngine.AddressableAssets
             type == typeof(GameObject) && file != null && file.EndsWith(".json") ? Tree(JToken.Parse(System.IO.File.ReadAllText(file)), null) : new[] { Load(file, name, type) };
 
         // An array of root nodes, or {"layout": key of such a file, "prefix": text for each '*' in its names, "hole": text for each '#'}.
-        // A node: name, layer, tag, pos [x,y,z], ground (flat rectangles [material, x0, z0, x1, z1, y?] as one mesh collider, a submesh
+        // A node: name, layer, tag, pos [x,y,z], ground (flat rectangles [material, x0, z0, x1, z1, y?] as one mesh, a submesh
         // each), children, add ({component type: {field: a node's name under it, or a value}}; other fields filled as a prefab's).
         static IEnumerable<GameObject> Tree(JToken t, JObject names)
         {
@@ -113,6 +113,7 @@ namespace UnityEngine.AddressableAssets
                     return new[] { i, i + 1, i + 2, i, i + 2, i + 3 }; }).ToList();
                 mesh.vertices = v.ToArray();
                 for (int s = 0; s < quads.Count; s++) mesh.SetTriangles(quads[s], s);
+                go.AddComponent<MeshFilter>().sharedMesh = mesh;
                 go.AddComponent<MeshCollider>().sharedMesh = mesh;
                 go.AddComponent<MeshRenderer>().sharedMaterials = g.Select(r => new Material((Shader)null) { name = (string)r[0] }).ToArray();
             }
