@@ -158,13 +158,14 @@ public class Course3DTests : IClassFixture<AccountServer>, IDisposable
     [Fact]
     public void J59_LoadingA3DCourseTrimsTheCacheAndLogsTheDownload()
     {
+        // An earlier download of the course; other cached data fills the cache to its limit.
         var cache = Caching.defaultCache.path;
         var keys = Enumerable.Range(1, 18).Select(i => $"hillcrest_h{i:00}").ToArray();
         bool done = false;
         IVAddressableManager.Instance.StartCoroutine(IVAddressableManager.Instance.DownloadAssets(keys, ok => done = ok));
         Assert.True(Run(() => done));
         File.WriteAllText(Path.Combine(cache, keys[0], "stale"), "");
-        using (var other = File.Create(Path.Combine(cache, "other"))) other.SetLength(15L << 30); // sparse: no disk is used
+        using (var other = File.Create(Path.Combine(cache, "other"))) other.SetLength(15L << 30); // sparse: takes no disk space
         // The program starts again with a log of that download, long ago.
         File.WriteAllText(Path.Combine(IVGlobalConstants.dataPath, "AssetLog.sqg"), "Hillcrest_h/2020-01-01 10:00:00");
         UnityEngine.Object.Destroy(IVAsset3DStroageManager.Instance.gameObject);
