@@ -117,6 +117,7 @@ public static class Prefabs
         }
         foreach (var root in roots) Session(root);
         SettingsPrefabs.Setup(roots);
+        DebugPrefabs.Setup(roots);
     }
 
     // The session popup is deeper than the filling goes; its rows are toggles with a text per column, the log's scroll views have content.

@@ -8,19 +8,24 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Host;
+using UnityEngine.SceneManagement;
+using UnityEngine.CrashReportHandler;
+using TMPro;
 using Xunit;
 using static TestHost;
 using Object = UnityEngine.Object;
 
-// J76, J79, J81, J82, J84-J86 (debug and capture tools), J2 (compatibility), J8 (popups and the back button), J11 (sounds).
-public class ToolsTests : IDisposable
+// J76-J82, J84-J86 (debug and capture tools), J7 (crash-report metadata), J2 (compatibility), J8 (popups and the back button), J11 (sounds).
+[Collection("HostLoop")]
+public class ToolsTests : IClassFixture<AccountServer>, IDisposable
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
     readonly Action<GameObject[]> setup = HostObjects.Setup;
     readonly List<GameObject> built = new List<GameObject>();
     readonly (string, RuntimePlatform) was = (HostSettings.ContentPath, HostSettings.Platform);
+    readonly Func<string, Type[]> table = HostScenes.Table;
 
-    public ToolsTests()
+    public ToolsTests(AccountServer server)
     {
         NewDataFolder();
         IVGlobalConstants.dataPath = Application.persistentDataPath;
@@ -33,6 +38,15 @@ public class ToolsTests : IDisposable
 
     public void Dispose()
     {
+        if (HostScenes.Table != table)
+        {
+            // After a round: the players' balls stop listening for Shot (as when another player is current); the scene goes.
+            IVGameData.CurrentPlayer = ScriptableObject.CreateInstance<IVPlayerInfoSO>();
+            foreach (var shot in Object.FindObjectsOfType<IVShot>(true)) typeof(IVShot).GetMethod("OnSetPlayer", Any).Invoke(shot, null);
+            IVGameData.CurrentPlayer = null;
+            SceneManager.LoadScene("Multi"); HostLoop.Step(1 / 60f); HostScenes.Table = table;
+        }
+        typeof(IVSceneController).GetProperty("CurrentScene").SetValue(null, default(IVSceneEnum));
         foreach (var g in built.Concat(Object.FindObjectsOfType<Component>().Where(c => c is IClose).Select(c => c.gameObject))) if (g != null) Object.Destroy(g);
         HostLoop.Step(1 / 60f);
         IVGameData.Reset(); IVDebugManager.TEST_MODE = false;
@@ -49,13 +63,6 @@ public class ToolsTests : IDisposable
     }
 
     static object Get(object o, string f) => o.GetType().GetField(f, Any).GetValue(o);
-
-    // The prefab's controls inside a serializable holder (ActiveButton, SlideInputField), which the build leaves empty this deep.
-    static T Wire<T>(T holder)
-    {
-        foreach (var f in holder.GetType().GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(holder) == null)) f.SetValue(holder, new GameObject(f.Name).AddComponent(f.FieldType));
-        return holder;
-    }
 
     static void Player(IVClubTypeEnum club)
     {
@@ -121,9 +128,7 @@ public class ToolsTests : IDisposable
         bool listed = false;
         IVGolfCourseManager.Instance.StartCoroutine(IVGolfCourseManager.Instance.GetCourseInfoListFromAddressable(() => listed = true));
         Assert.True(Run(() => listed, 10), "course list");
-        var log = Build<IVDebugLogger>(false);
-        foreach (var f in new[] { "_logActiveButton", "_debugLoggerSetting" }) Wire(Get(log, f));
-        HostLoop.Step(1 / 60f);
+        var log = Build<IVDebugger>().debugLogger;
         log.StartLog();
         for (int i = 0; i < 10; i++) HostLoop.Step(1 / 60f);
         var file = Directory.GetFiles(Path.Combine(HostSettings.DataPath, "DebugLogs"), "time *.txt").Single();
@@ -137,7 +142,7 @@ public class ToolsTests : IDisposable
     [Fact]
     public void J82_FrameRateFromSliderAndPrefsCleared()
     {
-        var field = Wire((SlideInputField)Get(Build<IVDebugFrameSetter>(false), "_frameSetting"));
+        var field = (SlideInputField)Get(Build<IVDebugFrameSetter>(false), "_frameSetting");
         field.slider.maxValue = 120;
         HostLoop.Step(1 / 60f);
         field.slider.value = 59.6f;
@@ -295,5 +300,124 @@ public class ToolsTests : IDisposable
         var files = Directory.GetFiles(Path.Combine(HostSettings.DataPath, "D:", "MinimapCapture"), "Nearpin3D_*.png");
         Assert.Equal((4, 3), (files.Length, files.Count(f => f.EndsWith("_100_c.png"))));
         Assert.All(files, f => Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(f).Take(4)));
+    }
+
+    // A round: the Game scene as the Player's scene table builds it, two players on the shipped 2D course (as CourseTests);
+    // then J75's end, test mode, which puts the debugger prefab on the scene's main canvas.
+    IVDebugger Round()
+    {
+        HostScenes.Table = Scenes.Roots;
+        HostObjects.Setup = roots => { Prefabs.Setup(roots); Scenes.Practice(roots); };
+        bool listed = false, clubs = false;
+        IVGolfCourseManager.Instance.StartCoroutine(IVGolfCourseManager.Instance.GetCourseInfoListFromAddressable(() => listed = true));
+        IVClubInfoManager.Instance.GetClubInfosFromAddressable(() => clubs = true);
+        Assert.True(Run(() => listed && clubs), "course and club lists");
+        var players = (List<IVPlayerInfoSO>)Get(Build<IVPlayerSOInitializer>(), "_playerList");
+        HostLoop.Step(1 / 60f);
+        for (int i = 0; i < 4; i++) { players[i].isPlaying = i < 2; players[i].nickname = "P" + (i + 1); }
+        (IVGameSettingManager.GM_Course, IVGameSettingManager.GM_Front9Hole, IVGameSettingManager.GM_Back9Hole) = (1, 0, 1);
+        (IVGameSettingManager.GM_NumOfPlayer, IVGameSettingManager.GM_WindStrength) = (GM_NumOfPlayerOption._2, GM_WindStrengthOption.None);
+        typeof(IVSceneController).GetProperty("CurrentScene").SetValue(null, IVSceneEnum.GAME_SCENE);
+        SceneManager.LoadScene("Game");
+        Assert.True(Until(IVGameEventEnum.InitializedScene, 20), "InitializedScene");
+        (Object.FindObjectOfType<IVDebugManager>() ?? Build<IVDebugManager>()).SetTestMode();
+        HostLoop.Step(1 / 60f);
+        return Object.FindObjectOfType<IVMainCanvas>().GetComponentInChildren<IVDebugger>();
+    }
+
+    static bool Until(IVGameEventEnum e, double seconds)
+    {
+        bool raised = false;
+        UnityEngine.Events.UnityAction on = () => raised = true;
+        IVGameEvent.AddListener(e, on);
+        bool done = Run(() => raised, seconds);
+        IVGameEvent.RemoveListener(e, on);
+        return done;
+    }
+
+    static string Text(IVDebugger d, string f) => ((TMP_Text)Get(d, f)).text;
+
+    // J78: the debugger's labels show the current player, strokes, ball position, lie and the sensor's status each frame.
+    [Fact]
+    public void J78_DebuggerLabelsShowTheLiveRound()
+    {
+        var d = Round();
+        var p = IVGameData.CurrentPlayer;
+        Assert.Equal((p.nickname, "0", p.ball.transform.position.ToString()), (Text(d, "playerText"), Text(d, "playerShotCountText"), Text(d, "ballPositionText")));
+        Assert.Equal(("MT_TEE", "FALSE", "FALSE"), (Text(d, "maskTypeText"), Text(d, "obText"), Text(d, "hazardText")));
+        Assert.Equal(IVHomeGolfManager.Instance.HG_Status.ToString(), Text(d, "hgStautsText"));
+    }
+
+    // The user types into a field (it ends the edit) or presses one of the debugger's buttons.
+    static void Type(TMP_InputField f, string text) { f.ActivateInputField(); f.text = text; f.DeactivateInputField(); }
+    static void Press(IVDebugger d, string button)
+    {
+        ExecuteEvents.Execute(d.transform.Find(button).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        HostLoop.Step(1 / 60f);
+    }
+
+    // J77: GoTo puts the ball at the typed spot and ends the stroke (the next player's view follows); Green (key G) drops the
+    // current ball on the green away from the cup; the wind fields set the wind; ShotCount stays below double par; Next (key N)
+    // ends the hole for every playing player.
+    [Fact]
+    public void J77_DebuggerMovesTheBallAndEndsTheHole()
+    {
+        var d = Round();
+        var first = IVGameData.CurrentPlayer;
+        Type(d.goToInputFieldX, "0"); Type(d.goToInputFieldY, "0"); Type(d.goToInputFieldZ, "100");
+        Press(d, "GoTo");
+        Assert.True(Until(IVGameEventEnum.ShotDone, 5), "ShotDone");
+        Assert.Equal((0f, 100f, false), (first.stopBallPos.x, first.stopBallPos.z, first.isTeeShot));
+        Assert.True(Run(() => IVGameData.CurrentPlayer != first, 10), "the other player's turn");
+        var ball = IVGameData.CurrentPlayer.ball.transform;
+        HostInput.Press(KeyCode.G); HostLoop.Step(1 / 60f);
+        Assert.Contains(IVFieldChecker.GetFieldMask(ball.position), new[] { 2, 5 });
+        Assert.InRange(Vector3.Distance(ball.position, IVGameData.HolecupPosition), 1.2f, 14.2f);
+        Type(d.windSpeedInputField, "3.5"); Type(d.windDirectionInputField, "120");
+        Assert.Equal((3.5f, 120f), (IVGameData.WindSpeed, IVGameData.WindDirection));
+        for (int i = 0; i < 8; i++) Press(d, "ShotCountUp");
+        Assert.Equal(5, IVGameData.CurrentPlayer.shotCount);
+        HostInput.Press(KeyCode.N); HostLoop.Step(1 / 60f);
+        Assert.All(Object.FindObjectOfType<IVPlayerController>().playerInfo, p => Assert.True(p.holeEnd));
+    }
+
+    // J80: the debugger hides and shows the hole's onemesh; its object switcher lists the scene's named objects and turns the chosen one off.
+    [Fact]
+    public void J80_DebuggerTogglesTheOnemeshAndSceneObjects()
+    {
+        var d = Round();
+        var mesh = Object.FindObjectOfType<IVHoleAssetController>().Onemesh.GetComponent<Renderer>();
+        Press(d, "DrawOnemesh");
+        Assert.False(mesh.enabled);
+        Press(d, "DrawOnemesh");
+        Assert.True(mesh.enabled);
+        var switcher = d.GetComponentInChildren<IVDebugObjectActivator>();
+        string Label(string f) => ((TMP_Text)Get(switcher, f)).text;
+        Assert.Equal(("IVTreeManager", "Off"), (Label("_objectText"), Label("_onOffText")));
+        var trees = GameObject.Find("IVTreeManager");
+        Press(d, "ObjectSwitcher/OnOff");
+        Assert.Equal((false, "On"), (trees.activeSelf, Label("_onOffText")));
+        Press(d, "ObjectSwitcher/Select");
+        Assert.Equal("IVCloudShadow", Label("_objectText"));
+    }
+
+    // J7: crash reports carry the boot's mode, the user and test mode: a test-mode boot flag gives "Test" (and is spent), a guest
+    // login the guest's name under "User ID" (underscores become spaces), the test-mode taps in Main "Debug".
+    [Fact]
+    public void J7_CrashReportMetadataFollowsModeAndUser()
+    {
+        PlayerPrefs.SetInt("IVIsTestMode", 1);
+        foreach (var old in Object.FindObjectsOfType<IVAddressableManager>()) Object.Destroy(old.gameObject);
+        HostLoop.Step(1 / 60f);
+        Build<IVAddressableManager>();
+        Assert.Equal(("Test", 0), (CrashReportHandler.GetUserMetadata("DebugMode"), PlayerPrefs.GetInt("IVIsTestMode", 0)));
+        bool clubs = false;
+        IVClubInfoManager.Instance.GetClubInfosFromAddressable(() => clubs = true);
+        Assert.True(Run(() => clubs), "club list");
+        (Object.FindObjectOfType<IVUserManager>() ?? Build<IVUserManager>()).GuestLogin();
+        Assert.Equal("Guest", CrashReportHandler.GetUserMetadata("User ID"));
+        typeof(IVSceneController).GetProperty("CurrentScene").SetValue(null, IVSceneEnum.MAIN_SCENE);
+        (Object.FindObjectOfType<IVDebugManager>() ?? Build<IVDebugManager>()).SetTestMode();
+        Assert.Equal("Debug", CrashReportHandler.GetUserMetadata("DebugMode"));
     }
 }

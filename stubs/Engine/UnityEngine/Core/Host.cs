@@ -116,7 +116,10 @@ namespace UnityEngine.Host
                     var ft = f.FieldType;
                     if (ft.IsValueType && !ft.IsPrimitive && !ft.IsEnum && !Object.Engine(ft) && ft.IsDefined(typeof(SerializableAttribute), false) && depth < 6)
                     { var box = f.GetValue(target); Fill(box, owner, depth + 1, batch, refs); f.SetValue(target, box); continue; }
-                    if (ft.IsValueType || f.GetValue(target) != null) continue;
+                    var cur = f.GetValue(target);
+                    // A holder that AddComponent already made (no object references) gets the prefab's references.
+                    if (refs && cur != null && Object.UserSerializable(ft) && depth < 6) { Fill(cur, owner, depth + 1, batch); continue; }
+                    if (ft.IsValueType || cur != null) continue;
                     var v = Make(ft, f.Name, owner, depth, batch, refs);
                     if (v != null) f.SetValue(target, v);
                 }

@@ -43,6 +43,8 @@ namespace UnityEngine.CrashReportHandler
 {
     public static class CrashReportHandler
     {
-        public static void SetUserMetadata(string key, string value) { }
+        static readonly System.Collections.Generic.Dictionary<string, string> meta = new System.Collections.Generic.Dictionary<string, string>();
+        public static void SetUserMetadata(string key, string value) { lock (meta) meta[key] = value; }
+        public static string GetUserMetadata(string key) { lock (meta) return meta.TryGetValue(key, out var v) ? v : null; }
     }
 }
