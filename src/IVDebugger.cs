@@ -603,6 +603,7 @@ public class ShotDataInput
         try
         {
             var number = float.Parse(value);
+            _changedFromInputField = true;
             switch (shotDataEnum)
             {
                 case ShotDataEnum.Speed:
@@ -621,8 +622,6 @@ public class ShotDataInput
                     IVGameData.ShotData.SpinAxis = number;
                     break;
             }
-
-            _changedFromInputField = true;
         }
         catch
         {
@@ -633,6 +632,7 @@ public class ShotDataInput
 
     void OnSliderValueChanged(float value)
     { 
+        _changedFromSlider = true;
         switch (shotDataEnum)
         {
             case ShotDataEnum.Speed:
@@ -651,7 +651,6 @@ public class ShotDataInput
                 IVGameData.ShotData.SpinAxis = value;
                 break;
         }
-        _changedFromSlider = true;
     }
 
     public void Dispose()

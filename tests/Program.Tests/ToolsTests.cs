@@ -93,6 +93,25 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         IVGameEvent.RemoveListener(IVGameEventEnum.Shot, on);
     }
 
+    // J76 (the debugger's shot inputs): a slider sets its shot value and the field shows it; a typed value sets it; a preset
+    // button moves the sliders; a shot locks the inputs.
+    [Fact]
+    public void J76_DebuggerShotInputsSetAndShowTheShotData()
+    {
+        Player(IVClubTypeEnum.Driver);
+        IVGameData.CurrentPlayer.ball = Node("Ball");
+        var d = Build<IVDebugger>();
+        d.speed.slider.value = 70;
+        Assert.Equal((70f, "70.0"), (IVGameData.ShotData.Speed, d.speed.input.text));
+        Type(d.spinRate.input, "5200");
+        Assert.Equal((5200f, 5200f), (IVGameData.ShotData.SpinRate, d.spinRate.slider.value));
+        Press(d, "Driver");
+        Assert.Equal((38f, 25f, 10000f), (d.speed.slider.value, d.angle.slider.value, d.spinRate.slider.value));
+        Assert.Equal("25.0", d.angle.input.text);
+        Press(d, "Shot");
+        Assert.Equal((38f, false, false), (IVGameData.ShotData.Speed, d.speed.slider.interactable, d.speed.input.interactable));
+    }
+
     // J79: in test mode the logger fills the loaded session with 10-29 simulated shots, stored as rows; outside it, nothing.
     [Fact]
     public void J79_TestShotLogsFillTheCurrentSession()
