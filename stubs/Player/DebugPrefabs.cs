@@ -44,10 +44,14 @@ public static class DebugPrefabs
             d.gameOnly = GameButtons.Select(b => Call(d, b.name, d, b.method, b.arg).gameObject).ToArray();
             Call(d, "Toggle", d, "Toggle", null);
             d._toggleButtonArrowImage.transform.SetParent(d.transform.Find("Toggle"), false);
+            // Each shot input's slider, field and warning sit in a group named after it.
             foreach (var (field, min, max) in Ranges)
             {
-                var s = ((ShotDataInput)typeof(IVDebugger).GetField(field).GetValue(d)).slider;
-                (s.minValue, s.maxValue) = (min, max);
+                var h = (ShotDataInput)typeof(IVDebugger).GetField(field).GetValue(d);
+                var group = HostObjects.Build(null, field, true).transform;
+                group.SetParent(d.transform, false);
+                foreach (var c in new Component[] { h.slider, h.input, h.isUnvalid }) c.transform.SetParent(group, false);
+                (h.slider.minValue, h.slider.maxValue) = (min, max);
             }
             var objects = HostObjects.Build(typeof(IVDebugObjectActivator), "ObjectSwitcher", true).GetComponent<IVDebugObjectActivator>();
             objects.transform.SetParent(d.transform, false);
