@@ -143,6 +143,7 @@ public class IVShotLogViewer : MonoBehaviour
         try
         {
             IVShotLog currentShotLog = SessionSO.SelectedShotLog;
+            if (!SessionSO.ShotLogs.Contains(currentShotLog)) return;
             //1. Database
             SingletonMonoBehaviour<IVDatabaseManager>.Instance.Delete(currentShotLog);
 

@@ -1,4 +1,5 @@
 // The host's part of Unity's player (stand-in): the settings page's option buttons and the game-setting popups' prefab data.
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Host;
@@ -53,6 +54,7 @@ public static class SettingsPrefabs
                     ((Component)Get(spin, "_listButton")).transform.SetParent(((GameObject)Get(spin, "_advancedListContainer")).transform, false);
                 if (popup is IVGameSettingPopupCarryDistance carry) Call((Component)Get(carry, "_slider"), carry, "OnSliderValueChanged");
             }
+            Bag(root);
         }
     }
 
@@ -74,10 +76,61 @@ public static class SettingsPrefabs
         return g;
     }
 
-    static void Call(Component source, Component target, string method)
+    // The bag popups: a slot opens the club popup; load, save, delete, distance and swing-stick controls; OK and Cancel close with true and false.
+    static void Bag(GameObject root)
+    {
+        var popup = root.GetComponent<IClose>() as Component;
+        if (popup is IVMyBagSettingPopup bag)
+        {
+            foreach (var item in (IVMyBagClubItem[])Get(bag, "_items")) Call(item, bag, "ShowClubSelectPopup", item);
+            foreach (var (f, m) in new[] { ("_loadButton", "ShowLoadPresetPopup"), ("_saveButton", "ShowSavePresetPopup") })
+            {
+                var g = ((Component)Get(bag, f)).gameObject;
+                g.AddComponent<IVImageGlowAnim>();
+                Call(g.AddComponent<Button>(), bag, m);
+            }
+        }
+        if (popup is IVMyBagClubSelectPopup select)
+        {
+            root.AddComponent<ToggleGroup>();
+            var club = HostObjects.Build(typeof(Toggle), "_clubItemPrefab", true);
+            club.AddComponent<IVImageGlowAnim>();
+            Child(typeof(TMPro.TextMeshProUGUI), club.transform, "Label");
+            Replace(select, "_clubItemPrefab", club);
+            Set(select, "_clubBaseItems", System.Enum.GetValues(typeof(IVClubBaseItem.BaseClubType)).Cast<object>().Select(t =>
+            {
+                var b = (IVClubBaseItem)Child(typeof(IVClubBaseItem), select, t.ToString());
+                b.gameObject.AddComponent<Toggle>();
+                Set(b, "_type", t);
+                return b;
+            }).ToArray());
+            var group = ((GameObject)Get(select, "_distanceGroup")).transform;
+            foreach (var up in new[] { true, false }) Call(Child(typeof(Button), group, up ? "Up" : "Down"), select, "SetDistance", up);
+            var stick = (Toggle)Get(select, "_swingStickToggle");
+            Call(stick, select, "SetSwingStick", stick);
+        }
+        if (popup is IVSelectContentsPopup contents)
+        {
+            root.AddComponent<ToggleGroup>();
+            var item = (IVSelectContentsItem)Child(typeof(IVSelectContentsItem), contents, "_itemPrefab");
+            ((Component)Get(item, "_toggle")).transform.SetParent(null);
+            Set(item, "_toggle", item.gameObject.AddComponent<Toggle>());
+            item.gameObject.AddComponent<IVScrollViewItem>();
+            item.gameObject.SetActive(false);
+            ((Component)Get(contents, "_itemPrefab")).transform.SetParent(null);
+            Set(contents, "_itemPrefab", item);
+            var delete = Child(typeof(Button), contents.transform, "_deleteButton");
+            Call(delete, contents, "Delete");
+            Set(contents, "_bottoms", new[] { (Selectable)delete });
+        }
+        if (popup is IVMyBagSettingPopup || popup is IVMyBagClubSelectPopup || popup is IVSaveMyBagPopup || popup is IVSelectContentsPopup)
+            foreach (var ok in new[] { true, false }) Call(Child(typeof(Button), popup.transform, ok ? "_OKButton" : "_cancelButton"), popup, "Close", ok);
+    }
+
+    static void Call(Component source, Component target, string method, object argument = null)
     {
         var c = source.gameObject.AddComponent<PersistentCall>();
-        c.target = target; c.method = method;
+        c.target = target; c.method = method; c.argument = argument;
     }
 
     // A settings button for one IVGameSettingEnum member, named by the prefab.
@@ -107,16 +160,19 @@ public static class SettingsPrefabs
     }
 }
 
-// An event's call set in the inspector (Unity keeps these in the prefab): on Awake, the event of this object's Button, Toggle or Slider calls target's method (SetActive: shows target).
+// An event's call set in the inspector (Unity keeps these in the prefab): on Awake, the event of this object's Button, Toggle or Slider
+// calls target's method with the set argument or the event's value (SetActive: shows target).
 public class PersistentCall : MonoBehaviour
 {
     public Component target;
     public string method;
+    public object argument;
 
     void Awake()
     {
-        var m = target.GetType().GetMethod(method);
-        void Invoke(object v) { if (m == null) target.gameObject.SetActive(true); else m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { v }); }
+        int n = argument != null || GetComponent<Button>() == null ? 1 : 0;
+        var m = target.GetType().GetMethods().FirstOrDefault(x => x.Name == method && x.GetParameters().Length == n) ?? target.GetType().GetMethods().FirstOrDefault(x => x.Name == method);
+        void Invoke(object v) { if (m == null) target.gameObject.SetActive(true); else m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { argument ?? v }); }
         if (GetComponent<Button>() is Button b) b.onClick.AddListener(() => Invoke(null));
         else if (GetComponent<Toggle>() is Toggle t) t.onValueChanged.AddListener(v => Invoke(v));
         else if (GetComponent<Slider>() is Slider s) s.onValueChanged.AddListener(v => Invoke(v));

@@ -55,7 +55,7 @@ public class PracticeTests : IClassFixture<AccountServer>
         HostLoop.Step(1 / 60f);
     }
 
-    static void Shoot(float speed, float angle, float spin, bool putt = false)
+    static void Shoot(float speed, float angle, float spin, bool putt = false, Action<int> frame = null)
     {
         bool done = false;
         UnityAction on = () => done = true;
@@ -65,7 +65,7 @@ public class PracticeTests : IClassFixture<AccountServer>
         IVGameEvent.RaiseEvent(IVGameEventEnum.Shot);
         HostLoop.Step(1 / 60f);
         IVGameData.ClubData.DynamicLoft = angle + 4;
-        for (int i = 0; i < 3000 && !done; i++) HostLoop.Step(0.02f);
+        for (int i = 0; i < 3000 && !done; i++) { HostLoop.Step(0.02f); frame?.Invoke(i); }
         IVGameEvent.RemoveListener(IVGameEventEnum.ShotDone, on);
         Assert.True(done, "ShotDone");
     }
@@ -103,6 +103,34 @@ public class PracticeTests : IClassFixture<AccountServer>
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
     }
 
+    // A distance setting's popup as its setting button opens it; the remote's Up key moves the slider a step, then OK.
+    static void SetDistance(IVGameSettingEnum setting, int steps)
+    {
+        var popup = IVGameSettingPopupFactory.CreatePopup(setting);
+        var m = typeof(IVIRInputManager).GetMethod("OnIRMessage", BindingFlags.Instance | BindingFlags.NonPublic);
+        for (int i = 0; i < steps; i++) foreach (var action in new[] { 1, 0 }) m.Invoke(IVIRInputManager.Instance, new object[] { 103u, action });
+        Run(() => false, steps * 0.4 + 0.3);
+        ((Button)Get(popup, "_OKButton")).onClick.Invoke();
+    }
+
+    [Fact]
+    public void J44_TheChosenDistanceMovesTheCup()
+    {
+        IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
+        float Cup() => IVUtil.DistanceXZ(IVGameData.BallStartPosition, IVGameData.HolecupPosition);
+        // Putting: 14 steps up from 2 m go past the slider's last step, 15 m; the scene moves its cup.
+        Load(IVSceneEnum.PUTTINGPRACTICE_SCENE);
+        Assert.Equal(2, Cup(), 2);
+        SetDistance(IVGameSettingEnum.PT_DistanceFixed, 14);
+        Assert.Equal(13, IVGameSettingManager.PT_DistanceFixed);
+        Assert.True(Run(() => Math.Abs(Cup() - 15) < 0.01f, 10), "cup at 15 m");
+        // Near pin: three steps up from 10 m is 40 m.
+        Load(IVSceneEnum.NEARPIN3D_SCENE);
+        SetDistance(IVGameSettingEnum.NP_DistanceFixed, 3);
+        Assert.True(Run(() => Math.Abs(Cup() - 40) < 0.01f, 10), "cup at 40 m");
+        IVGameSettingManager.PT_DistanceFixed = IVGameSettingManager.NP_DistanceFixed = 0;
+    }
+
     [Fact]
     public void J40_DataModeSwitchTurnsTheDataCheckerOn()
     {
@@ -113,6 +141,25 @@ public class PracticeTests : IClassFixture<AccountServer>
         Shoot(40, 24, 7000);
         Assert.Equal(IVGameData.SimulationResult.CarryDistance.ToString("N1"), Text("CarryDistance"));
         Assert.Equal("40.0", Text("Speed"));
+    }
+
+    [Fact]
+    public void J55_RangeHistoryPlotsEachShotAndTheTrailFollowsTheFlight()
+    {
+        IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
+        IVGameSettingManager.CameraWork = CameraWorkOption.Fixed;
+        Load(IVSceneEnum.DRIVINGRANGES_SCENE);
+        var history = Object.FindObjectOfType<IVShotHistrory>();
+        var trail = Object.FindObjectOfType<IVBallTrailController>();
+        // A second into the flight the screen-space trail follows the ball; it is hidden once the ball stops.
+        int drawn = 0;
+        Shoot(60, 12, 3000, frame: i => { if (i == 50) drawn = ((Vectrosity.VectorLine)Get(trail, "_vectorLine")).points2.Count; });
+        float first = IVGameData.ShotResult.TotalDistance;
+        Assert.InRange(drawn, 10, 60);
+        Assert.False(((Vectrosity.VectorLine)Get(trail, "_vectorLine")).active);
+        Shoot(40, 24, 7000);
+        Assert.Equal(2, ((System.Collections.Generic.List<Vector2>)Get(history, "_stopPositions")).Count);
+        Assert.Equal(((first + IVGameData.ShotResult.TotalDistance) / 2).ToString("N1"), ((TMP_Text)Get(history, "_averageValueText")).text);
     }
 
     [Fact]
