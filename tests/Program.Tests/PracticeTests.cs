@@ -55,7 +55,8 @@ public class PracticeTests : IClassFixture<AccountServer>
         HostLoop.Step(1 / 60f);
     }
 
-    static void Shoot(float speed, float angle, float spin, bool putt = false, Action<int> frame = null)
+    // whileFlying runs after the shot, before the sensor's club data comes.
+    static void Shoot(float speed, float angle, float spin, bool putt = false, Action whileFlying = null)
     {
         bool done = false;
         UnityAction on = () => done = true;
@@ -64,8 +65,9 @@ public class PracticeTests : IClassFixture<AccountServer>
         s.Speed = speed; s.Angle = angle; s.Direction = 0; s.SpinRate = spin; s.SpinAxis = 0; s.IsPutt = putt;
         IVGameEvent.RaiseEvent(IVGameEventEnum.Shot);
         HostLoop.Step(1 / 60f);
+        whileFlying?.Invoke();
         IVGameData.ClubData.DynamicLoft = angle + 4;
-        for (int i = 0; i < 3000 && !done; i++) { HostLoop.Step(0.02f); frame?.Invoke(i); }
+        for (int i = 0; i < 3000 && !done; i++) HostLoop.Step(0.02f);
         IVGameEvent.RemoveListener(IVGameEventEnum.ShotDone, on);
         Assert.True(done, "ShotDone");
     }
@@ -151,9 +153,9 @@ public class PracticeTests : IClassFixture<AccountServer>
         Load(IVSceneEnum.DRIVINGRANGES_SCENE);
         var history = Object.FindObjectOfType<IVShotHistrory>();
         var trail = Object.FindObjectOfType<IVBallTrailController>();
-        // A second into the flight the screen-space trail follows the ball; it is hidden once the ball stops.
+        // A second into the flight the screen-space trail follows the ball; it is hidden once the shot is done.
         int drawn = 0;
-        Shoot(60, 12, 3000, frame: i => { if (i == 50) drawn = ((Vectrosity.VectorLine)Get(trail, "_vectorLine")).points2.Count; });
+        Shoot(60, 12, 3000, whileFlying: () => { for (int i = 0; i < 50; i++) HostLoop.Step(0.02f); drawn = ((Vectrosity.VectorLine)Get(trail, "_vectorLine")).points2.Count; });
         float first = IVGameData.ShotResult.TotalDistance;
         Assert.InRange(drawn, 10, 60);
         Assert.False(((Vectrosity.VectorLine)Get(trail, "_vectorLine")).active);
