@@ -143,7 +143,6 @@ public class IVShotLogViewer : MonoBehaviour
         try
         {
             IVShotLog currentShotLog = SessionSO.SelectedShotLog;
-            if (!SessionSO.ShotLogs.Contains(currentShotLog)) return;
             //1. Database
             SingletonMonoBehaviour<IVDatabaseManager>.Instance.Delete(currentShotLog);
 
@@ -151,6 +150,7 @@ public class IVShotLogViewer : MonoBehaviour
             IVSession currentSession = SessionSO.Session;
             currentSession.ShotCount -= 1;
             SessionSO.ShotLogs.Remove(currentShotLog);
+            SessionSO.SelectedShotLog = null;
             SessionSO.ShotLogDictionary[currentShotLog.ClubType].Remove(currentShotLog);
             SessionSO.ShotCountByClub[currentShotLog.ClubType] -= 1;
             // The per-club counts are stored on the session as JSON, so they are reserialized

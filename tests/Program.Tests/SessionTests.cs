@@ -240,7 +240,7 @@ public class SessionTests : IDisposable
         HostLoop.Step(1 / 60f);
         Assert.Equal(0, so.ShotCountByClub[IVClubTypeEnum.Driver]);
         Assert.Single(Object.FindObjectsOfType<IVSessionClubItem>());
-        // Delete again with the deleted shot still selected: nothing more goes.
+        // Delete again: the deleted shot is no longer selected, nothing more goes.
         viewer.OnDeleteShotButtonClick();
         Assert.Equal((0, 1), (so.ShotCountByClub[IVClubTypeEnum.Driver], so.Session.ShotCount));
         // The whole session, after its confirm popup.
