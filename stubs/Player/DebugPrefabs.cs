@@ -56,31 +56,30 @@ public static class DebugPrefabs
             var objects = HostObjects.Build(typeof(IVDebugObjectActivator), "ObjectSwitcher", true).GetComponent<IVDebugObjectActivator>();
             objects.transform.SetParent(d.transform, false);
             foreach (var (field, names) in Objects) typeof(IVDebugObjectActivator).GetField(field, Any).SetValue(objects, names);
+            // The performance logger's mode, log and stop buttons; the mail sender's login button.
+            var logger = d.debugLogger;
+            Call(logger, "Mode", logger, "ChangeMode", null);
+            foreach (var (button, method) in new[] { (((ActiveButton)Field(logger, "_logActiveButton")).button, "StartLog"), ((Button)Field(logger, "_stopButton"), "StopLog") })
+                (button.gameObject.AddComponent<PersistentCall>().target, button.GetComponent<PersistentCall>().method) = (logger, method);
+            var mail = (IVSMTPMailSender)Field(logger, "_mailSender");
+            var login = Call(mail, "Login", mail, "LogInOut", null);
+            login.GetComponent<PersistentCall>().argument = login;
+            ((Component)Field(mail, "_logInOutText")).transform.SetParent(login.transform, false);
             Call(objects, "Select", objects, "SelectObject", null);
             Call(objects, "OnOff", objects, "SetActiveObject", null);
         }
     }
 
     const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+    static object Field(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
     static readonly System.Reflection.FieldInfo Logger = typeof(IVDebugLogger).GetField("_debugger", Any);
 
-    static Button Call(Component owner, string name, Component target, string method, int? arg)
+    static Button Call(Component owner, string name, Component target, string method, object arg)
     {
         var b = HostObjects.Build(typeof(Button), name, true).GetComponent<Button>();
         b.transform.SetParent(owner.transform, false);
-        var c = b.gameObject.AddComponent<PersistentArgCall>();
-        (c.target, c.method, c.arg, c.hasArg) = (target, method, arg ?? 0, arg.HasValue);
+        var c = b.gameObject.AddComponent<PersistentCall>();
+        (c.target, c.method, c.argument) = (target, method, arg);
         return b;
     }
-}
-
-// A button's call set in the inspector, with an int argument where the method takes one (Unity keeps these in the prefab).
-public class PersistentArgCall : MonoBehaviour
-{
-    public Component target;
-    public string method;
-    public int arg;
-    public bool hasArg;
-
-    void Awake() => GetComponent<Button>().onClick.AddListener(() => target.GetType().GetMethod(method).Invoke(target, hasArg ? new object[] { arg } : null));
 }
