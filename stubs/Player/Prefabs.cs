@@ -19,6 +19,7 @@ public static class Prefabs
         (typeof(IVSelectPopup), "_radioButtonPrefab", typeof(IVSelectOptionRadioToggle), null, false),
         (typeof(IVNotification), "_notificationItem", typeof(IVNotificationItem), typeof(Button), false),
         (typeof(IVBluetoothPopup), "_btItemPrefab", typeof(IVBluetoothItem), typeof(Button), true),
+        (typeof(IVGameCoursePanel), "_courseItemPrefab", typeof(IVGolfCourseItem), typeof(Button), true),
     };
 
     // Buttons that the code fades through a CanvasGroup.
@@ -96,6 +97,18 @@ public static class Prefabs
                 bt._signal.AddComponent<Animator>();
                 HostObjects.Build(null, "Wave", true).transform.SetParent(bt._signal.transform, false);
                 bt._progress.SetActive(false);
+            }
+            // The saved round's popup has the scoreboard's table; its continue button fades when the credits are short.
+            if (root.GetComponent<IVGameLoadPopup>() is IVGameLoadPopup lp)
+            {
+                Scenes.ScoreRows(lp, null);
+                foreach (var t in new[] { typeof(CanvasGroup), typeof(IVImageGlowAnim) }) ((Component)Get(lp, "_continueButton")).gameObject.AddComponent(t);
+            }
+            // A course row shows five level icons each for the course and the green, and glows while selected.
+            if (root.GetComponent<IVGolfCourseItem>() is IVGolfCourseItem gi && gi._levelCourse.Length == 0)
+            {
+                (gi._levelCourse, gi._levelGreen) = (Enumerable.Range(0, 5).Select(i => Child<Image>(gi, "Course" + i)).ToArray(), Enumerable.Range(0, 5).Select(i => Child<Image>(gi, "Green" + i)).ToArray());
+                gi.gameObject.AddComponent<IVImageChangeAnim>();
             }
             if (root.GetComponent<IVSignupPopup>() is IVSignupPopup s)
             {

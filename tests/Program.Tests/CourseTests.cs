@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using VELSALIO.Web;
 using Xunit;
 using static TestHost;
 
@@ -21,6 +22,7 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
     readonly Func<string, Type[]> table = HostScenes.Table;
     readonly List<IVPlayerInfoSO> players;
     readonly HashSet<GameObject> before = Roots();
+    readonly AccountServer server;
 
     static bool IsSingleton(Type t) => t != null && (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonMonoBehaviour<>) || IsSingleton(t.BaseType));
 
@@ -28,22 +30,30 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
 
     public CourseTests(AccountServer server)
     {
+        this.server = server;
         TestHost.NewDataFolder();
         HostScenes.Table = Scenes.Roots;
         HostObjects.Setup = roots => { Prefabs.Setup(roots); Scenes.Practice(roots); };
         SceneManager.LoadScene("Multi");
         HostLoop.Step(1 / 30f);
+        // The Intro scene's managers that hold assets.
         Manager<IVGameSettingManager>();
+        Manager<IVGameSaveManager>();
         bool listed = false, clubs = false;
         Manager<IVGolfCourseManager>().StartCoroutine(IVGolfCourseManager.Instance.GetCourseInfoListFromAddressable(() => listed = true));
         IVClubInfoManager.Instance.GetClubInfosFromAddressable(() => clubs = true);
         Assert.True(Run(() => listed && clubs));
-        // The Main scene's player assets (J57's result: two players playing).
+        // The Main scene's player assets (J57's result: two players playing, from the front tee).
         var init = Manager<IVPlayerSOInitializer>();
         HostLoop.Step(1 / 30f); HostLoop.Step(1 / 30f);
         players = (List<IVPlayerInfoSO>)typeof(IVPlayerSOInitializer).GetField("_playerList", Any).GetValue(init);
-        for (int i = 0; i < 4; i++) { players[i].isPlaying = i < 2; players[i].nickname = "P" + (i + 1); }
+        for (int i = 0; i < 4; i++) { players[i].isPlaying = i < 2; players[i].nickname = "P" + (i + 1); (players[i].tee, players[i].level) = (TeeOption.Front, LevelOption.Amature); }
         // J56: the 2D course and its halves.
+        Settings();
+    }
+
+    static void Settings()
+    {
         IVGameSettingManager.GM_Course = 1;
         IVGameSettingManager.GM_Front9Hole = 0;
         IVGameSettingManager.GM_Back9Hole = 1;
@@ -65,6 +75,7 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
             UnityEngine.Object.Destroy(g);
         HostLoop.Step(1 / 30f);
         IVGameData.Reset();
+        if (IVUserManager.Instance.IsLogin) IVUserManager.Instance.LogOut();
         typeof(IVSceneController).GetProperty("CurrentScene").SetValue(null, default(IVSceneEnum));
         HostObjects.Setup = setup; HostScenes.Table = table;
     }
@@ -347,5 +358,143 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
         save.LoadDone();
         save.CheckSavedData();
         Assert.False(IVGameSaveManager.HasSavedData);
+    }
+
+    static Api.Response Call(Action<Action<Api.Response>> send)
+    {
+        Api.Response r = null;
+        send(x => r = x);
+        Assert.True(Run(() => r != null), "no response");
+        return r;
+    }
+
+    // A new user signed in as the login popup leaves it, with the coupon's credits if asked (J14, J12, J30 on the server).
+    static string SignIn(bool coupon)
+    {
+        var um = Manager<IVUserManager>();
+        if (um.PlayerInfo == null) typeof(IVUserManager).GetField("_playerInfo", Any).SetValue(um, HostObjects.Build(typeof(IVUserManager), "IVUserManager", true).GetComponent<IVUserManager>().PlayerInfo);
+        var id = "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        Assert.True(Call(cb => Api.Register(id, "password1", id + "@example.invalid", cb)).IsSuccess);
+        var uuid = Call(cb => Api.Login(id, "password1", cb)).data["uuid"].ToString();
+        um.Login(Call(cb => Api.GetUserProfile(uuid, cb)).data.ToString());
+        if (coupon) Assert.True(Call(cb => Api.CouponRegister(IVUserManager.Instance.UUID, "", "WELCOME100", cb)).IsSuccess);
+        IVUserManager.Instance.CreditBalance = Wallet();
+        // The user's own settings came with the profile; the round's are set again, as the game page does.
+        Settings();
+        return id;
+    }
+
+    static int Wallet() => int.Parse((string)Call(cb => Api.GetWallet(IVUserManager.Instance.UUID, "", cb)).data["userCreditWallet"]["balance"]);
+
+    // The Game scene with a counter of its player views (InitializedScene), listening before the scene's own listeners.
+    int views;
+    void LoadCounted()
+    {
+        UnityEngine.Events.UnityAction on = () => views++;
+        IVGameEvent.AddListener(IVGameEventEnum.InitializedScene, on);
+        LoadGame();
+    }
+
+    // Each player in turn holes out with a par conceded (the cup's concede zone), and the shot ends; the next player's view
+    // follows, and after the last the hole's charge.
+    void ConcedeHole()
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            int seen = views;
+            IVGameData.CurrentPlayer.shotCount = 2;
+            IVGameEvent.RaiseEvent(IVGameEventEnum.Concede);
+            IVGameEvent.RaiseEvent(IVGameEventEnum.ShotDone);
+            if (i == 0) Assert.True(Run(() => views > seen, 30), "next player's view");
+        }
+    }
+
+    // J31: when the last player's hole ends, the server charges a credit per player, and only then the next hole starts.
+    [Fact]
+    public void J31_EachHoleChargesACreditPerPlayerBeforeTheNextHole()
+    {
+        SignIn(true);
+        LoadCounted();
+        for (int hole = 1; hole <= 2; hole++)
+        {
+            ConcedeHole();
+            int seen = views;
+            Assert.True(Run(() => views > seen && Course.HoleNum == hole, 40), "next hole");
+            Assert.Equal(100 - 2 * hole, IVUserManager.Instance.CreditBalance);
+            Assert.Equal(100 - 2 * hole, Wallet());
+            Assert.All(players.Take(2), p => Assert.False(p.holeEnd));
+        }
+        Assert.True(Run(() => server.Activities(IVUserManager.Instance.UUID).Count(a => (string)a["activity"] == "Credit Changed") == 2));
+    }
+
+    // J6: a charge the server refuses (no credits) shows the error popup; its retry charges again, and the hole waits meanwhile.
+    [Fact]
+    public void J6_RefusedChargeShowsTheErrorPopupWithRetry()
+    {
+        SignIn(false);
+        LoadCounted();
+        ConcedeHole();
+        IVErrorPopup popup = null;
+        Assert.True(Run(() => (popup = UnityEngine.Object.FindObjectOfType<IVErrorPopup>()) != null, 20), "error popup");
+        int charges = server.Log.Count(l => l.Contains("credit/use"));
+        ((Button)typeof(IVErrorPopup).GetField("_retryButton", Any).GetValue(popup)).onClick.Invoke();
+        Assert.True(Run(() => server.Log.Count(l => l.Contains("credit/use")) > charges && UnityEngine.Object.FindObjectOfType<IVErrorPopup>() != null, 20), "retried");
+        Assert.Equal(0, Course.HoleNum);
+        Assert.Equal(0, Wallet());
+    }
+
+    // J47: after a shot, the next view offers the previous player a mulligan; using it puts that player back before the shot.
+    [Fact]
+    public void J47_MulliganTakesTheLastShotBack()
+    {
+        LoadCounted();
+        var first = IVGameData.CurrentPlayer;
+        var tee = first.stopBallPos;
+        var s = IVGameData.ShotData;
+        s.Speed = 25; s.Angle = 28; s.Direction = 0; s.SpinRate = 8000; s.SpinAxis = 0; s.IsPutt = false;
+        int seen = views;
+        IVGameEvent.RaiseEvent(IVGameEventEnum.Shot);
+        Assert.True(Run(() => views > seen, 90), "next player's view");
+        Assert.Equal(1, first.shotCount);
+        var ui = UnityEngine.Object.FindObjectOfType<IVMulliganUI>();
+        Assert.True(((GameObject)typeof(IVMulliganUI).GetField("_parentUI", Any).GetValue(ui)).activeSelf);
+        ((Button)typeof(IVMulliganUI).GetField("_button", Any).GetValue(ui)).onClick.Invoke();
+        var popup = UnityEngine.Object.FindObjectOfType<IVMulliganPopup>();
+        seen = views;
+        popup.OnClickUseButton();
+        Assert.True(Run(() => views > seen, 30), "view again");
+        Assert.Same(first, IVGameData.CurrentPlayer);
+        Assert.Equal(0, first.shotCount);
+        Assert.Equal(tee, first.stopBallPos);
+        Assert.Equal(2, first.mulligan);
+        Assert.True(first.useMulligan);
+    }
+
+    // J57: the game page's player panel adds a player and names them; its rows hold the round's player assets, each saved.
+    [Fact]
+    public void J57_PlayerPanelAddsAndNamesAPlayer()
+    {
+        players[1].isPlaying = false;
+        SignIn(false);
+        IVGameSettingManager.GM_NumOfPlayer = GM_NumOfPlayerOption._1;
+        SceneManager.LoadScene("Main");
+        HostLoop.Step(1 / 30f); HostLoop.Step(1 / 30f);
+        var home = UnityEngine.Object.FindObjectOfType<IVHome>();
+        ((Button[])typeof(IVHome).GetField("_buttons", Any).GetValue(home))[3].onClick.Invoke();
+        HostLoop.Step(1 / 30f);
+        var panel = UnityEngine.Object.FindObjectOfType<IVGamePlayerPanel>(true);
+        foreach (var b in new[] { "_playerSetting", "_addPlayer" }) ((Button)typeof(IVGamePlayerPanel).GetField(b, Any).GetValue(panel)).onClick.Invoke();
+        Assert.Equal(GM_NumOfPlayerOption._2, IVGameSettingManager.GM_NumOfPlayer);
+        var row = panel.GetComponentsInChildren<IVPlayerSettingItem>().Last();
+        Assert.Same(players[1], row.player);
+        Assert.True(players[1].isPlaying);
+        row.nicknameButton.onClick.Invoke();
+        var popup = UnityEngine.Object.FindObjectOfType<IVPlayerNicknamePopup>();
+        var field = ((IVInputfieldTemplate)typeof(IVPlayerNicknamePopup).GetField("_input", Any).GetValue(popup))._inputField;
+        field.text = "Robert";
+        field.onEndEdit.Invoke("Robert");
+        ((Button)typeof(IVPlayerNicknamePopup).GetField("_okButton", Any).GetValue(popup)).onClick.Invoke();
+        Assert.Equal("Robert", players[1].nickname);
+        Assert.Contains("Robert", PlayerPrefs.GetString("Player1"));
     }
 }
