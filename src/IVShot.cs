@@ -33,6 +33,7 @@ public class IVShot : MonoBehaviour
     void OnDestroy()
     {
         IVGameEvent.RemoveListener(IVGameEventEnum.SetPlayer, OnSetPlayer);
+        IVGameEvent.RemoveListener(IVGameEventEnum.Shot, OnShot);
     }
 
     private void OnSetPlayer()

@@ -155,7 +155,9 @@ namespace UnityEngine
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
             var t = v.GetType();
-            if (t.IsPrimitive || t.IsEnum || v is string || t.IsValueType) return v;
+            if (t.IsPrimitive || t.IsEnum || v is string) return v;
+            // A serializable struct of the game's is a fresh box: its references are remapped in place.
+            if (t.IsValueType) { if (t.IsDefined(typeof(SerializableAttribute), false) && !Engine(t) && depth < 8) CopyFields(v, v, map, depth + 1); return v; }
             if (v is UnityEventBase) return Activator.CreateInstance(t);
             if (v is Array a)
             {
