@@ -5,10 +5,13 @@
 #include <stdlib.h>
 #include <string.h>
 
+static int (*real)(const char *, const char *, const struct addrinfo *, struct addrinfo **);
+
+// Looked up once as the library loads, before the program starts its threads.
+__attribute__((constructor)) static void find_real(void) { real = dlsym(RTLD_NEXT, "getaddrinfo"); }
+
 int getaddrinfo(const char *node, const char *service, const struct addrinfo *hints, struct addrinfo **res)
 {
-    static int (*real)(const char *, const char *, const struct addrinfo *, struct addrinfo **);
-    if (!real) real = dlsym(RTLD_NEXT, "getaddrinfo");
     const char *list = getenv("STANDIN_HOSTS"), *p = list;
     size_t n = node ? strlen(node) : 0;
     while (n && p && *p) {
