@@ -23,7 +23,7 @@ namespace UnityEngine.Host
             lock (posted) { todo = posted.ToArray(); posted.Clear(); }
             foreach (var a in todo) { try { a(); } catch (Exception e) { Debug.LogException(e); } }
             Time.frameCount++;
-            Time.unscaledDeltaTime = deltaTime; Time.unscaledTime += deltaTime; Time.realtimeSinceStartup += deltaTime;
+            Time.unscaledDeltaTime = deltaTime; Time.unscaledTime += deltaTime;
             Time.dt = deltaTime * Time.timeScale; Time.time += Time.dt;
             Runtime.RunStarts();
             Runtime.fixedAcc += Time.dt;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Time (Unity engine): a deterministic clock advanced by HostLoop.Step.
+// Stand-in for UnityEngine.Time (Unity engine): a deterministic clock advanced by HostLoop.Step; realtimeSinceStartup is the wall clock, as in Unity.
 namespace UnityEngine
 {
     public static class Time
@@ -11,7 +11,8 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float realtimeSinceStartup { get; internal set; }
+        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
     }
