@@ -89,15 +89,6 @@ public class Course3DTests : IClassFixture<AccountServer>, IDisposable
         Run(() => false, 0.2);
     }
 
-    static bool Until(IVGameEventEnum e, double seconds)
-    {
-        bool raised = false;
-        UnityEngine.Events.UnityAction on = () => raised = true;
-        IVGameEvent.AddListener(e, on);
-        bool done = Run(() => raised, seconds);
-        IVGameEvent.RemoveListener(e, on);
-        return done;
-    }
 
     // J61: the first hole's background, course and hole assets load from the content; the cup is on the green, the balls on the
     // tee; a shot flies, lands on the fairway, counts, reads its lie and turns to the other player.

@@ -156,16 +156,6 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
         Assert.True(Until(IVGameEventEnum.InitializedScene, 20), "InitializedScene");
     }
 
-    // Runs frames until the event is raised.
-    static bool Until(IVGameEventEnum e, double seconds)
-    {
-        bool raised = false;
-        UnityEngine.Events.UnityAction on = () => raised = true;
-        IVGameEvent.AddListener(e, on);
-        bool done = Run(() => raised, seconds);
-        IVGameEvent.RemoveListener(e, on);
-        return done;
-    }
 
     // J60: a shot from the sensor's data through the Game scene's shot checker: the ball flies and stops, the stroke counts,
     // the lie is read and the next view is set up for the player farthest from the cup.

@@ -26,4 +26,15 @@ static class TestHost
         while (!done() && clock.Elapsed.TotalSeconds < seconds) { HostLoop.Step(1 / 60f); Thread.Sleep(sleepMs); }
         return done();
     }
+
+    // Runs frames until the game event is raised.
+    public static bool Until(IVGameEventEnum e, double seconds)
+    {
+        bool raised = false;
+        UnityEngine.Events.UnityAction on = () => raised = true;
+        IVGameEvent.AddListener(e, on);
+        bool done = Run(() => raised, seconds);
+        IVGameEvent.RemoveListener(e, on);
+        return done;
+    }
 }

@@ -344,15 +344,6 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         return Object.FindObjectOfType<IVMainCanvas>().GetComponentInChildren<IVDebugger>();
     }
 
-    static bool Until(IVGameEventEnum e, double seconds)
-    {
-        bool raised = false;
-        UnityEngine.Events.UnityAction on = () => raised = true;
-        IVGameEvent.AddListener(e, on);
-        bool done = Run(() => raised, seconds);
-        IVGameEvent.RemoveListener(e, on);
-        return done;
-    }
 
     static string Text(IVDebugger d, string f) => ((TMP_Text)Get(d, f)).text;
 
