@@ -15,39 +15,15 @@ using static TestHost;
 // Course play on the shipped 2D course (Lakeside: a shared par-3 hole from src/Content; spot lists and blank pictures from the
 // server stand-in's cdn folder), through the Game scene as the Player's scene table builds it; then the scoring rules.
 [Collection("HostLoop")]
-public class CourseTests : IClassFixture<AccountServer>, IDisposable
+public class CourseTests : CoursePlay, IClassFixture<AccountServer>
 {
-    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-    readonly Action<GameObject[]> setup = HostObjects.Setup;
-    readonly Func<string, Type[]> table = HostScenes.Table;
-    readonly List<IVPlayerInfoSO> players;
-    readonly HashSet<GameObject> before = Roots();
     readonly AccountServer server;
-
-    static bool IsSingleton(Type t) => t != null && (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonMonoBehaviour<>) || IsSingleton(t.BaseType));
-
-    static HashSet<GameObject> Roots() => new HashSet<GameObject>(UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null).Select(t => t.gameObject));
 
     public CourseTests(AccountServer server)
     {
         this.server = server;
-        TestHost.NewDataFolder();
-        HostScenes.Table = Scenes.Roots;
-        HostObjects.Setup = roots => { Prefabs.Setup(roots); Scenes.Practice(roots); };
-        SceneManager.LoadScene("Multi");
-        HostLoop.Step(1 / 30f);
-        // The Intro scene's managers that hold assets.
-        Manager<IVGameSettingManager>();
-        Manager<IVGameSaveManager>();
-        bool listed = false, clubs = false;
-        Manager<IVGolfCourseManager>().StartCoroutine(IVGolfCourseManager.Instance.GetCourseInfoListFromAddressable(() => listed = true));
-        IVClubInfoManager.Instance.GetClubInfosFromAddressable(() => clubs = true);
-        Assert.True(Run(() => listed && clubs));
-        // The Main scene's player assets (J57's result: two players playing, from the front tee).
-        var init = Manager<IVPlayerSOInitializer>();
-        HostLoop.Step(1 / 30f); HostLoop.Step(1 / 30f);
-        players = (List<IVPlayerInfoSO>)typeof(IVPlayerSOInitializer).GetField("_playerList", Any).GetValue(init);
-        for (int i = 0; i < 4; i++) { players[i].isPlaying = i < 2; players[i].nickname = "P" + (i + 1); (players[i].tee, players[i].level) = (TeeOption.Front, LevelOption.Amature); }
+        // J57's result: two players playing, from the front tee.
+        foreach (var p in players) (p.tee, p.level) = (TeeOption.Front, LevelOption.Amature);
         // J56: the 2D course and its halves.
         Settings();
     }
@@ -61,33 +37,6 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
         IVGameSettingManager.GM_WindStrength = GM_WindStrengthOption.None;
     }
 
-    // What the test made goes; the round's data is cleared.
-    public void Dispose()
-    {
-        // The balls' IVShot stop listening for Shot, as they do when another player is current.
-        IVGameData.CurrentPlayer = ScriptableObject.CreateInstance<IVPlayerInfoSO>();
-        foreach (var shot in UnityEngine.Object.FindObjectsOfType<IVShot>(true)) typeof(IVShot).GetMethod("OnSetPlayer", Any).Invoke(shot, null);
-        SceneManager.LoadScene("Multi");
-        HostLoop.Step(1 / 30f);
-        // Managers stay (other tests hold them), but not those the game scene made bare (sensor connection, input, sound).
-        bool Kept(GameObject g) => g.GetComponents<MonoBehaviour>().Any(c => IsSingleton(c.GetType())) && !g.GetComponent<SQGConnector>() && !g.GetComponent<IVHomeGolfManager>() && !g.GetComponent<IVIRInputManager>() && !g.GetComponent<IVSoundManager>();
-        foreach (var g in Roots().Except(before).Where(g => !Kept(g)))
-            UnityEngine.Object.Destroy(g);
-        HostLoop.Step(1 / 30f);
-        IVGameData.Reset();
-        if (IVUserManager.Instance.IsLogin) IVUserManager.Instance.LogOut();
-        typeof(IVSceneController).GetProperty("CurrentScene").SetValue(null, default(IVSceneEnum));
-        HostObjects.Setup = setup; HostScenes.Table = table;
-    }
-
-
-    static T Manager<T>() where T : Component
-    {
-        var found = UnityEngine.Object.FindObjectOfType<T>();
-        return found != null ? found : HostObjects.Build(typeof(T), typeof(T).Name, false).GetComponent<T>();
-    }
-
-    static IVGolfCourseManager Course => IVGolfCourseManager.Instance;
 
     // J56: the course list gives the 2D course with its pars; the halves pick the course numbers of the 18 holes.
     [Fact]
@@ -146,15 +95,7 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(players.Take(2).Max(p => p.remainDistance), IVGameData.CurrentPlayer.remainDistance);
     }
 
-    // The Game scene up to the first player's view: the cube picture from the CDN (blank) is fetched, inflated and loaded.
-    static void LoadGame()
-    {
-        IVGameData.Reset();
-        // As IVSceneController.ChangeSceneTo marks it.
-        typeof(IVSceneController).GetProperty("CurrentScene").SetValue(null, IVSceneEnum.GAME_SCENE);
-        SceneManager.LoadScene("Game");
-        Assert.True(Until(IVGameEventEnum.InitializedScene, 20), "InitializedScene");
-    }
+    static void LoadGame() => LoadGame("Game", IVSceneEnum.GAME_SCENE);
 
 
     // J60: a shot from the sensor's data through the Game scene's shot checker: the ball flies and stops, the stroke counts,
@@ -165,17 +106,7 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
         LoadGame();
         var first = IVGameData.CurrentPlayer;
         float before = first.remainDistance;
-        var s = IVGameData.ShotData;
-        s.Speed = 25; s.Angle = 28; s.Direction = 0; s.SpinRate = 8000; s.SpinAxis = 0; s.IsPutt = false;
-        bool next = false;
-        UnityEngine.Events.UnityAction on = () => next = true;
-        // Listening first: a listener added after the scene's own would not be called past the minimap's failure (no shader).
-        IVGameEvent.AddListener(IVGameEventEnum.InitializedScene, on);
-        IVGameEvent.RaiseEvent(IVGameEventEnum.Shot);
-        Assert.True(Until(IVGameEventEnum.ShotDone, 60), "ShotDone");
-        bool shown = Run(() => next, 30);
-        IVGameEvent.RemoveListener(IVGameEventEnum.InitializedScene, on);
-        Assert.True(shown, "next player's view");
+        Assert.True(Swing(25, 28, 0, 8000, IVGameEventEnum.InitializedScene), "next player's view");
         Assert.Equal(1, first.shotCount);
         Assert.False(first.isTeeShot);
         Assert.True(first.remainDistance < before);
@@ -183,6 +114,19 @@ public class CourseTests : IClassFixture<AccountServer>, IDisposable
         // Short of the green: the other player, still on the tee, is farther.
         Assert.False(first.isPutt);
         Assert.Same(players.Take(2).Single(p => p != first), IVGameData.CurrentPlayer);
+    }
+
+    // A shot into the water right of the fairway: the checker drops the ball beside it, on the fairway by the escape pole, and
+    // the hazard adds a stroke.
+    [Fact]
+    public void HazardDropAddsAStrokeAndPlaysFromBesideTheHazard()
+    {
+        LoadGame();
+        var first = IVGameData.CurrentPlayer;
+        Assert.True(Swing(30, 28, 25, 8000, IVGameEventEnum.Hazard, 0), "Hazard");
+        Assert.Equal(2, first.shotCount);
+        Assert.False(IVFieldChecker.IsHazard(first.stopBallPos) || IVFieldChecker.IsOB(first.stopBallPos));
+        Assert.Equal((int)IVFieldChecker.MaskType.MT_FAIRWAY, IVFieldChecker.GetFieldMask(first.stopBallPos));
     }
 
     // A Game scene's player controller with the two players on hole 1 (par 3) and the current player.
