@@ -20,6 +20,13 @@ public class IVInGameMenuPopupCaller : MonoBehaviour
         IVGameEvent.AddListener(IVGameEventEnum.Shot, OnShot);
     }
 
+    private void OnDestroy()
+    {
+        IVGameEvent.RemoveListener(IVGameEventEnum.InitializedScene, OnInitializedScene);
+        IVGameEvent.RemoveListener(IVGameEventEnum.Shot, OnShot);
+        IVIRInputManager.RemoveListener(OnIREvent);
+    }
+
     private void OnShot()
     {
         // Removing the remote listener and clearing the flag both block the menu while a shot is

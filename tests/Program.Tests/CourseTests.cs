@@ -129,6 +129,16 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.Equal((int)IVFieldChecker.MaskType.MT_FAIRWAY, IVFieldChecker.GetFieldMask(first.stopBallPos));
     }
 
+    // The remote's Menu key opens one in-game menu, also in a round started after another: the earlier scene's caller is gone.
+    [Fact]
+    public void MenuKeyOpensOneInGameMenuInANewRound()
+    {
+        LoadGame();
+        LoadGame();
+        IR(139);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<IVInGameMenuPopup>());
+    }
+
     // A Game scene's player controller with the two players on hole 1 (par 3) and the current player.
     IVPlayerController Hole()
     {

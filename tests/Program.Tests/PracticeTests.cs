@@ -76,15 +76,6 @@ public class PracticeTests : IClassFixture<AccountServer>
     static string Text(string name) => Object.FindObjectsOfType<TMP_Text>().Single(t => t.name == name).text;
     static float Value(string name) => float.Parse(Text(name).TrimStart('L', 'R'), System.Globalization.CultureInfo.InvariantCulture);
 
-    static void IR(uint code)
-    {
-        var m = typeof(IVIRInputManager).GetMethod("OnIRMessage", BindingFlags.Instance | BindingFlags.NonPublic);
-        m.Invoke(IVIRInputManager.Instance, new object[] { code, 1 });
-        Run(() => false, 0.5);
-        m.Invoke(IVIRInputManager.Instance, new object[] { code, 0 });
-        Run(() => false, 0.5);
-    }
-
     [Fact]
     public void J39_J44_RangeGraphicModeShowsTheFlightInTheChosenUnit()
     {

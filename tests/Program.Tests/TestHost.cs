@@ -37,4 +37,14 @@ static class TestHost
         IVGameEvent.RemoveListener(e, on);
         return done;
     }
+
+    // A remote key pressed and released (IVIRInputManager's IR messages), with time to act on each.
+    public static void IR(uint code)
+    {
+        var m = typeof(IVIRInputManager).GetMethod("OnIRMessage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        m.Invoke(IVIRInputManager.Instance, new object[] { code, 1 });
+        Run(() => false, 0.5);
+        m.Invoke(IVIRInputManager.Instance, new object[] { code, 0 });
+        Run(() => false, 0.5);
+    }
 }

@@ -14,7 +14,8 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> calls = new List<Delegate>();
         protected void Add(Delegate d) { if (d != null) calls.Add(d); }
-        protected void Remove(Delegate d) => calls.Remove(d);
+        // Every occurrence of the listener goes, as in Unity.
+        protected void Remove(Delegate d) => calls.RemoveAll(c => c.Equals(d));
         protected Delegate[] Calls => calls.ToArray();
         public void RemoveAllListeners() => calls.Clear();
     }
