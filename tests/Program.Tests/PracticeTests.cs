@@ -204,15 +204,28 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     [Fact]
-    public void J43_PuttingCupAtTheTargetDistance()
+    public void J43_PuttingCupAtTheTargetDistanceAndHoleIn()
     {
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
         Load(IVSceneEnum.PUTTINGPRACTICE_SCENE);
-        float d = IVUtil.DistanceXZ(IVGameData.BallStartPosition, IVGameData.HolecupPosition);
-        Assert.InRange(d, 1, 30);
+        var cup = IVGameData.HolecupPosition;
+        Assert.InRange(IVUtil.DistanceXZ(IVGameData.BallStartPosition, cup), 1, 30);
+        int holeIns = 0;
+        UnityAction on = () => holeIns++;
+        IVGameEvent.AddListener(IVGameEventEnum.HoleIn, on);
+        // A fast putt rolls over the cup.
         Shoot(3, 2, 0, putt: true);
         Assert.Equal(IVGameData.ShotResult.TotalDistance.ToString("N1"), Text("TotalDistance"));
-        Assert.InRange(IVGameData.ShotResult.TotalDistance, 1, 15);
+        Assert.InRange(IVGameData.ShotResult.TotalDistance, 3, 15);
+        Assert.Equal(0, holeIns);
+        // A putt that reaches the cup slowly goes through the green at its mouth, drops into it and raises HoleIn at its bottom.
+        Assert.True(Until(IVGameEventEnum.InitializedScene, 10), "next putt");
+        HostLoop.Step(1 / 60f);
+        Shoot(2, 1, 0, putt: true);
+        IVGameEvent.RemoveListener(IVGameEventEnum.HoleIn, on);
+        Assert.Equal(1, holeIns);
+        Assert.Equal(cup, IVGameData.ShotResult.StopPosition);
+        Assert.InRange(IVGameData.ShotResult.BallPostions.Last().y, cup.y - 0.1f, cup.y - 0.05f);
     }
 
     [Fact]

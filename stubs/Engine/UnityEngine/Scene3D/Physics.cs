@@ -37,7 +37,7 @@ namespace UnityEngine
                 var n = new string[32];
                 string file = Host.HostSettings.ContentPath == null ? null : Path.Combine(Host.HostSettings.ContentPath, "Layers.txt");
                 string[] lines = file != null && File.Exists(file) ? File.ReadAllLines(file)
-                    : new[] { "0 Default", "1 TransparentFX", "2 Ignore Raycast", "4 Water", "5 UI", "8 Ball", "9 Collisionmesh", "10 CourseMesh", "11 Coursemesh", "12 Green", "13 Grid", "14 Hole", "15 OBmesh", "16 Onemesh", "17 Terrain" };
+                    : new[] { "0 Default", "1 TransparentFX", "2 Ignore Raycast", "4 Water", "5 UI", "8 Ball", "9 Collisionmesh", "10 CourseMesh", "11 Coursemesh", "12 Green", "13 Grid", "14 Hole", "15 OBmesh", "16 Onemesh", "17 Terrain", "18 Ignore Onemesh" };
                 foreach (var l in lines)
                 {
                     int sp = l.IndexOf(' ');
@@ -155,7 +155,7 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
 
-        // Moves a body's sphere by d: at a solid collider it stops on the surface, loses the velocity into it and slides on.
+        // Moves a body's sphere by d: at a solid collider of a layer it collides with it stops on the surface, loses the velocity into it and slides on.
         internal static void Slide(Rigidbody rb, SphereCollider sc, Vector3 d, ref Vector3 v)
         {
             var off = rb.position - sc.WorldCenter; var p = sc.WorldCenter; float r = sc.WorldRadius;
@@ -164,7 +164,7 @@ namespace UnityEngine
                 float len = d.magnitude;
                 if (len < 1e-7f) break;
                 var dir = d / len; RaycastHit hit = default; bool found = false;
-                foreach (var c in Candidates(AllLayers, QueryTriggerInteraction.Ignore))
+                foreach (var c in Candidates(~Ignored(sc.gameObject.layer), QueryTriggerInteraction.Ignore))
                     if (c.attachedRigidbody != rb && c.Cast(p, dir, r * 0.9f, out var h) && h.distance <= len && (!found || h.distance < hit.distance)) { hit = h; found = true; }
                 if (!found) { p += d; break; }
                 var n = hit.normal;
@@ -174,6 +174,25 @@ namespace UnityEngine
                 d -= n * Vector3.Dot(d, n);
             }
             rb.position = p + off;
+        }
+
+        // The layer collision matrix: per layer, the layers it does not collide with (IgnoreLayerCollisions.txt beside Layers.txt, lines "A: B, C").
+        static int[] ignored;
+        static int Ignored(int layer)
+        {
+            if (ignored == null)
+            {
+                var m = new int[32];
+                string file = Host.HostSettings.ContentPath == null ? null : Path.Combine(Host.HostSettings.ContentPath, "IgnoreLayerCollisions.txt");
+                foreach (var l in file != null && File.Exists(file) ? File.ReadAllLines(file) : new string[0])
+                {
+                    var p = l.Split(':'); int a = LayerMask.NameToLayer(p[0].Trim());
+                    if (p.Length == 2 && a >= 0)
+                        foreach (var n in p[1].Split(',')) { int b = LayerMask.NameToLayer(n.Trim()); if (b >= 0) { m[a] |= 1 << b; m[b] |= 1 << a; } }
+                }
+                ignored = m;
+            }
+            return layer >= 0 && layer < 32 ? ignored[layer] : 0;
         }
 
         /// <summary>Host hook, once per fixed step after the scripts' FixedUpdate: moves every awake Rigidbody.</summary>
