@@ -238,6 +238,7 @@ public class IVScoreBoard : MonoBehaviour
         {
             // Only the current hole's cell is updated; earlier holes keep the text already set.
             _playerList[i].scoreList[IVGolfCourseManager.Instance.HoleNum].text = _playerList[i].player.score.ToString();
+            _playerList[i].total.text = _playerList[i].player.totalScore.ToString();
             _playerList[i].subtotal[0].text = _playerList[i].player.subTotal9.ToString();
             _playerList[i].subtotal[1].text = _playerList[i].player.subTotal18.ToString();
             _playerList[i].points.text = _playerList[i].player.earnPoints.ToString();

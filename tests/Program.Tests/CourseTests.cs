@@ -265,7 +265,7 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
     public void J63_RoundEndShowsTheWinnerAndTheScoreboard()
     {
         LoadGame();
-        players[0].totalShotCount = 60; players[1].totalShotCount = 55;
+        (players[0].totalShotCount, players[0].totalScore, players[1].totalShotCount, players[1].totalScore) = (60, 6, 55, 1);
         IVGameEvent.RaiseEvent(IVGameEventEnum.GameEnd);
         var winner = UnityEngine.Object.FindObjectOfType<IVWinnerUI>();
         Assert.True(((GameObject)typeof(IVWinnerUI).GetField("_winnerText", Any).GetValue(winner)).activeSelf);
@@ -273,6 +273,8 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         var board = UnityEngine.Object.FindObjectOfType<IVScoreBoard>(true);
         Assert.True(board.gameObject.activeSelf);
         Assert.True(((Button)typeof(IVScoreBoard).GetField("_backButton", Any).GetValue(board)).gameObject.activeSelf);
+        var rows = (List<IVScoreBoard.ScoreboardItem>)typeof(IVScoreBoard).GetField("_playerList", Any).GetValue(board);
+        Assert.Equal(new[] { "6", "1" }, players.Take(2).Select(p => rows.Single(r => r.player == p).total.text));
     }
 
     // J62: a saved round comes back with its settings, hole, wind, cup and players.
