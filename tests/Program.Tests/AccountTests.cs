@@ -32,16 +32,9 @@ public sealed class AccountServer : IDisposable
         l.Start();
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
-        var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AccountServer).Assembly.Location), "../../../../.."));
-        var dll = Path.Combine(root, "stubs/Server/bin/Debug/netstandard2.1/Server.dll");
-        var up = new ManualResetEventSlim();
-        server = new Process { StartInfo = new ProcessStartInfo("mono", $"\"{dll}\" --port {port} --data \"{Data}\"") { UseShellExecute = false, RedirectStandardOutput = true } };
-        server.OutputDataReceived += (s, e) => { if (e.Data == null) return; Log.Enqueue(e.Data); if (e.Data.StartsWith("listening")) up.Set(); };
-        server.Start();
-        server.BeginOutputReadLine();
-        if (!up.Wait(20000)) { Dispose(); throw new Exception("server stand-in did not start"); }
+        server = StandIn("Server", $"--port {port} --data \"{Data}\"", "listening", Log, 20);
         HostSettings.ServerUrl = $"http://127.0.0.1:{port}";
-        if (!Directory.Exists(HostSettings.ContentPath)) HostSettings.ContentPath = Path.Combine(root, "src/Content");
+        if (!Directory.Exists(HostSettings.ContentPath)) HostSettings.ContentPath = Path.Combine(Root, "src/Content");
     }
 
     // The activities the server has stored for a user.
@@ -54,8 +47,7 @@ public sealed class AccountServer : IDisposable
     public void Dispose()
     {
         HostSettings.ServerUrl = url;
-        try { server.Kill(); server.WaitForExit(5000); } catch (InvalidOperationException) { }
-        server.Dispose();
+        Stop(server);
     }
 }
 

@@ -30,26 +30,15 @@ public class MailTests : IClassFixture<MailTests.MailHost>, IDisposable
         public MailHost()
         {
             var address = $"127.{Process.GetCurrentProcess().Id % 250 + 1}.{new System.Random().Next(1, 250)}.87";
-            var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MailHost).Assembly.Location), "../../../../.."));
-            var dll = Path.Combine(root, "stubs/Mail/bin/Debug/netstandard2.1/Mail.dll");
             Environment.SetEnvironmentVariable("STANDIN_HOSTS", "smtp.mailhost.example=" + address);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Data, "config"));
             Assert.True(Environment.GetEnvironmentVariable("LD_PRELOAD")?.Contains("libhosts.so") == true, "the name-service stand-in loads through LD_PRELOAD (test.sh)");
-            var up = new ManualResetEventSlim();
-            server = new Process { StartInfo = new ProcessStartInfo("mono", $"\"{dll}\" --listen {address} --user {User} --password secret --data \"{Data}\"") { UseShellExecute = false, RedirectStandardOutput = true } };
-            server.OutputDataReceived += (s, e) => { if (e.Data == null) return; Log.Enqueue(e.Data); if (e.Data.StartsWith("client settings")) up.Set(); };
-            server.Start();
-            server.BeginOutputReadLine();
-            if (!up.Wait(30000)) { Dispose(); throw new Exception("mail stand-in did not start"); }
+            server = StandIn("Mail", $"--listen {address} --user {User} --password secret --data \"{Data}\"", "client settings", Log, 30);
         }
 
         public string[] Messages => Directory.GetFiles(Data, "*.eml");
 
-        public void Dispose()
-        {
-            try { server.Kill(); server.WaitForExit(5000); } catch (InvalidOperationException) { }
-            server.Dispose();
-        }
+        public void Dispose() => Stop(server);
     }
 
     public MailTests(MailHost host)

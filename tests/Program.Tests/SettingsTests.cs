@@ -21,8 +21,7 @@ public class SettingsTests : IDisposable
     public SettingsTests()
     {
         TestHost.NewDataFolder();
-        var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SettingsTests).Assembly.Location), "../../../../.."));
-        if (!Directory.Exists(HostSettings.ContentPath)) HostSettings.ContentPath = Path.Combine(root, "src/Content");
+        if (!Directory.Exists(HostSettings.ContentPath)) HostSettings.ContentPath = Path.Combine(TestHost.Root, "src/Content");
         HostObjects.Setup = Prefabs.Setup;
         Manager<IVGameSettingManager>();
         Manager<EventSystem>();

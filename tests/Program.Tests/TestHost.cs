@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -46,5 +47,27 @@ static class TestHost
         Run(() => false, 0.5);
         m.Invoke(IVIRInputManager.Instance, new object[] { code, 0 });
         Run(() => false, 0.5);
+    }
+
+    // The checkout's root folder (the test assembly is built under tests/Program.Tests/bin/Debug/netstandard2.1).
+    public static string Root => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TestHost).Assembly.Location), "../../../../.."));
+
+    // Starts a stand-in program (stubs/NAME) under Mono and waits for its line that starts with ready; its output goes to log.
+    public static Process StandIn(string name, string args, string ready, ConcurrentQueue<string> log, int seconds)
+    {
+        var dll = Path.Combine(Root, $"stubs/{name}/bin/Debug/netstandard2.1/{name}.dll");
+        var up = new ManualResetEventSlim();
+        var process = new Process { StartInfo = new ProcessStartInfo("mono", $"\"{dll}\" {args}") { UseShellExecute = false, RedirectStandardOutput = true } };
+        process.OutputDataReceived += (s, e) => { if (e.Data == null) return; log.Enqueue(e.Data); if (e.Data.StartsWith(ready)) up.Set(); };
+        process.Start();
+        process.BeginOutputReadLine();
+        if (!up.Wait(seconds * 1000)) { Stop(process); throw new Exception(name + " stand-in did not start"); }
+        return process;
+    }
+
+    public static void Stop(Process process)
+    {
+        try { process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }
+        process.Dispose();
     }
 }

@@ -142,8 +142,7 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
     public void J81_PerformanceLogWritesFrameTimingsToFile()
     {
         // The header names the current course: the course list is loaded, as in the program.
-        var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ToolsTests).Assembly.Location), "../../../../.."));
-        if (!Directory.Exists(HostSettings.ContentPath)) HostSettings.ContentPath = Path.Combine(root, "src/Content");
+        if (!Directory.Exists(HostSettings.ContentPath)) HostSettings.ContentPath = Path.Combine(TestHost.Root, "src/Content");
         bool listed = false;
         IVGolfCourseManager.Instance.StartCoroutine(IVGolfCourseManager.Instance.GetCourseInfoListFromAddressable(() => listed = true));
         Assert.True(Run(() => listed, 10), "course list");
