@@ -26,7 +26,6 @@ namespace UnityEngine
         internal virtual string GetName() => _name;
         internal virtual void SetName(string v) => _name = v;
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => _id;
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         static bool Dead(Object o) => o is null || o._destroyed;

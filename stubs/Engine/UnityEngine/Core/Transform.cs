@@ -30,7 +30,6 @@ namespace UnityEngine
             var v = _parent != null ? _parent.InverseTransformPoint(p) : p;
             return Div(Quaternion.Inverse(localRotation) * (v - localPosition), localScale);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public Vector3 position
         {

@@ -19,16 +19,12 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public float time { get; set; }
         // A non-looping clip with a length ends by itself; a blank clip plays until Stop.
         public bool isPlaying => playing && clip != null && (loop || clip.length <= 0 || Time.time - start < clip.length / System.Math.Max(0.01f, System.Math.Abs(pitch)));
         public void Play() { playing = true; start = Time.time; }
-        public void PlayDelayed(float delay) => Play();
         public void Stop() => playing = false;
         public void Pause() => playing = false;
-        public void UnPause() => playing = true;
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 

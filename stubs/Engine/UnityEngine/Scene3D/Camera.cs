@@ -19,13 +19,8 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public float depth { get; set; }
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
-        public int targetDisplay { get; set; }
-        public DepthTextureMode depthTextureMode { get; set; }
         float? aspect_;
         public float aspect { get => aspect_ ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => aspect_ = value; }
-        public void ResetAspect() => aspect_ = null;
         float TargetW => targetTexture != null ? targetTexture.width : Screen.width;
         float TargetH => targetTexture != null ? targetTexture.height : Screen.height;
         public Rect pixelRect => new Rect(rect.x * TargetW, rect.y * TargetH, rect.width * TargetW, rect.height * TargetH);
@@ -48,7 +43,6 @@ namespace UnityEngine
             }
         }
         public static Camera[] allCameras { get { var l = new List<Camera>(); foreach (var c in FindObjectsOfType<Camera>()) if (Live(c)) l.Add(c); return l.ToArray(); } }
-        public static int allCamerasCount => allCameras.Length;
 
         Vector3 R => transform.rotation * Vector3.right;
         Vector3 U => transform.rotation * Vector3.up;
@@ -71,7 +65,6 @@ namespace UnityEngine
         public Vector3 ViewportToScreenPoint(Vector3 v) { var r = pixelRect; return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z); }
         public Vector3 ScreenToViewportPoint(Vector3 s) { var r = pixelRect; return new Vector3(r.width != 0 ? (s.x - r.x) / r.width : 0, r.height != 0 ? (s.y - r.y) / r.height : 0, s.z); }
         public Vector3 WorldToScreenPoint(Vector3 p) => ViewportToScreenPoint(WorldToViewportPoint(p));
-        public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(ScreenToViewportPoint(s));
         public Ray ViewportPointToRay(Vector3 v)
         {
             var o = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));

@@ -15,9 +15,7 @@ namespace UnityEngine
         Bounds? bounds_;
 
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public int vertexCount => m_Vertices.Length;
         public int[] triangles { get => (int[])m_Triangles.Clone(); set { subs = new List<int[]> { (int[])(value ?? new int[0]).Clone() }; Join(); bounds_ = null; } }
-        public Vector3[] normals { get => (Vector3[])normals_.Clone(); set => normals_ = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])uv_.Clone(); set => uv_ = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public int subMeshCount
         {
@@ -28,7 +26,6 @@ namespace UnityEngine
 
         void Join() { var l = new List<int>(); foreach (var s in subs) l.AddRange(s); m_Triangles = l.ToArray(); }
         public void SetTriangles(int[] tris, int submesh) { if (submesh >= subs.Count) subMeshCount = submesh + 1; subs[submesh] = (int[])tris.Clone(); Join(); }
-        public int[] GetTriangles(int submesh) => (int[])subs[submesh].Clone();
         public SubMeshDescriptor GetSubMesh(int index)
         {
             int start = 0;
@@ -36,18 +33,6 @@ namespace UnityEngine
             return new SubMeshDescriptor(start, subs[index].Length) { bounds = Box(m_Vertices, subs[index]) };
         }
         public void RecalculateBounds() => bounds_ = Box(m_Vertices, null);
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
-            {
-                int a = m_Triangles[i], b = m_Triangles[i + 1], c = m_Triangles[i + 2];
-                var f = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-                n[a] += f; n[b] += f; n[c] += f;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals_ = n;
-        }
         public void UploadMeshData(bool markNoLongerReadable) { }
         internal Mesh Copy() => new Mesh { m_Vertices = m_Vertices, m_Triangles = m_Triangles, subs = new List<int[]>(subs), normals_ = normals_, uv_ = uv_, bounds_ = bounds_, name = name + " Instance" };
         public void Clear() { m_Vertices = new Vector3[0]; subs = new List<int[]> { new int[0] }; Join(); normals_ = new Vector3[0]; uv_ = new Vector2[0]; bounds_ = null; }

@@ -11,10 +11,8 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public Color color { get; set; } = new Color(1, 1, 1, 1);
         public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
         public LightType type { get; set; } = LightType.Point;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public int cullingMask { get; set; } = -1;
     }
 
@@ -35,28 +33,23 @@ namespace UnityEngine
         public float aspectRatio { get; set; } = 1f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 10f;
-        public int ignoreLayers { get; set; }
     }
 
     public class ParticleSystem : Component
     {
         bool playing;
         public bool isPlaying => playing;
-        public bool isStopped => !playing;
         public void Play() => playing = true;
         public void Play(bool withChildren) => playing = true;
         public void Stop() => playing = false;
         public void Stop(bool withChildren) => playing = false;
         public void Clear() { }
-        public void Emit(int count) { }
     }
 
     public class Animator : Behaviour
     {
         public float speed { get; set; } = 1f;
         public void Play(string stateName) { }
-        public void SetTrigger(string name) { }
-        public void SetBool(string name, bool value) { }
         public void SetFloat(string name, float value) { }
         public void SetInteger(string name, int value) { }
     }
@@ -67,13 +60,6 @@ namespace UnityEngine
     {
         public static Material skybox { get; set; }
         public static bool fog { get; set; }
-        public static Color fogColor { get; set; }
-        public static float fogDensity { get; set; } = 0.01f;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static Color ambientLight { get; set; }
-        public static float ambientIntensity { get; set; } = 1f;
         public static Light sun { get; set; }
     }
 
@@ -83,8 +69,6 @@ namespace UnityEngine
         public static string[] names { get; } = { "Low", "Medium", "High" };
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
-        public static float shadowDistance { get; set; } = 150f;
-        public static float lodBias { get; set; } = 1f;
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
     }
@@ -92,8 +76,6 @@ namespace UnityEngine
     public static class GL
     {
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f) { }
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
     }
 
     public static class Graphics
@@ -105,11 +87,6 @@ namespace UnityEngine
     public static class Gizmos
     {
         public static Color color { get; set; } = new Color(1, 1, 1, 1);
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
     public static class RectTransformUtility

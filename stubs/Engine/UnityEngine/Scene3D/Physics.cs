@@ -47,7 +47,6 @@ namespace UnityEngine
             }
         }
         public static int NameToLayer(string layerName) => Array.IndexOf(Names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames)
         {
             int m = 0;
@@ -62,7 +61,6 @@ namespace UnityEngine
         public Vector3 velocity { get => v; set { v = value; sleeping = false; } }
         public Vector3 angularVelocity { get; set; }
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public float mass { get; set; } = 1f;
         public float maxAngularVelocity { get; set; } = 7f;
         public bool isKinematic { get; set; }
@@ -77,12 +75,8 @@ namespace UnityEngine
             else dv += mode == ForceMode.Impulse ? force / mass : force;
             sleeping = false;
         }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-        public void MovePosition(Vector3 p) => position = p;
         public void Sleep() { sleeping = true; v = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() => sleeping = false;
-        public bool IsSleeping() => sleeping;
 
         // One physics step (semi-implicit Euler): forces and gravity change the velocity, drag damps it, frozen axes stay,
         // and the body moves by it; its own sphere collider stops at other solid colliders and slides along them.
@@ -104,8 +98,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
         public static bool queriesHitTriggers = true;
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 

@@ -22,12 +22,7 @@ namespace UnityEngine
             get { if (!instanced) { for (int i = 0; i < shared.Length; i++) shared[i] = shared[i] == null ? new Material((Shader)null) : new Material(shared[i]); instanced = true; } return (Material[])shared.Clone(); }
             set => sharedMaterials = value;
         }
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         protected virtual Mesh BoundsMesh { get { var f = GetComponent<MeshFilter>(); return f != null ? f.sharedMesh : null; } }
         public Bounds bounds
         {
@@ -50,7 +45,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = new Color(1, 1, 1, 1);
-        public bool flipX { get; set; }
         public bool flipY { get; set; }
     }
 
@@ -61,13 +55,11 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 p) => pts[index] = p;
         public Vector3 GetPosition(int index) => pts[index];
         public void SetPositions(Vector3[] positions) { pts = new List<Vector3>(positions); }
-        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, pts.Count); pts.CopyTo(0, positions, 0, n); return n; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = new Color(1, 1, 1, 1);
         public Color endColor { get; set; } = new Color(1, 1, 1, 1);
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
     }
 
@@ -79,7 +71,6 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
-        public float minVertexDistance { get; set; } = 0.1f;
         public Color startColor { get; set; } = new Color(1, 1, 1, 1);
         public Color endColor { get; set; } = new Color(1, 1, 1, 1);
         public int positionCount => pts.Count;
@@ -98,39 +89,26 @@ namespace UnityEngine
         static T G<T>(int id) => globals.TryGetValue(id, out var v) && v is T t ? t : default;
         public static void SetGlobalFloat(string name, float v) => globals[PropertyToID(name)] = v;
         public static void SetGlobalFloat(int id, float v) => globals[id] = v;
-        public static void SetGlobalInt(string name, int v) => globals[PropertyToID(name)] = (float)v;
         public static void SetGlobalInteger(string name, int v) => globals[PropertyToID(name)] = (float)v;
         public static void SetGlobalVector(string name, Vector4 v) => globals[PropertyToID(name)] = v;
-        public static void SetGlobalColor(string name, Color v) => globals[PropertyToID(name)] = v;
         public static void SetGlobalMatrix(string name, Matrix4x4 v) => globals[PropertyToID(name)] = v;
-        public static void SetGlobalTexture(string name, Texture v) => globals[PropertyToID(name)] = v;
-        public static void SetGlobalFloatArray(string name, float[] v) => globals[PropertyToID(name)] = v;
-        public static float GetGlobalFloat(string name) => G<float>(PropertyToID(name));
-        public static Vector4 GetGlobalVector(string name) => G<Vector4>(PropertyToID(name));
-        public static Matrix4x4 GetGlobalMatrix(string name) => G<Matrix4x4>(PropertyToID(name));
-        public static Texture GetGlobalTexture(string name) => G<Texture>(PropertyToID(name));
     }
 
     public class Material : Object
     {
         // Lists, so that Instantiate's field copy gives the clone its own properties.
         List<(int id, object v)> props = new List<(int, object)>();
-        List<string> keywords = new List<string>();
         int queue = -1;
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
             shader = source.shader; name = source.name; queue = source.queue;
-            props = new List<(int, object)>(source.props); keywords = new List<string>(source.keywords);
+            props = new List<(int, object)>(source.props);
         }
         public Shader shader { get; set; }
         public int renderQueue { get => queue >= 0 ? queue : shader != null ? shader.renderQueue : 2000; set => queue = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureScale { get; set; } = new Vector2(1, 1);
-        public Vector2 mainTextureOffset { get; set; }
-        public string[] shaderKeywords { get => keywords.ToArray(); set => keywords = new List<string>(value ?? new string[0]); }
-        public bool enableInstancing { get; set; }
 
         static int Id(string n) => Shader.PropertyToID(n);
         int Find(int id) => props.FindIndex(p => p.id == id);
@@ -145,26 +123,17 @@ namespace UnityEngine
         public void SetInt(string name, int v) => S(Id(name), (float)v);
         public void SetInteger(string name, int v) => S(Id(name), (float)v);
         public int GetInt(string name) => (int)G<float>(Id(name));
-        public int GetInteger(string name) => (int)G<float>(Id(name));
         public void SetColor(string name, Color v) => S(Id(name), v);
         public void SetColor(int id, Color v) => S(id, v);
         public Color GetColor(string name) => HasProperty(name) ? G<Color>(Id(name)) : new Color(1, 1, 1, 1);
         public void SetVector(string name, Vector4 v) => S(Id(name), v);
         public void SetVector(int id, Vector4 v) => S(id, v);
-        public Vector4 GetVector(string name) => G<Vector4>(Id(name));
         public void SetTexture(string name, Texture v) => S(Id(name), v);
         public void SetTexture(int id, Texture v) => S(id, v);
         public Texture GetTexture(string name) => G<Texture>(Id(name));
         public Texture GetTexture(int id) => G<Texture>(id);
         public void SetFloatArray(string name, float[] v) => S(Id(name), v.Clone());
         public void SetFloatArray(string name, List<float> v) => S(Id(name), v.ToArray());
-        public float[] GetFloatArray(string name) => G<float[]>(Id(name));
-        public void SetMatrix(string name, Matrix4x4 v) => S(Id(name), v);
-        public Matrix4x4 GetMatrix(string name) => G<Matrix4x4>(Id(name));
-        public void EnableKeyword(string k) { if (!keywords.Contains(k)) keywords.Add(k); }
-        public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
-        public void CopyPropertiesFromMaterial(Material m) { foreach (var p in m.props) S(p.id, p.v); }
     }
 
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
@@ -173,7 +142,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
@@ -187,14 +155,7 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
-        public bool pixelPerfect { get; set; }
-        public static void ForceUpdateCanvases() { }
     }
 
     public class CanvasGroup : Behaviour
@@ -202,7 +163,6 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 }
 
@@ -216,7 +176,6 @@ namespace UnityEngine.U2D
 {
     public class SpriteAtlas : Object
     {
-        public int spriteCount => 0;
         public Sprite GetSprite(string name)
         {
             var s = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));

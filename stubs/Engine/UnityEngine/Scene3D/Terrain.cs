@@ -9,19 +9,11 @@ namespace UnityEngine
         TerrainData data;
         public TerrainData terrainData { get => data ??= new TerrainData(); set => data = value; }
         public bool drawHeightmap { get; set; } = true;
-        public bool drawTreesAndFoliage { get; set; } = true;
-        public Material materialTemplate { get; set; }
-        public static Terrain activeTerrain { get { var a = activeTerrains; return a.Length > 0 ? a[0] : null; } }
         public static Terrain[] activeTerrains
         {
             get { var l = new List<Terrain>(); foreach (var t in FindObjectsOfType<Terrain>()) if (t.isActiveAndEnabled) l.Add(t); return l.ToArray(); }
         }
         public Vector3 GetPosition() => transform.position;
-        public float SampleHeight(Vector3 worldPosition)
-        {
-            var p = transform.position;
-            return terrainData.HeightAt(worldPosition.x - p.x, worldPosition.z - p.z);
-        }
         public void Flush() { }
     }
 
@@ -50,16 +42,12 @@ namespace UnityEngine
             get => res;
             set { res = Mathf.Clamp(value, 33, 4097); heights = new float[res, res]; }
         }
-        public int heightmapWidth => res;
-        public int heightmapHeight => res;
         public Vector3 size { get; set; } = new Vector3(1000, 600, 1000);
-        public Vector3 heightmapScale => new Vector3(size.x / (res - 1), size.y, size.z / (res - 1));
         public TerrainLayer[] terrainLayers
         {
             get => (TerrainLayer[])layers.Clone();
             set { layers = (TerrainLayer[])(value ?? new TerrainLayer[0]).Clone(); alpha = new float[alphaRes, alphaRes, layers.Length]; }
         }
-        public int alphamapLayers => alpha.GetLength(2);
         public int alphamapResolution
         {
             get => alphaRes;
@@ -78,7 +66,6 @@ namespace UnityEngine
         {
             for (int y = 0; y < h.GetLength(0); y++) for (int x = 0; x < h.GetLength(1); x++) heights[yBase + y, xBase + x] = Mathf.Clamp01(h[y, x]);
         }
-        public float GetHeight(int x, int y) => heights[Mathf.Clamp(y, 0, res - 1), Mathf.Clamp(x, 0, res - 1)] * size.y;
         public float[,,] GetAlphamaps(int x, int y, int width, int height)
         {
             int n = alpha.GetLength(2);

@@ -16,16 +16,13 @@ namespace UnityEngine
         public virtual int height { get => h; set => h = value; }
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
         public int mipmapCount { get; internal set; } = 1;
     }
 
     public class Texture2D : Texture
     {
         Color32[] px;
-        byte[] raw; // data of formats that are not decoded (ASTC...)
         public TextureFormat format { get; private set; }
-        public bool isReadable => true;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { Reinitialize(width, height, textureFormat, mipChain); }
@@ -35,7 +32,7 @@ namespace UnityEngine
         public bool Reinitialize(int width, int height, TextureFormat fmt, bool mipChain)
         {
             w = Math.Max(0, width); h = Math.Max(0, height); format = fmt; mipmapCount = mipChain ? 1 + (int)Math.Log(Math.Max(1, Math.Max(w, h)), 2) : 1;
-            px = new Color32[w * h]; raw = null;
+            px = new Color32[w * h];
             return true;
         }
         public bool Resize(int width, int height) => Reinitialize(width, height);
@@ -48,10 +45,7 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => px.Length == 0 ? new Color(0, 0, 0, 0) : ToC(px[Idx(x, y)]);
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) px[y * w + x] = To32(c); }
-        public Color[] GetPixels() { var r = new Color[px.Length]; for (int i = 0; i < r.Length; i++) r[i] = ToC(px[i]); return r; }
-        public void SetPixels(Color[] c) { for (int i = 0; i < px.Length && i < c.Length; i++) px[i] = To32(c[i]); }
         public Color32[] GetPixels32() => (Color32[])px.Clone();
-        public void SetPixels32(Color32[] c) { Array.Copy(c, px, Math.Min(c.Length, px.Length)); }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         static int Bpp(TextureFormat f) => f switch
@@ -62,7 +56,7 @@ namespace UnityEngine
         public void LoadRawTextureData(byte[] data)
         {
             int n = Bpp(format);
-            if (n == 0) { raw = (byte[])data.Clone(); return; }
+            if (n == 0) return; // formats that are not decoded (ASTC...)
             if (data.Length < w * h * n) throw new Exception("LoadRawTextureData: not enough data provided (will result in overread).");
             for (int i = 0; i < px.Length; i++)
             {
@@ -79,28 +73,6 @@ namespace UnityEngine
                     _ => new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]),
                 };
             }
-        }
-        public byte[] GetRawTextureData()
-        {
-            int n = Bpp(format);
-            if (n == 0) return raw != null ? (byte[])raw.Clone() : new byte[0];
-            var d = new byte[px.Length * n];
-            for (int i = 0; i < px.Length; i++)
-            {
-                var c = px[i]; int o = i * n;
-                switch (format)
-                {
-                    case TextureFormat.Alpha8: d[o] = c.a; break;
-                    case TextureFormat.R8: d[o] = c.r; break;
-                    case TextureFormat.R16: d[o] = c.r; d[o + 1] = c.r; break;
-                    case TextureFormat.RG16: d[o] = c.r; d[o + 1] = c.g; break;
-                    case TextureFormat.RGB24: d[o] = c.r; d[o + 1] = c.g; d[o + 2] = c.b; break;
-                    case TextureFormat.ARGB32: d[o] = c.a; d[o + 1] = c.r; d[o + 2] = c.g; d[o + 3] = c.b; break;
-                    case TextureFormat.BGRA32: d[o] = c.b; d[o + 1] = c.g; d[o + 2] = c.r; d[o + 3] = c.a; break;
-                    default: d[o] = c.r; d[o + 1] = c.g; d[o + 2] = c.b; d[o + 3] = c.a; break;
-                }
-            }
-            return d;
         }
         // There is no GPU: the active RenderTexture reads as blank.
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -151,8 +123,6 @@ namespace UnityEngine
                 }
             return true;
         }
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); var c = new Color32[16]; for (int i = 0; i < 16; i++) c[i] = new Color32(255, 255, 255, 255); t.SetPixels32(c); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); var c = new Color32[16]; for (int i = 0; i < 16; i++) c[i] = new Color32(0, 0, 0, 255); t.SetPixels32(c); return t; } }
     }
 
     public class RenderTexture : Texture
@@ -163,11 +133,7 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-        bool created;
-        public bool Create() => created = true;
-        public void Release() => created = false;
-        public bool IsCreated() => created;
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) => new RenderTexture(width, height, depthBuffer, format);
-        public static void ReleaseTemporary(RenderTexture temp) { }
+        public bool Create() => true;
+        public void Release() { }
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData d) { this.d = d; }
         public string name => d?.name;
         public int buildIndex => d?.index ?? -1;
-        public bool isLoaded => d != null && d.loaded;
         public bool IsValid() => d != null;
         public static bool operator ==(Scene a, Scene b) => a.d == b.d;
         public static bool operator !=(Scene a, Scene b) => a.d != b.d;
