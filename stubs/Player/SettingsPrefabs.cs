@@ -58,7 +58,7 @@ public static class SettingsPrefabs
         }
     }
 
-    // The graphic settings prefab: each panel's slider (or High toggle) and Save button, an Open button per panel and a Close button.
+    // The graphic settings prefab: each panel's slider (or High and Medium toggles) and Save button, an Open button per panel and a Close button.
     static GameObject GraphicSetting()
     {
         var g = HostObjects.Build(typeof(IVGraphicSetting), "IVGraphicSetting", true);
@@ -66,9 +66,11 @@ public static class SettingsPrefabs
         Call(Child(typeof(Button), root, "_closeButton"), root, "Close");
         foreach (var t in new[] { typeof(IVGraphicSettingQuality), typeof(IVGraphicSettingExposure), typeof(IVGraphicSettingSaturation), typeof(IVGraphicSettingSharpness), typeof(IVGraphicSettingAspectRatio) })
         {
-            var panel = t == typeof(IVGraphicSettingAspectRatio) ? (Component)Get(root, "_ratioSetting") : Child(t, root, t.Name.Substring(18));
-            Call(Child(typeof(Button), root, "_open" + t.Name.Substring(18)), panel, "SetActive");
+            var panel = t == typeof(IVGraphicSettingAspectRatio) ? (Component)Get(root, "_ratioSetting") : Child(t, root, t.Name.Substring(16));
+            Call(Child(typeof(Button), root, "_open" + t.Name.Substring(16)), panel, "SetActive");
             Call(Child(typeof(Button), panel, "_saveButton"), panel, "Save");
+            // High and Medium are one group; High's call covers both (Medium on turns High off).
+            if (panel is IVGraphicSettingQuality) foreach (var f in new[] { "_highToggle", "_mediumToggle" }) ((Toggle)Get(panel, f)).group = (ToggleGroup)Get(panel, "_options");
             var control = (Component)(Get(panel, "_slider") ?? Get(panel, "_aspectRatioSlider") ?? Get(panel, "_highToggle"));
             if (t != typeof(IVGraphicSettingQuality) && t != typeof(IVGraphicSettingAspectRatio)) { ((Slider)control).minValue = -20; ((Slider)control).maxValue = 20; }
             Call(control, panel, "OnValueChanged");

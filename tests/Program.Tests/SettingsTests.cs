@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Host;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static TestHost;
@@ -17,6 +18,7 @@ using static TestHost;
 public class SettingsTests : IDisposable
 {
     readonly Action<GameObject[]> setup = HostObjects.Setup;
+    readonly Func<string, Type[]> table = HostScenes.Table;
 
     public SettingsTests()
     {
@@ -34,6 +36,7 @@ public class SettingsTests : IDisposable
 
     public void Dispose()
     {
+        if (HostScenes.Table != table) { SceneManager.LoadScene("Multi"); HostLoop.Step(1 / 60f); HostScenes.Table = table; }
         foreach (var p in UnityEngine.Object.FindObjectsOfType<Component>().Where(c => c is IClose || c is IVSettingPanel || c is IVGraphicSetting))
             UnityEngine.Object.Destroy(p.gameObject);
         HostLoop.Step(1 / 60f);
@@ -172,14 +175,19 @@ public class SettingsTests : IDisposable
         Assert.Equal(Loc(LanguageOption.Japanese), Label(language));
     }
 
-    // J68, J69: the graphic panel saves quality, exposure, saturation, sharpness and aspect ratio, and gives the canvas back on close.
+    // J68, J69: from the Main scene's settings page (as the Player's scene table builds it), the graphic panel saves quality,
+    // exposure, saturation and sharpness, and gives the main canvas back on close.
     [Fact]
     public void GraphicSettingsSaveEachPanel()
     {
-        var canvas = HostObjects.Build(typeof(Canvas), "Canvas", false).GetComponent<Canvas>();
-        var page = Page();
-        page.transform.SetParent(canvas.transform);
-        Click((Component)Get(page, "_graphicSettingButton"));
+        HostScenes.Table = Scenes.Roots;
+        HostObjects.Setup = roots => { Prefabs.Setup(roots); Scenes.Practice(roots); };
+        Manager<IVSoundManager>();
+        SceneManager.LoadScene("Main");
+        HostLoop.Step(1 / 60f); HostLoop.Step(1 / 60f);
+        Click(UnityEngine.Object.FindObjectOfType<IVCTAsNavigationSetter>().settings);
+        var canvas = UnityEngine.Object.FindObjectOfType<IVMainCanvas>().GetComponent<Canvas>();
+        Click((Component)Get(UnityEngine.Object.FindObjectOfType<IVSettingPanel>(), "_graphicSettingButton"));
         var g = UnityEngine.Object.FindObjectOfType<IVGraphicSetting>();
         Assert.False(canvas.enabled);
         HostLoop.Step(1 / 60f);
@@ -187,17 +195,16 @@ public class SettingsTests : IDisposable
         void Set<T>(string control, Action<Component> change) where T : Component
         {
             var panel = g.GetComponentInChildren<T>(true);
-            Click(g.transform.Find("_open" + typeof(T).Name.Substring(18)));
+            Click(g.transform.Find("_open" + typeof(T).Name.Substring(16)));
             Assert.True(panel.gameObject.activeSelf);
             change((Component)Get(panel, control));
             Click(panel.transform.Find("_saveButton"));
         }
-        var quality = IVGameSettingManager.GraphicQuality;
-        Set<IVGraphicSettingQuality>("_highToggle", t => ((Toggle)t).isOn = !((Toggle)t).isOn);
+        Set<IVGraphicSettingQuality>("_mediumToggle", Click);
         Set<IVGraphicSettingExposure>("_slider", s => ((Slider)s).value = 4);
         Set<IVGraphicSettingSaturation>("_slider", s => ((Slider)s).value = 6);
         Set<IVGraphicSettingSharpness>("_slider", s => ((Slider)s).value = 2);
-        Assert.NotEqual(quality, IVGameSettingManager.GraphicQuality);
+        Assert.Equal(GraphicQuailtyOption.Medium, IVGameSettingManager.GraphicQuality);
         Assert.Equal(4 / 20f, IVGameSettingManager.Exoposure);
         Assert.NotEqual(0f, IVGameSettingManager.Saturation);
         Assert.NotEqual(0f, IVGameSettingManager.Sharpness);
@@ -205,7 +212,6 @@ public class SettingsTests : IDisposable
         Click(g.transform.Find("_closeButton"));
         Assert.True(canvas.enabled);
         Assert.True(g == null);
-        UnityEngine.Object.Destroy(canvas.gameObject);
     }
 
     // J72: the settings page's tutorial button opens the tutorial; a section pages through and returns home.

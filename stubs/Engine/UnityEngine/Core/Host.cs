@@ -102,6 +102,8 @@ namespace UnityEngine.Host
                 else { roots.Add(new GameObject(t.Name, true, true)); main.Add(roots[roots.Count - 1].AddComponent(t)); }
             for (int i = 0; i < roots.Count; i++) if (main[i] != null) Fill(main[i], roots[i], 0, roots);
             Setup?.Invoke(roots.ToArray());
+            // Setup may place a root under another (a scene's page under its canvas).
+            roots.RemoveAll(g => g._tr.parent != null);
             foreach (var g in roots) Runtime.Register(g, scene);
             Runtime.Activate(roots.SelectMany(Runtime.Collect));
         }
