@@ -154,7 +154,7 @@ public class IVTutorial : IVBasePopup<bool>
         _homePage.SetActive(true);
         ToggleExitGroup();
 
-        _nextButton.GetComponentInChildren<IVLocalizedText>().UpdateLocalizeKey("Tutorial.Next");
+        _nextButton.GetComponentInChildren<IVLocalizedText>(true).UpdateLocalizeKey("Tutorial.Next");
         _title.UpdateLocalizeKey("Tutorial.Title");
     }
 }

@@ -32,9 +32,28 @@ public static class SettingsPrefabs
             }
             if (root.GetComponent<IVDebugManager>() is IVDebugManager debug)
                 Replace(debug, "_debuggerPrefab", HostObjects.Build(typeof(IVDebugger), "IVDebugger", true));
-            // The tutorial's Next button has a label; the distance slider's fill is an image.
+            // The tutorial: the home page's buttons open its three sections of three pages (hidden until opened); Prev and Next page
+            // through a section and the exit button closes the tutorial (shown on the home page, Prev and Next in a section);
+            // the title and Next's label carry their keys. The distance slider's fill is an image.
             if (root.GetComponent<IVTutorial>() is IVTutorial tutorial)
-                Child(typeof(TMPro.TextMeshProUGUI), (Component)Get(tutorial, "_nextButton"), "Text").gameObject.AddComponent<IVLocalizedText>();
+            {
+                ((IVLocalizedText)Get(tutorial, "_title")).LocalizationKey = "Tutorial.Title";
+                Child(typeof(TMPro.TextMeshProUGUI), (Component)Get(tutorial, "_nextButton"), "Text").gameObject.AddComponent<IVLocalizedText>().LocalizationKey = "Tutorial.Next";
+                foreach (var (name, pages, open) in new[] { ("ConnectingDevice", "_connectingDevicePages", "OpenConnectingDevicePage"),
+                    ("UsingLaunchMonitor", "_usingLaunchMonitorPages", "OpenUsingLaunchMonitorPage"), ("UsingSwingStick", "_usingSwingStckPages", "OpenUsingSwingStickage") })
+                {
+                    var g = (GameObject)Get(tutorial, "_" + char.ToLower(name[0]) + name.Substring(1) + "GO");
+                    Set(tutorial, pages, Enumerable.Range(1, 3).Select(i => Child(typeof(RectTransform), g.transform, "Page" + i).gameObject).ToArray());
+                    g.SetActive(false);
+                    Call(Child(typeof(Button), ((GameObject)Get(tutorial, "_homePage")).transform, name), tutorial, open);
+                }
+                foreach (var (button, method) in new[] { ("_prevButton", "PreviousPage"), ("_nextButton", "NextPage") })
+                {
+                    Call((Component)Get(tutorial, button), tutorial, method);
+                    ((Component)Get(tutorial, button)).gameObject.SetActive(false);
+                }
+                Call(((Component)Get(tutorial, "_exit")).gameObject.AddComponent<Button>(), tutorial, "Close");
+            }
             if (root.GetComponent<IVGameSettingPopupDistance>() is IVGameSettingPopupDistance distance)
                 ((Component)Get(Get(distance, "_distanceModeSlider"), "_fillRect")).gameObject.AddComponent<Image>();
             if (root.GetComponent<IVGameSettingPopup>() is IVGameSettingPopup popup)

@@ -214,19 +214,30 @@ public class SettingsTests : IDisposable
         Assert.True(g == null);
     }
 
-    // J72: the settings page's tutorial button opens the tutorial; a section pages through and returns home.
+    // J72: the settings page's tutorial button opens the tutorial; a section's button opens its first page, Next and Prev
+    // page through it, Next on the last page returns home, and the exit button closes the tutorial.
     [Fact]
     public void TutorialOpensFromSettingsAndPagesBackHome()
     {
         var page = Page();
         var t = Open<IVTutorial>((Component)Get(page, "_tutorialButton"));
         var home = (GameObject)Get(t, "_homePage");
-        t.OpenUsingLaunchMonitorPage();
+        var pages = (GameObject[])Get(t, "_usingLaunchMonitorPages");
+        string Title() => ((IVLocalizedText)Get(t, "_title")).LocalizationKey;
+        Click(home.transform.Find("UsingLaunchMonitor"));
         Assert.False(home.activeSelf);
-        Assert.Equal("Tutorial.UsingLaunchMonitor.Title1", ((IVLocalizedText)Get(t, "_title")).LocalizationKey);
-        t.NextPage();
+        Assert.Equal(new[] { true, false, false }, pages.Select(p => p.activeInHierarchy));
+        foreach (var (button, shown) in new[] { ("_nextButton", 1), ("_nextButton", 2), ("_prevButton", 1), ("_nextButton", 2) })
+        {
+            Click((Component)Get(t, button));
+            Assert.Equal(Enumerable.Range(0, 3).Select(i => i == shown), pages.Select(p => p.activeInHierarchy));
+            Assert.Equal("Tutorial.UsingLaunchMonitor.Title" + (shown + 1), Title());
+        }
+        Click((Component)Get(t, "_nextButton"));
         Assert.True(home.activeSelf);
-        Assert.Equal("Tutorial.Title", ((IVLocalizedText)Get(t, "_title")).LocalizationKey);
+        Assert.Equal("Tutorial.Title", Title());
+        Click((Component)Get(t, "_exit"));
+        Assert.True(t == null);
     }
 
     // J74, J75: the home labels; three taps, seven corner clicks and three taps turn on test mode, a fourth phase sets the boot flag and quits.
