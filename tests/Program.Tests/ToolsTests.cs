@@ -365,13 +365,19 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         HostLoop.Step(1 / 60f);
     }
 
-    // J77: GoTo puts the ball at the typed spot and ends the stroke (the next player's view follows); Green (key G) drops the
-    // current ball on the green away from the cup; the wind fields set the wind; ShotCount stays below double par; Next (key N)
-    // ends the hole for every playing player.
+    // J77: ScoreBoard shows the board (the debugger moves to the camera canvas while the main canvas hides) and hides it again,
+    // the debugger back on the main canvas; GoTo puts the ball at the typed spot and ends the stroke (the next player's view
+    // follows); Green (key G) drops the current ball on the green away from the cup; the wind fields set the wind; ShotCount
+    // stays below double par; Next (key N) ends the hole for every playing player.
     [Fact]
     public void J77_DebuggerMovesTheBallAndEndsTheHole()
     {
         var d = Round();
+        var board = Object.FindObjectOfType<IVScoreBoard>(true).gameObject;
+        Press(d, "ScoreBoard");
+        Assert.True(board.activeInHierarchy && d.gameObject.activeInHierarchy && d.GetComponentInParent<IVCameraCanvas>() != null, "the board over the camera canvas");
+        Press(d, "ScoreBoard");
+        Assert.True(!board.activeInHierarchy && d.gameObject.activeInHierarchy && d.GetComponentInParent<IVMainCanvas>() != null, "the debugger back");
         var first = IVGameData.CurrentPlayer;
         Type(d.goToInputFieldX, "0"); Type(d.goToInputFieldY, "0"); Type(d.goToInputFieldZ, "100");
         Press(d, "GoTo");
