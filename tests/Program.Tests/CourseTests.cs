@@ -74,6 +74,7 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
 
     // J60: the Game scene loads the first hole from the content (onemesh, tees, centre line), places the cup on the green,
     // loads the hole's spot lists from the server and puts each player's ball on the tee spot; the farthest player starts.
+    // J45: the remote's Right key turns the view (the tee's cube view) right of the target, a degree a step.
     [Fact]
     public void J60_FirstHoleIsSetUpFromTheContentAndTheCdn()
     {
@@ -93,6 +94,10 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
             Assert.InRange(p.remainDistance, 80f, 140f);
         }
         Assert.Equal(players.Take(2).Max(p => p.remainDistance), IVGameData.CurrentPlayer.remainDistance);
+        var cam = ((Camera)typeof(IVSceneManager).GetField("_shotCam", Any).GetValue(UnityEngine.Object.FindObjectOfType<IVGame2DSceneManager>())).transform;
+        var yaw = cam.eulerAngles.y;
+        IR(106);
+        Assert.True(IVGameData.RotateDirection > 0 && Mathf.Approximately(Mathf.DeltaAngle(yaw, cam.eulerAngles.y), IVGameData.RotateDirection), "turned right");
     }
 
     static void LoadGame() => LoadGame("Game", IVSceneEnum.GAME_SCENE);
