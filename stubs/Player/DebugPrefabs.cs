@@ -53,6 +53,11 @@ public static class DebugPrefabs
                 foreach (var c in new Component[] { h.slider, h.input, h.isUnvalid }) c.transform.SetParent(group, false);
                 (h.slider.minValue, h.slider.maxValue) = (min, max);
             }
+            // The frame setter: its slider (10-120 fps) and field set the target frame rate.
+            var frames = HostObjects.Build(typeof(IVDebugFrameSetter), "FrameSetter", true).GetComponent<IVDebugFrameSetter>();
+            frames.transform.SetParent(d.transform, false);
+            var frameSlider = ((SlideInputField)Field(frames, "_frameSetting")).slider;
+            (frameSlider.minValue, frameSlider.maxValue) = (10, 120);
             var objects = HostObjects.Build(typeof(IVDebugObjectActivator), "ObjectSwitcher", true).GetComponent<IVDebugObjectActivator>();
             objects.transform.SetParent(d.transform, false);
             foreach (var (field, names) in Objects) typeof(IVDebugObjectActivator).GetField(field, Any).SetValue(objects, names);

@@ -156,17 +156,16 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(11, lines.Last().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length);
     }
 
-    // J82: the frame setter's slider sets the rounded target frame rate; the debugger's clear wipes the prefs.
+    // J82: the debugger's frame setter: its slider sets the rounded target frame rate; the debugger's clear wipes the prefs.
     [Fact]
     public void J82_FrameRateFromSliderAndPrefsCleared()
     {
-        var field = (SlideInputField)Get(Build<IVDebugFrameSetter>(false), "_frameSetting");
-        field.slider.maxValue = 120;
-        HostLoop.Step(1 / 60f);
+        var d = Build<IVDebugger>();
+        var field = (SlideInputField)Get(d.GetComponentInChildren<IVDebugFrameSetter>(), "_frameSetting");
         field.slider.value = 59.6f;
         Assert.Equal((60, 59.6f), (Application.targetFrameRate, float.Parse(field.inputField.text)));
         PlayerPrefs.SetInt("Tutorial", 1);
-        Build<IVDebugger>(false).ClearPlayerPrefab();
+        Press(d, "ClearPrefs");
         Assert.Equal(0, PlayerPrefs.GetInt("Tutorial", 0));
     }
 
