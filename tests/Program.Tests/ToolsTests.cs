@@ -156,17 +156,16 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(11, lines.Last().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length);
     }
 
-    // J82: the frame setter's slider sets the rounded target frame rate; the debugger's clear wipes the prefs.
+    // J82: the debugger's frame setter: its slider sets the rounded target frame rate; the debugger's clear wipes the prefs.
     [Fact]
     public void J82_FrameRateFromSliderAndPrefsCleared()
     {
-        var field = (SlideInputField)Get(Build<IVDebugFrameSetter>(false), "_frameSetting");
-        field.slider.maxValue = 120;
-        HostLoop.Step(1 / 60f);
+        var d = Build<IVDebugger>();
+        var field = (SlideInputField)Get(d.GetComponentInChildren<IVDebugFrameSetter>(), "_frameSetting");
         field.slider.value = 59.6f;
         Assert.Equal((60, 59.6f), (Application.targetFrameRate, float.Parse(field.inputField.text)));
         PlayerPrefs.SetInt("Tutorial", 1);
-        Build<IVDebugger>(false).ClearPlayerPrefab();
+        Press(d, "ClearPrefs");
         Assert.Equal(0, PlayerPrefs.GetInt("Tutorial", 0));
     }
 
@@ -365,13 +364,19 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         HostLoop.Step(1 / 60f);
     }
 
-    // J77: GoTo puts the ball at the typed spot and ends the stroke (the next player's view follows); Green (key G) drops the
-    // current ball on the green away from the cup; the wind fields set the wind; ShotCount stays below double par; Next (key N)
-    // ends the hole for every playing player.
+    // J77: ScoreBoard shows the board (the debugger moves to the camera canvas while the main canvas hides) and hides it again,
+    // the debugger back on the main canvas; GoTo puts the ball at the typed spot and ends the stroke (the next player's view
+    // follows); Green (key G) drops the current ball on the green away from the cup; the wind fields set the wind; ShotCount
+    // stays below double par; Next (key N) ends the hole for every playing player.
     [Fact]
     public void J77_DebuggerMovesTheBallAndEndsTheHole()
     {
         var d = Round();
+        var board = Object.FindObjectOfType<IVScoreBoard>(true).gameObject;
+        Press(d, "ScoreBoard");
+        Assert.True(board.activeInHierarchy && d.gameObject.activeInHierarchy && d.GetComponentInParent<IVCameraCanvas>() != null, "the board over the camera canvas");
+        Press(d, "ScoreBoard");
+        Assert.True(!board.activeInHierarchy && d.gameObject.activeInHierarchy && d.GetComponentInParent<IVMainCanvas>() != null, "the debugger back");
         var first = IVGameData.CurrentPlayer;
         Type(d.goToInputFieldX, "0"); Type(d.goToInputFieldY, "0"); Type(d.goToInputFieldZ, "100");
         Press(d, "GoTo");
