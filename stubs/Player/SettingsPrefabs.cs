@@ -40,7 +40,7 @@ public static class SettingsPrefabs
             if (root.GetComponent<IVGameSettingPopup>() is IVGameSettingPopup popup)
             {
                 // Radio options are toggles of one group on the popup; the option template is hidden.
-                if (popup is IVGameSettingPopupSelect || popup is IVGameSettingPopupSpinMode)
+                if (popup is IVGameSettingPopupSelect || popup is IVGameSettingPopupSelectInt || popup is IVGameSettingPopupSpinMode)
                 {
                     root.AddComponent<ToggleGroup>();
                     var radio = (IVSelectOptionRadioToggle)Child(typeof(IVSelectOptionRadioToggle), popup, "_radioButtonPrefab");

@@ -38,19 +38,36 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
     }
 
 
-    // J56: the course list gives the 2D course with its pars; the halves pick the course numbers of the 18 holes.
+    // J56: the course list gives the 2D course; the game page's half button lists its nines and picks one (the front on Forest
+    // moves the back to Lake), and the round then plays the course's holes 10..18 before 1..9, with their pars.
     [Fact]
     public void J56_CourseAndHalvesGiveTheHoleNumbersAndPars()
     {
         Assert.Equal("Lakeside", Course.CurrentGCInfo.key);
-        Assert.Equal(new[] { "Lake", "Forest" }, Course.CurrentGCInfo.courseList.Split("/"));
-        Course.InitGameCourse(1, 0);
-        Course.HoleNum = 0;
+        SignIn(false);
+        OpenGamePage().transform.Find("GM_Front9Hole").GetComponent<Button>().onClick.Invoke();
+        var radios = UnityEngine.Object.FindObjectOfType<IVGameSettingPopupSelectInt>().GetComponentsInChildren<IVSelectOptionRadioToggle>();
+        Assert.Equal(new[] { "Lake", "Forest" }, radios.Select(r => ((IVLocalizedText)typeof(IVSelectOptionRadioToggle).GetField("_title", Any).GetValue(r)).text));
+        radios[1].GetComponent<Toggle>().isOn = true;
+        Assert.Equal((1, 0), (IVGameSettingManager.GM_Front9Hole, IVGameSettingManager.GM_Back9Hole));
+        LoadGame();
         Assert.Equal(10, Course.CourseNum);
+        Assert.Contains("/lakeside/h10/", IVGameData.CurrentPlayer.nextShotURL);
         Course.HoleNum = 9;
         Assert.Equal(1, Course.CourseNum);
         Assert.Equal(3, Course.CurrentHolePar);
         Assert.Equal(54, Course.GetParInfoArray().Sum());
+    }
+
+    // The Main scene's game page, opened by the home row's game button.
+    static IVMainMenuPanelGame OpenGamePage()
+    {
+        SceneManager.LoadScene("Main");
+        HostLoop.Step(1 / 30f); HostLoop.Step(1 / 30f);
+        var home = UnityEngine.Object.FindObjectOfType<IVHome>();
+        ((Button[])typeof(IVHome).GetField("_buttons", Any).GetValue(home))[3].onClick.Invoke();
+        HostLoop.Step(1 / 30f);
+        return UnityEngine.Object.FindObjectOfType<IVMainMenuPanelGame>();
     }
 
     // J58: the entrance popup lets a round start only with a credit per hole and player.
@@ -423,11 +440,7 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         players[1].isPlaying = false;
         SignIn(false);
         IVGameSettingManager.GM_NumOfPlayer = GM_NumOfPlayerOption._1;
-        SceneManager.LoadScene("Main");
-        HostLoop.Step(1 / 30f); HostLoop.Step(1 / 30f);
-        var home = UnityEngine.Object.FindObjectOfType<IVHome>();
-        ((Button[])typeof(IVHome).GetField("_buttons", Any).GetValue(home))[3].onClick.Invoke();
-        HostLoop.Step(1 / 30f);
+        OpenGamePage();
         var panel = UnityEngine.Object.FindObjectOfType<IVGamePlayerPanel>(true);
         foreach (var b in new[] { "_playerSetting", "_addPlayer" }) ((Button)typeof(IVGamePlayerPanel).GetField(b, Any).GetValue(panel)).onClick.Invoke();
         Assert.Equal(GM_NumOfPlayerOption._2, IVGameSettingManager.GM_NumOfPlayer);
