@@ -196,7 +196,7 @@ public static class Prefabs
         return sprite;
     }
 
-    static FieldInfo Field(object o, string field) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+    static FieldInfo Field(object o, string field) => Scenes.FieldInfo(o, field);
     static object Get(object o, string field) => Field(o, field)?.GetValue(o);
     static void Set(object o, string field, object v) => Field(o, field).SetValue(o, v);
 

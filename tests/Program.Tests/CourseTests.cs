@@ -433,7 +433,8 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.True(first.useMulligan);
     }
 
-    // J57: the game page's player panel adds a player and names them; its rows hold the round's player assets, each saved.
+    // J57: the game page's player panel adds a player, names them and sets their level; its rows hold the round's player
+    // assets, each saved; a third player is added and removed again.
     [Fact]
     public void J57_PlayerPanelAddsAndNamesAPlayer()
     {
@@ -455,5 +456,13 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         ((Button)typeof(IVPlayerNicknamePopup).GetField("_okButton", Any).GetValue(popup)).onClick.Invoke();
         Assert.Equal("Robert", players[1].nickname);
         Assert.Contains("Robert", PlayerPrefs.GetString("Player1"));
+        HostLoop.Step(1 / 30f);
+        row.levelButton.onClick.Invoke();
+        UnityEngine.Object.FindObjectOfType<IVSelectDescriptionPopup>().GetComponentsInChildren<IVSelectOptionRadioToggle>()[2].GetComponent<Toggle>().isOn = true;
+        Assert.Equal(LevelOption.Pro, players[1].level);
+        ((Button)typeof(IVGamePlayerPanel).GetField("_addPlayer", Any).GetValue(panel)).onClick.Invoke();
+        panel.GetComponentsInChildren<IVPlayerSettingItem>().Last().subButton.onClick.Invoke();
+        Assert.Equal(GM_NumOfPlayerOption._2, IVGameSettingManager.GM_NumOfPlayer);
+        Assert.False(players[2].isPlaying);
     }
 }
