@@ -33,7 +33,7 @@ public class SessionTests : IDisposable
     public SessionTests()
     {
         data = TestHost.NewDataFolder();
-        HostObjects.Setup = roots => Prefabs.Setup(roots);
+        HostObjects.Setup = roots => { Prefabs.Setup(roots); Scenes.Practice(roots); };
         HostSettings.Platform = RuntimePlatform.Android;
         foreach (var t in new[] { typeof(IVGameSettingManager), typeof(EventSystem), typeof(IVPopupManager), typeof(IVLocalizationManager), typeof(IVUserManager), typeof(IVHelper), typeof(IVClubInfoManager) })
             if (Object.FindObjectOfType(t) == null) HostObjects.Build(t, t.Name, false);
@@ -89,10 +89,12 @@ public class SessionTests : IDisposable
         IVGameEvent.RaiseEvent(IVGameEventEnum.ShotDone);
     }
 
-    // The session popup as the range's session button opens it; "name" makes a new session through its create popup.
-    IVSessionPopup OpenPopup(string name = null)
+    // The session popup as the session button of a mode's scene opens it (0 range, 2 putting); "name" makes a new session through its create popup.
+    IVSessionPopup OpenPopup(string name = null, int mode = 0)
     {
-        Scene<IVSessionUI>().GetComponentInChildren<Button>(true).onClick.Invoke();
+        var ui = Scene<IVSessionUI>();
+        typeof(IVSessionUI).GetField("_mode", Any).SetValue(ui, mode);
+        ui.GetComponentInChildren<Button>(true).onClick.Invoke();
         HostLoop.Step(1 / 60f);
         var popup = Object.FindObjectsOfType<IVSessionPopup>().Last();
         if (name == null) return popup;
@@ -173,6 +175,9 @@ public class SessionTests : IDisposable
         // A second opening lists it with the current session selected; the putting session is not listed.
         var again = OpenPopup();
         Assert.Equal("Range1", again.GetComponentsInChildren<IVSessionItem>(true).Single().GetComponentsInChildren<TMP_Text>(true).Select(t => t.text).First(t => t == "Range1"));
+        // The putting scene's button lists the putting session only.
+        again.Close();
+        Assert.Contains("Putts", OpenPopup(null, 2).GetComponentsInChildren<IVSessionItem>(true).Single().GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
         // A guest has no session button.
         var users = IVUserManager.Instance;
         typeof(IVUserManager).GetProperty("IsGuest").SetValue(users, true);
