@@ -18,6 +18,7 @@ static class Commands
     [DllImport("plugin")] static extern int standin_send_ir(uint code, int action);
     [DllImport("plugin")] static extern int standin_set_battery(int level, int status);
     [DllImport("plugin")] static extern int standin_drop_link();
+    [DllImport("plugin")] static extern int standin_set_aim(double angle);
 
     // Runs one line; false ends the Player.
     public static bool Run(string line, double now, ref double waitUntil)
@@ -54,8 +55,9 @@ static class Commands
             case "ir": return standin_send_ir((uint)N(1), (int)N(2));
             case "battery": return standin_set_battery((int)N(1), (int)N(2));
             case "drop": return standin_drop_link();
+            case "aim": return standin_set_aim(N(1));
         }
-        throw new ArgumentException("sensor shot SPEED ANGLE DIRECTION SPIN AXIS | ball STATUS X Y Z | ir CODE ACTION | battery LEVEL STATUS | drop");
+        throw new ArgumentException("sensor shot SPEED ANGLE DIRECTION SPIN AXIS | ball STATUS X Y Z | ir CODE ACTION | battery LEVEL STATUS | drop | aim ANGLE");
     }
 
     static IEnumerable<GameObject> Roots() =>

@@ -158,11 +158,14 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
         Connect();
         standin_set_aim(-2.35);
         IVGameData.AimingData.Status = 0; IVGameData.AimingData.Angle = 0;
-        var prefab = HostObjects.Build(typeof(IVAimingStickPopup), "IVAimingStickPopup", true);
-        // What the popup's prefab holds beyond its serialized fields.
-        foreach (var b in new[] { "Ok", "Cancel" }) prefab.transform.Find(b).gameObject.AddComponent<Button>();
-        prefab.transform.Find("MessageText").gameObject.AddComponent<IVLocalizedText>();
-        var popup = UnityEngine.Object.Instantiate(prefab);
+        // The popup as the settings page opens it, from the Player's prefab data.
+        Found<EventSystem>();
+        Found<IVPopupManager>();
+        setup = HostObjects.Setup;
+        HostObjects.Setup = roots => { Prefabs.Setup(roots); Scenes.Practice(roots); };
+        GameObject popup;
+        try { popup = IVPopupManager.CreatePopup<bool>("Popup/IVAimingStickPopup", null); }
+        finally { HostObjects.Setup = setup; }
         Assert.True(Run(() => IVGameData.AimingData.Status == 1 && Math.Abs(IVGameData.AimingData.Angle + 2.35f) < 1e-3));
         Assert.Equal("L2.4", popup.transform.Find("AngleText").GetComponent<TMP_Text>().text);
         popup.transform.Find("Ok").GetComponent<Button>().onClick.Invoke();
