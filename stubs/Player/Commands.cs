@@ -37,8 +37,9 @@ static class Commands
                 case "click": Click(Find(line.Trim().Substring(6).Trim())); break;
                 case "type": Type(Find(w[1]), w.Length > 2 ? w[2] : ""); break;
                 case "key": HostInput.Press((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); break;
+                case "pause": case "resume": HostLoop.Pause(w[0] == "pause"); break;
                 case "sensor": Console.WriteLine("sensor: " + Sensor(line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray())); break;
-                default: Console.WriteLine("commands: tree [PATH] | click PATH | type PATH TEXT | key KEYCODE | wait SECONDS | sensor ... | quit"); break;
+                default: Console.WriteLine("commands: tree [PATH] | click PATH | type PATH TEXT | key KEYCODE | pause | resume | wait SECONDS | sensor ... | quit"); break;
             }
         }
         catch (Exception e) { Console.WriteLine("error: " + e.Message); }

@@ -143,6 +143,9 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     public void J34_ReconnectsAfterResume()
     {
         Connect();
+        // The resume shows the waiting popup while it reconnects.
+        Found<EventSystem>();
+        Found<IVPopupManager>();
         int before = connects;
         HostLoop.Pause(true);
         Assert.True(Run(() => !deviceUp && !Sensor.IsBLEConnected));
