@@ -58,6 +58,8 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
 
     static SensorTests()
     {
+        // The player's data in a folder of its own (the quit at the process's end saves the settings there).
+        TestHost.NewDataFolder();
         // Managers the program's scenes hold that the sensor path reads (settings, user).
         HostObjects.Build(typeof(IVGameSettingManager), "IVGameSettingManager", false);
         HostObjects.Build(typeof(IVUserManager), "IVUserManager", false);

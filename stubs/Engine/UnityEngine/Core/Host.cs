@@ -13,6 +13,10 @@ namespace UnityEngine.Host
     {
         static readonly List<Action> posted = new List<Action>();
 
+        // Unity's player quits (OnApplicationQuit, every OnDestroy) before its runtime ends, so the plugins closed there call no more
+        // into it; a process or test domain that ends without Quit quits at its end (the sensor plugin's thread hung or crashed Mono's exit).
+        static HostLoop() { AppDomain.CurrentDomain.ProcessExit += (s, e) => Quit(); AppDomain.CurrentDomain.DomainUnload += (s, e) => Quit(); }
+
         // Queues an action for the main thread; it runs at the start of the next Step. Thread-safe.
         public static void Post(Action a) { lock (posted) posted.Add(a); }
 
