@@ -128,12 +128,29 @@ public class PracticeTests : IClassFixture<AccountServer>
     public void J40_DataModeSwitchTurnsTheDataCheckerOn()
     {
         Load(IVSceneEnum.DRIVINGRANGES_SCENE);
-        Object.FindObjectOfType<IVDataModeSwitch>().GetComponent<Button>().onClick.Invoke();
+        var button = Object.FindObjectOfType<IVDataModeSwitch>().GetComponent<Button>();
+        // The switch is pressed once the scene is ready for the next shot (a frame after InitializedScene).
+        void Press() { Assert.True(Run(() => button.interactable, 10), "switch ready"); HostLoop.Step(1 / 60f); button.onClick.Invoke(); }
+        // The scene's graphic checker runs; its data-mode checker waits, off.
+        Assert.Null(Object.FindObjectOfType<IVShotCheckerDataMode>());
+        Press();
         Assert.True(IVGameData.IsDataMode);
         Assert.NotNull(Object.FindObjectOfType<IVShotCheckerDataMode>());
+        // The club-view toggle shows the dispersion view in place of the full one.
+        var view = Object.FindObjectOfType<IVDatamodeClubViewSwitch>();
+        view.GetComponent<Toggle>().isOn = true;
+        Assert.True(((GameObject)Get(view, "_dispersionClubDataView")).activeSelf && !((GameObject)Get(view, "_fullClubDataView")).activeSelf);
         Shoot(40, 24, 7000);
         Assert.Equal(IVGameData.SimulationResult.CarryDistance.ToString("N1"), Text("CarryDistance"));
         Assert.Equal("40.0", Text("Speed"));
+        // Off: the graphic checker follows the flight; on again: the data-mode one.
+        Press();
+        Shoot(60, 12, 3000);
+        Assert.InRange(IVGameData.ShotResult.CarryDistance, 150, 250);
+        Assert.Equal(IVGameData.ShotResult.CarryDistance.ToString("N1"), Text("CarryDistance"));
+        Press();
+        Shoot(40, 24, 7000);
+        Assert.Equal(IVGameData.SimulationResult.CarryDistance.ToString("N1"), Text("CarryDistance"));
     }
 
     [Fact]
