@@ -35,7 +35,8 @@ public abstract class IVMinimapBase : MonoBehaviour
     {
         // Each slot starts as the raw bytes and is replaced by the decoded result only when the
         // decoder returns non-null, so a failed decode leaves the raw bytes in place.
-        _decodedDatas = new byte[rawDatas.Length][];
+        // The tasks fill this batch's own array, so a later batch started meanwhile does not mix into it.
+        var decodedDatas = _decodedDatas = new byte[rawDatas.Length][];
         Task[] tasks = new Task[rawDatas.Length];
         for(int i = 0; i < rawDatas.Length; i++)
         {
@@ -45,11 +46,11 @@ public abstract class IVMinimapBase : MonoBehaviour
             int index = i;
             tasks[i] = Task.Run(() =>
             {
-                _decoder.ImageDecode4KRGB(_decodedDatas[index], (callback) =>
+                _decoder.ImageDecode4KRGB(decodedDatas[index], (callback) =>
                 {
                     if(callback != null)
                     {
-                        _decodedDatas[index] = callback;
+                        decodedDatas[index] = callback;
                     }
                 });
             });

@@ -134,11 +134,13 @@ public class IVMinimapNearPin3D : IVMinimapBase
                 _minimapZooms[greenNum].bytes,
                 _minimapHeights[greenNum].bytes
             });
+            // This batch's results: a rotation or club change during the wait starts another batch.
+            var decodedDatas = _decodedDatas;
             // Index order of the decoded results matches the order of the input arrays: zoom
             // first, height second.
             yield return new WaitUntil(() => IsTasksCompleted(tasks));
-            _minimapZoomDatas[greenNum] = _decodedDatas[0];
-            _minimapHeightDatas[greenNum] = _decodedDatas[1];
+            _minimapZoomDatas[greenNum] = decodedDatas[0];
+            _minimapHeightDatas[greenNum] = decodedDatas[1];
             // The height overlay is applied into the cached zoom buffer once, right after
             // decoding, so cached greens are not drawn over twice.
             DrawHeightmap(ref _minimapZoomDatas[greenNum], ref _minimapHeightDatas[greenNum]);
