@@ -90,8 +90,9 @@ namespace UnityEngine.AddressableAssets
             type == typeof(GameObject) && file != null && file.EndsWith(".json") ? Tree(JToken.Parse(System.IO.File.ReadAllText(file)), null) : new[] { Load(file, name, type) };
 
         // An array of root nodes, or {"layout": key of such a file, "prefix": text for each '*' in its names, "hole": text for each '#'}.
-        // A node: name, layer, tag, pos [x,y,z], ground (flat rectangles [material, x0, z0, x1, z1, y?] as one mesh, a submesh
-        // each), children, add ({component type: {field: a node's name under it, or a value}}; other fields filled as a prefab's).
+        // A node: name, layer, tag, pos [x,y,z], ground (flat rectangles [material, x0, z0, x1, z1, y?, step?] as one mesh, a submesh
+        // each; with a step, a grid of vertices about step apart, as a modelled green has), children, add ({component type: {field:
+        // a node's name under it, or a value}}; other fields filled as a prefab's).
         static IEnumerable<GameObject> Tree(JToken t, JObject names)
         {
             if (t is JObject o && o["layout"] != null) return Tree(JToken.Parse(System.IO.File.ReadAllText(File((string)o["layout"]))), o);
@@ -108,9 +109,10 @@ namespace UnityEngine.AddressableAssets
             if (n["ground"] is JArray g)
             {
                 var v = new List<Vector3>(); var mesh = new Mesh();
-                var quads = g.Select(r => { float y = r.Count() > 5 ? (float)r[5] : 0; int i = v.Count;
-                    v.AddRange(new[] { new Vector3((float)r[1], y, (float)r[2]), new Vector3((float)r[1], y, (float)r[4]), new Vector3((float)r[3], y, (float)r[4]), new Vector3((float)r[3], y, (float)r[2]) });
-                    return new[] { i, i + 1, i + 2, i, i + 2, i + 3 }; }).ToList();
+                var quads = g.Select(r => { float y = r.Count() > 5 ? (float)r[5] : 0, step = r.Count() > 6 ? (float)r[6] : 0; int i = v.Count;
+                    int nx = step > 0 ? Mathf.CeilToInt(((float)r[3] - (float)r[1]) / step) : 1, nz = step > 0 ? Mathf.CeilToInt(((float)r[4] - (float)r[2]) / step) : 1;
+                    for (int a = 0; a <= nx; a++) for (int b = 0; b <= nz; b++) v.Add(new Vector3(Mathf.Lerp((float)r[1], (float)r[3], (float)a / nx), y, Mathf.Lerp((float)r[2], (float)r[4], (float)b / nz)));
+                    return Enumerable.Range(0, nx * nz).Select(k => i + k / nz * (nz + 1) + k % nz).SelectMany(c => new[] { c, c + 1, c + nz + 2, c, c + nz + 2, c + nz + 1 }).ToArray(); }).ToList();
                 mesh.vertices = v.ToArray();
                 for (int s = 0; s < quads.Count; s++) mesh.SetTriangles(quads[s], s);
                 go.AddComponent<MeshFilter>().sharedMesh = mesh;
