@@ -16,6 +16,7 @@ using static TestHost;
 // J39-J48: the practice scenes through the Player's scene table and its Setup hook (as Program.cs sets them),
 // after the start to Main as a guest; each scene loaded by IVSceneController, a shot through the Shot event
 // (the sensor's club data after it), the result read from the scene's viewers.
+[Collection("HostLoop")]
 public class PracticeTests : IClassFixture<AccountServer>
 {
     static bool started;
@@ -167,10 +168,15 @@ public class PracticeTests : IClassFixture<AccountServer>
     [Fact]
     public void J42_J45_J46_NearPinCupOnAGreenAimAndClub()
     {
+        // Putting on: a ball that stops on the green is putted from where it lies, at the same pin.
+        IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
+        IVGameSettingManager.NP_Putting = OnOffOption.On;
         Load(IVSceneEnum.NEARPIN3D_SCENE);
         var cup = IVGameData.HolecupPosition;
         Assert.InRange(cup.z, 135, 165);
         Assert.InRange(cup.x, -15, 15);
+        // The minimap draws the green's zoom image.
+        Assert.True(Run(() => ((Image)Get(Object.FindObjectOfType<IVMinimapNearPin3D>(), "_minimapImage")).sprite != null, 10), "minimap");
         // J46: club up by the remote.
         var club = IVGameData.CurrentPlayer.currentClub;
         IR(104);
@@ -178,9 +184,18 @@ public class PracticeTests : IClassFixture<AccountServer>
         // J45: aim right by the rotate button's remote key.
         IR(106);
         Assert.NotEqual(0, IVGameData.RotateDirection);
-        Shoot(35, 28, 8000);
+        // A chip from 10 m that stops on the green short of the cup.
+        Shoot(4.5f, 10, 3000);
         Assert.Equal(IVGameData.ShotResult.DistanceToHole.ToString("N1"), Text("DistanceToHole"));
         Assert.Equal("1", Text("_shotsValue"));
+        Assert.True(Run(() => IVGameData.CurrentPlayer.isPutt, 5), "putt");
+        Assert.Equal(cup, IVGameData.HolecupPosition);
+        Assert.Equal("PT", IVGameData.CurrentPlayer.currentClub.shortName);
+        Assert.Equal(IVUtil.DistanceXZ(IVGameData.ShotResult.StopPosition, cup).ToString("N2"), ((TMP_Text)Get(Object.FindObjectOfType<IVHolecupMarkerUI>(), "_markerDistanceValue")).text);
+        // J45 after the shot: the aim turns again.
+        IR(106);
+        Assert.NotEqual(0, IVGameData.RotateDirection);
+        IVGameSettingManager.NP_Putting = OnOffOption.Off;
     }
 
     [Fact]
@@ -188,9 +203,13 @@ public class PracticeTests : IClassFixture<AccountServer>
     {
         Load(IVSceneEnum.NEARPIN3D_SCENE);
         var pin = IVGameData.HolecupPosition;
+        // No mulligan before the first shot.
+        var button = (Button)Get(Object.FindObjectOfType<IVMulliganUINP>(), "_button");
+        Assert.False(button.gameObject.activeInHierarchy);
         Shoot(35, 28, 8000);
         Assert.True(Run(() => IVGameData.HolecupPosition != pin, 10), "next pin");
-        ((Button)Get(Object.FindObjectOfType<IVMulliganUINP>(), "_button")).onClick.Invoke();
+        Assert.True(button.gameObject.activeInHierarchy);
+        button.onClick.Invoke();
         Assert.True(Run(() => IVGameData.HolecupPosition == pin, 10), "the pin again");
     }
 
