@@ -51,7 +51,6 @@ public sealed class AccountServer : IDisposable
     }
 }
 
-[Collection("HostLoop")]
 public class AccountTests : IClassFixture<AccountServer>, IDisposable
 {
     readonly AccountServer server;

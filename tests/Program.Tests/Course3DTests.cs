@@ -12,7 +12,6 @@ using static TestHost;
 
 // Course play on the shipped 3D course (Hillcrest: nine holes sharing a par-4 layout from src/Content, blank art), through the
 // Game3D scene as the Player's scene table builds it: the download cache and its log, a hole played, the minimap, the capture tool.
-[Collection("HostLoop")]
 public class Course3DTests : CoursePlay, IClassFixture<AccountServer>
 {
     public Course3DTests(AccountServer server)

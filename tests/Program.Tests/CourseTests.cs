@@ -14,7 +14,6 @@ using static TestHost;
 
 // Course play on the shipped 2D course (Lakeside: a shared par-3 hole from src/Content; spot lists and blank pictures from the
 // server stand-in's cdn folder), through the Game scene as the Player's scene table builds it; then the scoring rules.
-[Collection("HostLoop")]
 public class CourseTests : CoursePlay, IClassFixture<AccountServer>
 {
     readonly AccountServer server;

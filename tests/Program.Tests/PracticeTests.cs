@@ -16,7 +16,6 @@ using static TestHost;
 // J39-J48: the practice scenes through the Player's scene table and its Setup hook (as Program.cs sets them),
 // after the start to Main as a guest; each scene loaded by IVSceneController, a shot through the Shot event
 // (the sensor's club data after it), the result read from the scene's viewers.
-[Collection("HostLoop")]
 public class PracticeTests : IClassFixture<AccountServer>
 {
     static bool started;

@@ -16,13 +16,6 @@ using Xunit;
 // "SQGConnect" holds them) against the sensor stand-in libplugin.so (J35 with the server stand-in's
 // config and firmware file), then the rules they rest on.
 // One process-wide plugin and scene, so every test first brings the link to the state it needs.
-[CollectionDefinition("HostLoop")]
-public class HostLoopCollection : ICollectionFixture<HostLoopQuit> { }
-
-// After the collection the plugin is closed, as on quit: its callback thread would keep mono alive.
-public class HostLoopQuit : IDisposable { public void Dispose() => BLEClient.ClientWrapper.Close(); }
-
-[Collection("HostLoop")]
 public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<AccountServer>
 {
     // After the class: the link dropped and the shared game state left as found.

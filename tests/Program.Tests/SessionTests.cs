@@ -17,7 +17,6 @@ using Object = UnityEngine.Object;
 // J49-J53, J55, J70, J71, J97: practice sessions, shot logs, CSV export, the mini board and the golf bag, through the
 // session popup, IVShotLogger, IVSessionSO, the printers and the bag popup, against the SQLite file
 // that SimpleSQL's stand-in keeps in a fresh data folder.
-[Collection("HostLoop")]
 public class SessionTests : IDisposable
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

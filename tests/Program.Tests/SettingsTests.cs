@@ -14,7 +14,6 @@ using Xunit;
 using static TestHost;
 
 // J65-J69 and J72 (settings through the settings page the Player builds), J74 (home panels), J75 (test-mode taps).
-[Collection("HostLoop")]
 public class SettingsTests : IDisposable
 {
     readonly Action<GameObject[]> setup = HostObjects.Setup;

@@ -16,7 +16,6 @@ using static TestHost;
 using Object = UnityEngine.Object;
 
 // J76-J82, J84-J86 (debug and capture tools), J7 (crash-report metadata), J2 (compatibility), J8 (popups and the back button), J11 (sounds).
-[Collection("HostLoop")]
 public class ToolsTests : IClassFixture<AccountServer>, IDisposable
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
