@@ -56,13 +56,13 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     // whileFlying runs after the shot, before the sensor's club data comes.
-    static void Shoot(float speed, float angle, float spin, bool putt = false, Action whileFlying = null)
+    static void Shoot(float speed, float angle, float spin, bool putt = false, Action whileFlying = null, float direction = 0)
     {
         bool done = false;
         UnityAction on = () => done = true;
         IVGameEvent.AddListener(IVGameEventEnum.ShotDone, on);
         var s = IVGameData.ShotData;
-        s.Speed = speed; s.Angle = angle; s.Direction = 0; s.SpinRate = spin; s.SpinAxis = 0; s.IsPutt = putt;
+        s.Speed = speed; s.Angle = angle; s.Direction = direction; s.SpinRate = spin; s.SpinAxis = 0; s.IsPutt = putt;
         IVGameEvent.RaiseEvent(IVGameEventEnum.Shot);
         HostLoop.Step(1 / 60f);
         whileFlying?.Invoke();
@@ -222,7 +222,9 @@ public class PracticeTests : IClassFixture<AccountServer>
         // No mulligan before the first shot.
         var button = (Button)Get(Object.FindObjectOfType<IVMulliganUINP>(), "_button");
         Assert.False(button.gameObject.activeInHierarchy);
-        Shoot(35, 28, 8000);
+        // Square to the target line, from wherever the ball lies beside the green: it lands on the map and rolls out.
+        Shoot(35, 28, 8000, direction: 90);
+        Assert.Equal(("87.0", "88.1"), (Text("CarryDistance"), Text("TotalDistance")));
         Assert.True(Run(() => IVGameData.HolecupPosition != pin, 10), "next pin");
         Assert.True(button.gameObject.activeInHierarchy);
         button.onClick.Invoke();
