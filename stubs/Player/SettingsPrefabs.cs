@@ -146,6 +146,9 @@ public static class SettingsPrefabs
         }
         if (popup is IVMyBagSettingPopup || popup is IVMyBagClubSelectPopup || popup is IVSaveMyBagPopup || popup is IVSelectContentsPopup)
             foreach (var ok in new[] { true, false }) Call(Child(typeof(Button), popup.transform, ok ? "_OKButton" : "_cancelButton"), popup, "Close", ok);
+        // The bag's OK button is below its save button.
+        if (popup is IVMyBagSettingPopup)
+            ((Component)Get(popup, "_saveButton")).GetComponent<Button>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = popup.transform.Find("_OKButton").GetComponent<Button>() };
     }
 
     static void Call(Component source, Component target, string method, object argument = null)

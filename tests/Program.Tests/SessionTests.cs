@@ -358,5 +358,10 @@ public class SessionTests : IDisposable
         Assert.False(Db.TryGetRecords<IVMyBagPresetClub>(out _));
         Assert.Equal("", bag.myBagName);
         popup.Close(false);
+        // A guest's bag opens with its preset buttons off and OK keeps it under the guest's key.
+        typeof(IVUserManager).GetProperty("IsGuest").SetValue(IVUserManager.Instance, true);
+        try { BagPopup().Close(true); }
+        finally { typeof(IVUserManager).GetProperty("IsGuest").SetValue(IVUserManager.Instance, false); }
+        Assert.Equal(bag.ToJson(), PlayerPrefs.GetString("MyBag_Guest"));
     }
 }
