@@ -109,10 +109,7 @@ namespace UnityEngine.AddressableAssets
             if (n["ground"] is JArray g)
             {
                 var v = new List<Vector3>(); var mesh = new Mesh();
-                var quads = g.Select(r => { float y = r.Count() > 5 ? (float)r[5] : 0, step = r.Count() > 6 ? (float)r[6] : 0; int i = v.Count;
-                    int nx = step > 0 ? Mathf.CeilToInt(((float)r[3] - (float)r[1]) / step) : 1, nz = step > 0 ? Mathf.CeilToInt(((float)r[4] - (float)r[2]) / step) : 1;
-                    for (int a = 0; a <= nx; a++) for (int b = 0; b <= nz; b++) v.Add(new Vector3(Mathf.Lerp((float)r[1], (float)r[3], (float)a / nx), y, Mathf.Lerp((float)r[2], (float)r[4], (float)b / nz)));
-                    return Enumerable.Range(0, nx * nz).Select(k => i + k / nz * (nz + 1) + k % nz).SelectMany(c => new[] { c, c + 1, c + nz + 2, c, c + nz + 2, c + nz + 1 }).ToArray(); }).ToList();
+                var quads = g.Select(r => HostMeshes.Grid(v, r.Count() > 5 ? (float)r[5] : 0, (float)r[1], (float)r[2], (float)r[3], (float)r[4], r.Count() > 6 ? (float)r[6] : 0)).ToList();
                 mesh.vertices = v.ToArray();
                 for (int s = 0; s < quads.Count; s++) mesh.SetTriangles(quads[s], s);
                 go.AddComponent<MeshFilter>().sharedMesh = mesh;

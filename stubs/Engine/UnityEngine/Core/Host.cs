@@ -73,6 +73,18 @@ namespace UnityEngine.Host
         }
     }
 
+    public static class HostMeshes
+    {
+        // A flat rectangle at height y over x0..x1, z0..z1, its vertices added to v: a grid of cells about step wide (0: one cell),
+        // as a modelled green has; returns its triangles.
+        public static int[] Grid(List<Vector3> v, float y, float x0, float z0, float x1, float z1, float step)
+        {
+            int i = v.Count, nx = step > 0 ? Mathf.CeilToInt((x1 - x0) / step) : 1, nz = step > 0 ? Mathf.CeilToInt((z1 - z0) / step) : 1;
+            for (int a = 0; a <= nx; a++) for (int b = 0; b <= nz; b++) v.Add(new Vector3(Mathf.Lerp(x0, x1, (float)a / nx), y, Mathf.Lerp(z0, z1, (float)b / nz)));
+            return Enumerable.Range(0, nx * nz).Select(k => i + k / nz * (nz + 1) + k % nz).SelectMany(c => new[] { c, c + 1, c + nz + 2, c, c + nz + 2, c + nz + 1 }).ToArray();
+        }
+    }
+
     public static class HostScenes
     {
         // Scene name -> root MonoBehaviour types; SceneManager.LoadScene(Async) asks it.
