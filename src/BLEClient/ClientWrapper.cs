@@ -40,10 +40,10 @@ namespace BLEClient
         public delegate void CharacteristicValueChangedHandler([MarshalAs(UnmanagedType.LPWStr)] string uuid, int uuidLength, [MarshalAs(UnmanagedType.LPWStr)] string value, int valueLength);
 
         /// <summary>
-        /// SizeParamIndex 1 names the uuidLength parameter, not valueLength, so the marshaled array
-        /// length follows the uuid length.
+        /// SizeParamIndex 3 names the valueLength parameter, so the marshaled array
+        /// length follows the value length.
         /// </summary>
-        public delegate void NotificationHandler([MarshalAs(UnmanagedType.LPWStr)] string uuid, int uuidLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] value, int valueLength);
+        public delegate void NotificationHandler([MarshalAs(UnmanagedType.LPWStr)] string uuid, int uuidLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 3)] byte[] value, int valueLength);
 
         public delegate void DownloadProgressHandler(int state, int total, int current);
         #endregion
