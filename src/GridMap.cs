@@ -241,8 +241,8 @@ public class GridMap
                 Vector3 Pos = new Vector3(arrow.x, bottomLeft.y, arrow.z);
                 Vector3 localPos = Pos - bottomLeft;
                 Vector3 xVec = Vector3.Project(localPos, xNormal);
-                int ix = Mathf.Clamp(Mathf.FloorToInt(xVec.magnitude), 0, ixMax);
-                int iz = Mathf.Clamp(Mathf.FloorToInt((localPos - xVec).magnitude), 0, izMax);
+                int ix = Mathf.Clamp(Mathf.FloorToInt(xVec.magnitude / dx), 0, ixMax);
+                int iz = Mathf.Clamp(Mathf.FloorToInt((localPos - xVec).magnitude / dz), 0, izMax);
                 float dydx = dydxMap[ix, iz] * deltaTime;
 
                 // Subtracting the scaled slope moves the lines downhill; % 1 plus the negative fix
@@ -269,8 +269,8 @@ public class GridMap
                 Vector3 Pos = new Vector3(arrow.x, bottomLeft.y, arrow.z);
                 Vector3 localPos = Pos - bottomLeft;
                 Vector3 xVec = Vector3.Project(localPos, xNormal);
-                int ix = Mathf.Clamp(Mathf.FloorToInt(xVec.magnitude), 0, ixMax);
-                int iz = Mathf.Clamp(Mathf.FloorToInt((localPos - xVec).magnitude), 0, izMax);
+                int ix = Mathf.Clamp(Mathf.FloorToInt(xVec.magnitude / dx), 0, ixMax);
+                int iz = Mathf.Clamp(Mathf.FloorToInt((localPos - xVec).magnitude / dz), 0, izMax);
                 float dydz = dydzMap[ix, iz] * deltaTime;
 
                 var deltaz = (FluidMap[idx] - dydz) % 1;
@@ -298,12 +298,11 @@ public class GridMap
             var ix1 = Mathf.Clamp(ix + 1, 0, ixMax - 1);
             var iz1 = Mathf.Clamp(iz + 1, 0, izMax - 1);
 
-            // The blend weight divides by dx and dz although the index is already in cell units;
-            // this only matches a fraction of a cell when dx and dz are 1.
+            // The blend weight is the fraction of a cell, since the index is already in cell units.
             return Mathf.Lerp(
-                     Mathf.Lerp(map[ix, iz], map[ix1, iz], (indexMap[0] - ix) / dx),
-                     Mathf.Lerp(map[ix, iz1], map[ix1, iz1], (indexMap[0] - ix) / dx),
-                     (indexMap[1] - iz) / dz);
+                     Mathf.Lerp(map[ix, iz], map[ix1, iz], indexMap[0] - ix),
+                     Mathf.Lerp(map[ix, iz1], map[ix1, iz1], indexMap[0] - ix),
+                     indexMap[1] - iz);
         }
         else
         {
