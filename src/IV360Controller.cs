@@ -72,6 +72,7 @@ public class IV360Controller : MonoBehaviour
 
         _shotURL = nextShotURL;
 
+        targetDirection = ((targetDirection % 360) + 360) % 360;
         int index = (((targetDirection + 4) / 10) % 36);
         int targetDegree = index * 10;
 
