@@ -137,7 +137,7 @@ public class IV360Texture
         }
 
         // The trailer holds the section lengths in its last 16 bytes: color at -16, water at -8
-        // and depth at -4. Water and depth are both copied from offset colorLength.
+        // and depth at -4. Water is copied from offset colorLength and depth follows the water section.
         int colorLength = BitConverter.ToInt32(data, data.Length - 16);
         int waterLength = BitConverter.ToInt32(data, data.Length - 8);
         int depthLength = BitConverter.ToInt32(data, data.Length - 4);
@@ -147,14 +147,13 @@ public class IV360Texture
             throw new ArgumentException("Invalid color length in image data.", nameof(data));
         }
 
-        // Water is optional, and a length of zero or less leaves _waterBuffer unchanged. Because
-        // of that, a buffer from an earlier image can still be loaded later.
+        // Water is optional, and a length of zero or less clears _waterBuffer so no mask is loaded.
         if (waterLength > 0 && (long)colorLength + waterLength > data.Length)
         {
             throw new ArgumentException("Invalid water length in image data.", nameof(data));
         }
 
-        if (depthLength < 0 || depthLength > _depthBuffer.Length || (long)colorLength + depthLength > data.Length)
+        if (depthLength < 0 || depthLength > _depthBuffer.Length || (long)colorLength + Math.Max(waterLength, 0) + depthLength > data.Length)
         {
             throw new ArgumentException("Invalid depth length in image data.", nameof(data));
         }
@@ -166,8 +165,12 @@ public class IV360Texture
             _waterBuffer = new byte[waterLength];
             Array.Copy(data, colorLength, _waterBuffer, 0, waterLength);
         }
+        else
+        {
+            _waterBuffer = null;
+        }
 
-        if (depthLength != 0) Array.Copy(data, colorLength, _depthBuffer, 0, depthLength);
+        if (depthLength != 0) Array.Copy(data, colorLength + Math.Max(waterLength, 0), _depthBuffer, 0, depthLength);
 
         State = ImageState.Downloaded;
     }
