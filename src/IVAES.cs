@@ -39,7 +39,7 @@ public class IVAES
 
     public static void setSalt(string salt)
     {
-        Debug.Log("salt:" + salt);
+        Debug.Log("salt set");
         m_prm_iv = salt.Substring(0, 32);
     }
 
