@@ -23,6 +23,8 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
 
     private Dictionary<string, AsyncOperationHandle> _assetHandles = new Dictionary<string, AsyncOperationHandle>();
 
+    private string _holeAssetKey;
+
     protected override void OnAwake()
     {
         Mode = "Release";
@@ -53,10 +55,10 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
         {
             // A download size of zero means everything for the key is already cached, so the
             // confirmation popup is skipped.
-            isDownloaded = (res.Result == 0);
+            isDownloaded = (res.Status == AsyncOperationStatus.Succeeded && res.Result == 0);
             downloadSize = res.Result.SizeToString();
             Addressables.Release(res);
-            Addressables.Release(handle);
+            ReleaseHandle(handle);
         };
 
         yield return handle;
@@ -311,6 +313,10 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
         // CourseNum 3 give "abc03".
         var key = $"{IVGolfCourseManager.Instance.CurrentGCInfo.key.ToLower()}{IVGolfCourseManager.Instance.CourseNum:00}";
 
+        // Another course's handle is released here; the same key is replaced by LoadAssetsAsync.
+        if (_holeAssetKey != key)
+            ReleaseAsset(_holeAssetKey);
+        _holeAssetKey = key;
         TotalDownloadSize = 0;
         // The size is added when the query completes, which may be after the load below has
         // started. It is reset first so sizes never carry over from a previous course.
@@ -320,6 +326,9 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
             Addressables.Release(op);
         };
 
+        // A retry reloads into the same parent without the callback; this call keeps waiting below
+        // and alone reports completion.
+        var retry = new IVRetryCallback(() => StartCoroutine(LoadHoleAssets(holeAssetParent, null)), IVRetryCallback.QuitType.GoToMain);
         yield return StartCoroutine(LoadAssetsAsync<GameObject>(key, false, (holeAssetResult) =>
         {
             if (holeAssetResult.Count > 0)
@@ -342,8 +351,12 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
                 {
                     IVSceneController.ChangeSceneTo(IVSceneEnum.MAIN_SCENE);
                 }
+                else
+                {
+                    SingletonMonoBehaviour<IVErrorManager>.Instance.RaiseError(new IVException(IVErrorType.NotFound, IVErrorWork.GetHoleAsset), retry);
+                }
             }
-        }, new IVRetryCallback(() => StartCoroutine(LoadHoleAssets(holeAssetParent, onFinishedCallback)), IVRetryCallback.QuitType.GoToMain)));
+        }, retry));
 
         // onFinishedCallback waits until at least one hole asset has been instantiated under the
         // parent, so an empty result never reports completion.
