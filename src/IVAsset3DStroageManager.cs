@@ -70,7 +70,10 @@ public class IVAsset3DStroageManager : SingletonMonoBehaviour<IVAsset3DStroageMa
         yield return StartCoroutine(msc.StartChecker());
 
         // Runs only after every size check has finished, so IsAssetDownloaded reads final values.
-        yield return StartCoroutine(ModifyAssetLogFile());
+        if (_isAssetDownloadDic.Count > 0)
+        {
+            yield return StartCoroutine(ModifyAssetLogFile());
+        }
 
         onFinishedCallback?.Invoke();
     }
@@ -121,6 +124,10 @@ public class IVAsset3DStroageManager : SingletonMonoBehaviour<IVAsset3DStroageMa
             }
 
             var oldGC = removeAsset.GetGCInfo();
+            if (oldGC == null)
+            {
+                continue;
+            }
             var deleteKeys = new string[oldGC.holes];
             for (int i = 0; i < deleteKeys.Length; i++)
             {
