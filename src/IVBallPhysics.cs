@@ -1414,6 +1414,7 @@ public class IVBallPhysics
                     return 0;
                 }
 
+                _col.ba = _saxis;
                 Vector3 incomingVec = _col.iv;
                 incomingVec = incomingVec.normalized;
                 Vector3 normalVec = _hit.normal;
@@ -1487,8 +1488,14 @@ public class IVBallPhysics
                 calc_bounce_ext(_col.iv, _col.iw, _saxis, hit.normal, mv, ref _col.bv, ref _col.bw, ref _col.ba);
             }
 
-            if (mv == 13)
+            else
             {
+                if (mv == 10)
+                {
+                    return 0;
+                }
+
+                _col.ba = _saxis;
                 Vector3 incomingVec = _col.iv;
                 incomingVec = incomingVec.normalized;
                 Vector3 normalVec = hit.normal;
@@ -1915,7 +1922,7 @@ public class IVBallPhysics
                 //------------------------------------------------
                 // Compute spin-rate decay and rolling acceleration      
                 //------------------------------------------------  
-                force = calc_force_roll(bpos, vec, srad, saxis, smeter, 0, (MaskType)mask, false, ismesh);
+                force = calc_force_roll(_simRb.position, vec, srad, saxis, smeter, 0, (MaskType)mask, false, ismesh);
                 neww = vec.magnitude / _b_rad;
             }
             srad = neww;
@@ -1945,6 +1952,7 @@ public class IVBallPhysics
                 if (sim_check_collision(_simRb.position, _simRb.velocity, neww, saxis, dt, ismesh) == 1)
                 {
                     col_cnt = 0;
+                    _bounce_cnt++;
 
                     if (apex_flag == false)
                     {
@@ -2058,9 +2066,8 @@ public class IVBallPhysics
 
         if (smeter == 0)
         {
-            // This reads _simRb.position before sim_rb_reset and before the ball is placed, so it
-            // holds the previous run's end point.
-            mask = this.GetFieldMask(_simRb.position);
+            // This reads the start position bpos, because the simulated body is not placed yet.
+            mask = this.GetFieldMask(bpos);
             smeter = _smeter_surface[mask];
         }
         sim_rb_reset();
@@ -2157,7 +2164,7 @@ public class IVBallPhysics
                 //------------------------------------------------
                 // Compute spin-rate decay and rolling acceleration      
                 //------------------------------------------------  
-                force = calc_force_roll(bpos, vec, srad, saxis, smeter, skid_threshold, (MaskType)mask, true, ismesh);
+                force = calc_force_roll(_simRb.position, vec, srad, saxis, smeter, skid_threshold, (MaskType)mask, true, ismesh);
                 neww = vec.magnitude / _b_rad;
             }
 
@@ -2296,6 +2303,7 @@ public class IVBallPhysics
                     return 0;
                 }
 
+                _simCol.ba = saxis;
                 Vector3 incomingVec = _simCol.iv;
                 incomingVec = incomingVec.normalized;
                 Vector3 normalVec = _hit.normal;
