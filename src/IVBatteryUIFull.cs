@@ -28,6 +28,12 @@ public class IVBatteryUIFull : IVBatteryUI
 
     protected override void OnDeviceDisonnected()
     {
+        if (_blinkCoroutine != null)
+        {
+            StopCoroutine(_blinkCoroutine);
+            _blinkCoroutine = null;
+        }
+
         base.OnDeviceDisonnected();
 
         _batteryImage.color = _transColor;
