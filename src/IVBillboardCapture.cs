@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Start only sets up the camera reference and the empty lists.
+/// Start sets up the camera reference, the screen size and the empty lists.
 /// </summary>
 public class IVBillboardCapture : MonoBehaviour
 {
@@ -15,9 +15,9 @@ public class IVBillboardCapture : MonoBehaviour
     private int _spriteRow;
 
     /// <summary>
-    /// Takes the screen size when the component is built, not when it is used.
+    /// Takes the screen size in Start, not when it is used.
     /// </summary>
-    private Vector2Int _resolution = new Vector2Int(Screen.width, Screen.height);
+    private Vector2Int _resolution;
 
     private List<string> _texturePaths;
     private List<float> _objectDistances;
@@ -42,6 +42,7 @@ public class IVBillboardCapture : MonoBehaviour
     private void Start()
     {
         _cam = GetComponent<Camera>();
+        _resolution = new Vector2Int(Screen.width, Screen.height);
 
         _texturePaths = new List<string>();
         _objectDistances = new List<float>();
