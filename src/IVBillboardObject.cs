@@ -119,7 +119,7 @@ public class IVBillboardObject : MonoBehaviour
     private float CalcualteAngleX(Vector3 a, Vector3 b)
     {
         Vector3 aToB = b - a;
-        Vector3 rot = new Vector3(b.x - a.x, a.y, b.z - a.z);
+        Vector3 rot = new Vector3(b.x - a.x, 0f, b.z - a.z);
         
         // Returns 0 for degenerate vectors and when the camera is level with or below the object.
         if (aToB.magnitude == 0 || rot.magnitude == 0 || b.y <= a.y) return 0f;
