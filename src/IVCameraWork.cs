@@ -48,7 +48,7 @@ public abstract class IVCameraWork : MonoBehaviour
         }
         else
         {
-            _cameraWorkCoroutine = StartCoroutine(FixedCameraWorkCoroutine());
+            _cameraWorkCoroutine = StartCoroutine(FixedCameraWorkCoroutine(false));
         }
     }
 
@@ -89,9 +89,12 @@ public abstract class IVCameraWork : MonoBehaviour
         }
     }
 
-    protected IEnumerator FixedCameraWorkCoroutine()
+    /// <summary>
+    /// viewFlag false starts with the on-shot view, for the fixed camera option; after a cube
+    /// switch the fly or bound view follows at once.
+    /// </summary>
+    protected IEnumerator FixedCameraWorkCoroutine(bool viewFlag = true)
     {
-        bool viewFlag = true;
         while (true)
         {
             StaticCameraWork(ref viewFlag, IVGameData.CurrentPlayer.ball.transform.position);

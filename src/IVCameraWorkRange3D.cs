@@ -11,6 +11,6 @@ public class IVCameraWorkRange3D : IVCameraWork3D
         if (IVGameSettingManager.CameraWork == CameraWorkOption.Tracking)
             _cameraWorkCoroutine = StartCoroutine(TrackingCameraWorkCoroutine());
         else
-            _cameraWorkCoroutine = StartCoroutine(FixedCameraWorkCoroutine());
+            _cameraWorkCoroutine = StartCoroutine(FixedCameraWorkCoroutine(false));
     }
 }
