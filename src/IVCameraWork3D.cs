@@ -1062,7 +1062,7 @@ public abstract class IVCameraWork3D : IVCameraWork
         // other height is an offset added to the ball's y.
         if (height == 0)
         {
-            result.y = ballPos.y + CameraMinHeight;
+            result.y = CameraMinHeight;
         }
         else
         {
