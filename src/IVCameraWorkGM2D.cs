@@ -93,7 +93,7 @@ public class IVCameraWorkGM2D : IVCameraWorkPractice
         float rollDistance = IVGameData.ShotResult.TotalDistance;
 
         // 일정 시간이 지날 때까지, 그리고 lerp scaling이 진행될 때까지 ShotCamPos 유지
-        while (rollDistance < _shotViewThresholdTime || _showDGC == false)
+        while (rollDistance < _shotViewThresholdTime || _showDGC == false || _cubemapController.SetDGCCubeDone == false)
         {
             rollDistance = IVGameData.ShotResult.TotalDistance;
             yield return IVYieldInstructionCache.WaitForFixedUpdate;
