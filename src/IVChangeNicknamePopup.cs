@@ -32,7 +32,7 @@ public class IVChangeNicknamePopup : IVBasePopup<bool>
 
         if(_badwords != null)
         {
-            var badwords = _badwords.text.Split("\r\n");  // 새로운 줄을 구분자로 사용
+            var badwords = _badwords.text.Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries);  // 새로운 줄을 구분자로 사용
             foreach (var badword in badwords)
             {
                 badwordList.Add(badword);
@@ -86,7 +86,7 @@ public class IVChangeNicknamePopup : IVBasePopup<bool>
                 _input._description.gameObject.SetActive(true);
                 return;
             }
-            else if (_input._inputField.text.Length < 4 || _input._inputField.text.Length > 15)
+            else if (_input._inputField.text.Length < 4 || _input._inputField.text.Length > 12)
             {
                 _input._filed.color = IVGlobalConstants.IV_COLOR_ACCENT_RED;
                 _input._description.GetComponent<IVLocalizedText>().UpdateLocalizeKey("NicknameChange.Description.Lengh");
