@@ -104,13 +104,15 @@ public class IVChargeCreditUI : MonoBehaviour
                 else
                 {
                     Debug.Log(" @[IAP] Get Product fail : " + res.statusCode.ToString());
-                    // Blocks the calling thread for 3 s before retrying; retries stop once this
+                    // Waits 3 s without blocking before retrying; retries stop once this
                     // object is inactive.
-                    Thread.Sleep(3000); 
-                    if (this.gameObject.activeInHierarchy)
+                    UniTask.Delay(3000, true).ContinueWith(() =>
                     {
-                        GetIAPData();
-                    }
+                        if (this != null && this.gameObject.activeInHierarchy)
+                        {
+                            GetIAPData();
+                        }
+                    }).Forget();
                 }
             });
     }

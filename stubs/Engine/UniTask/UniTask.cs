@@ -24,6 +24,7 @@ namespace Cysharp.Threading.Tasks
         public void Forget() => Loop.Forget(task);
 
         public static UniTask WaitUntil(Func<bool> predicate) => Loop.Run(Loop.Until(predicate));
+        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false) => Loop.Run(Loop.Seconds(millisecondsDelay / 1000f, ignoreTimeScale));
         public static UniTask RunOnThreadPool(Action action, bool configureAwait = true) => new UniTask(Task.Run(action));
         public static UniTask WhenAll(params UniTask[] tasks) => new UniTask(Task.WhenAll(tasks.Select(t => t.AsTask())));
         public static UniTask<(T1, T2)> WhenAll<T1, T2>(UniTask<T1> a, UniTask<T2> b) => new UniTask<(T1, T2)>(Loop.Both(a.AsTask(), b.AsTask()));
@@ -87,6 +88,7 @@ namespace Cysharp.Threading.Tasks
     public static class UniTaskExtensions
     {
         public static UniTask AsUniTask(this Task task) => new UniTask(task);
+        public static async UniTask ContinueWith(this UniTask task, Action continuation) { await task; continuation(); }
         // `await enumerator`: moved once per frame until it ends.
         public static UniTask.Awaiter GetAwaiter(this IEnumerator enumerator) => Loop.Run(enumerator).GetAwaiter();
     }
@@ -115,6 +117,12 @@ namespace Cysharp.Threading.Tasks
         }
 
         public static IEnumerator Until(Func<bool> predicate) { while (!predicate()) yield return null; }
+
+        public static IEnumerator Seconds(float seconds, bool unscaled)
+        {
+            float end = (unscaled ? Time.unscaledTime : Time.time) + seconds;
+            while ((unscaled ? Time.unscaledTime : Time.time) < end) yield return null;
+        }
 
         public static UniTask Run(IEnumerator e)
         {
