@@ -93,7 +93,7 @@ public class IVClubDataUnitHandlerFactory
             case ClubDataEnum.Path: return new IVCLubDataPathUnitHandelr();
             case ClubDataEnum.FaceAngle: return new IVCLubDataFaceAngleUnitHandelr();
             case ClubDataEnum.AttackAngle: return new IVCLubDataAttackAngleUnitHandelr();
-            case ClubDataEnum.DynamicLoft: return new IVCLubDataAttackAngleUnitHandelr();
+            case ClubDataEnum.DynamicLoft: return new IVCLubDataDynamicLoftUnitHandelr();
             // Other types return null, so callers must avoid using the handler for them.
             default:return null;
         }
