@@ -142,7 +142,6 @@ public class IVCubemapController : MonoBehaviour
         yield return SetImage(texture, _boundCubeRenderers).ToCoroutine();
 
         _boundCube.transform.position = position;
-        _current = (++_current) % 2;
         SetBoundCubeDone = true;
     }
 
@@ -256,7 +255,10 @@ public class IVCubemapController : MonoBehaviour
     {
         _shotCube.gameObject.SetActive(false);
         _boundCube.gameObject.SetActive(false);
-        _DGCCube.gameObject.SetActive(false);
+        if (_DGCCube)
+        {
+            _DGCCube.gameObject.SetActive(false);
+        }
     }
     #endregion
 
