@@ -135,11 +135,19 @@ public class IVDatabaseManager : SingletonMonoBehaviour<IVDatabaseManager>
         }
 
         m_SQLManager.BeginTransaction();
-        foreach (var item in items)
+        try
         {
-            Insert(item);
+            foreach (var item in items)
+            {
+                Insert(item);
+            }
+            m_SQLManager.Commit();
         }
-        m_SQLManager.Commit();
+        catch
+        {
+            m_SQLManager.Rollback();
+            throw;
+        }
     }
 
     public void UpdateTable<T>(T obj) where T : new()

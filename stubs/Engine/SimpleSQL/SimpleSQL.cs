@@ -40,6 +40,7 @@ namespace SimpleSQL
         public int Execute(string sql, params object[] args) => Db().Execute(sql, args);
         public void BeginTransaction() => Db().BeginTransaction();
         public void Commit() => Db().Commit();
+        public void Rollback() => Db().Rollback();
         public void CreateTable<T>() => CreateTable(typeof(T));
 
         void CreateTable(Type t)
