@@ -44,12 +44,15 @@ public class IVDebugManager : SingletonMonoBehaviour<IVDebugManager>
 
 
     /// <summary>
-    /// The debugger is created with no null check here, so calling this again adds another copy.
+    /// The debugger is created here only if none exists yet.
     /// </summary>
     public void SetTestMode()
     {
         TEST_MODE = true;
-        InstantiateDebugger();
+        if (_ivDebugger == null)
+        {
+            InstantiateDebugger();
+        }
         IVSoundManager.PlayDatamodeResult();
         IVCrashReporter.SetMetaData(IVCrashReporter.MetaDataKey.DebugMode, "Debug");
     }
