@@ -357,10 +357,11 @@ public class IVDebugger : MonoBehaviour
         Hide();
         var holeCupPosition = IVGameData.HolecupPosition;
 
-        Vector3 ballPos;
+        Vector3 ballPos = Vector3.zero;
         int mask;
         float distanceToHolecup = 0f;
-        while (true)
+        bool found = false;
+        for (int attempt = 0; attempt < 1000; attempt++)
         {
             var xOffset = Random.Range(-10f, 10f);
             var zOffset = Random.Range(-10f, 10f);
@@ -377,8 +378,14 @@ public class IVDebugger : MonoBehaviour
             
             if ((mask == 2 || mask == 5) && distanceToHolecup > 1.2f)
             {
+                found = true;
                 break;
             }
+        }
+
+        if (found == false)
+        {
+            return;
         }
 
         StartCoroutine(GoToCoroutine(ballPos));
