@@ -41,10 +41,12 @@ public class IVDistanceSettingButtonHelper : MonoBehaviour
         if (_isNP)
         {
             IVGameSettingManager.RemoveListener(IVGameSettingEnum.NP_DistanceMode, OnDistanceModeChanged); 
+            IVGameSettingManager.RemoveListener(IVGameSettingEnum.NP_DistanceMin, _settingButton.OnValueChanged);
         }
         else
         {
             IVGameSettingManager.RemoveListener(IVGameSettingEnum.PT_DistanceMode, OnDistanceModeChanged);
+            IVGameSettingManager.RemoveListener(IVGameSettingEnum.PT_DistanceMin, _settingButton.OnValueChanged);
         }
 
         IVGameSettingManager.RemoveListener(IVGameSettingEnum.DistanceUnit, OnDistanceUnitChanged);
@@ -93,13 +95,15 @@ public class IVDistanceSettingButtonHelper : MonoBehaviour
             if (_isNP)
             {
                 _settingButton.ChangeGameSetting(IVGameSettingEnum.NP_DistanceMax);
-                // Each call in range mode adds the min listener again, for example after a unit
-                // change.
+                // Any earlier min listener is removed first so repeated calls, for example after a
+                // unit change, keep a single registration.
+                IVGameSettingManager.RemoveListener(IVGameSettingEnum.NP_DistanceMin, _settingButton.OnValueChanged);
                 IVGameSettingManager.AddListener(IVGameSettingEnum.NP_DistanceMin, _settingButton.OnValueChanged);
             }
             else
             {
                 _settingButton.ChangeGameSetting(IVGameSettingEnum.PT_DistanceMax);
+                IVGameSettingManager.RemoveListener(IVGameSettingEnum.PT_DistanceMin, _settingButton.OnValueChanged);
                 IVGameSettingManager.AddListener(IVGameSettingEnum.PT_DistanceMin, _settingButton.OnValueChanged);
             }
         }
