@@ -627,6 +627,7 @@ public class IVDrivingRangesDataModeSystem : MonoBehaviour
     private const float ArrowAngle = 58f;
 
     private IVClubTypeEnum _previousClub = IVClubTypeEnum.Putter;
+    private HandedOption _previousHanded = HandedOption.Right;
     
     private const int DataModeFontSize = 24;
     private const int SpinFontSize = 41;
@@ -657,9 +658,6 @@ public class IVDrivingRangesDataModeSystem : MonoBehaviour
     private void OnDisable()
     {
         IVGameEvent.RemoveListener(IVGameEventEnum.ModalPopupOpend, OnGameMenuOpend);
-        // ModalPopupClosed is added in Awake but removed here. After one disable and re-enable,
-        // popups no longer turn the lines back on.
-        IVGameEvent.RemoveListener(IVGameEventEnum.ModalPopupClosed, OnGameMenuClosed);
         IVGameEvent.RemoveListener(IVGameEventEnum.Shot, OnClubChanged);
         IVGameEvent.RemoveListener(IVGameEventEnum.ShotDone, OnShotDone);
     }
@@ -668,6 +666,9 @@ public class IVDrivingRangesDataModeSystem : MonoBehaviour
     {
         IVGameData.ClubData.RemoveListener(ClubDataEnum.DynamicLoft, OnClubData);
         IVGameEvent.RemoveListener(IVGameEventEnum.SwitchDataMode, OnDataModeSwithced);
+        // ModalPopupClosed is added in Awake and removed here, so it stays registered across a
+        // disable and re-enable.
+        IVGameEvent.RemoveListener(IVGameEventEnum.ModalPopupClosed, OnGameMenuClosed);
     }
 
     private void OnSceneLoaded()
@@ -694,15 +695,16 @@ public class IVDrivingRangesDataModeSystem : MonoBehaviour
 
     private void OnClubChanged()
     {
-        // The sprites are refreshed only when the club type changes. So a change of handedness
-        // with the same club does not swap the top and side club images.
-        if (_previousClub == IVGameData.CurrentPlayer.currentClub.type)
+        // The sprites are refreshed only when the club type or the handedness changes.
+        if (_previousClub == IVGameData.CurrentPlayer.currentClub.type &&
+            _previousHanded == IVGameData.CurrentPlayer.handed)
         {
             return;
         }
         _previousClub = IVGameData.CurrentPlayer.currentClub.type;
         
         var handed = IVGameData.CurrentPlayer.handed;
+        _previousHanded = handed;
 
         var topClubInfo = handed == HandedOption.Right
             ? IVGameData.CurrentPlayer.currentClub.datamodeTopRight
