@@ -64,7 +64,7 @@ public class IVFirmwarePopup : IVBasePopup<bool>
             }
             else
             {
-                Close(true);
+                Close(_isSuccess);
             }
         });
         _skipBtn.onClick.AddListener(() =>
