@@ -140,7 +140,7 @@ public class IVGame3DBackground : MonoBehaviour
 
                     if (isMatch)
                     {
-                        arr[h, w] = (hit.point.y - lowerHeight) / size.y;
+                        arr[h, w] = (hit.point.y - lowerHeight - _terrain.transform.position.y) / size.y;
                     }
                     // The bounding box grows for every hit, matched or not, so it covers every
                     // point that may have changed.
