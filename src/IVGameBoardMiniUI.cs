@@ -48,6 +48,8 @@ public class IVGameBoardMiniUI : MonoBehaviour
         IVGameEvent.RemoveListener(IVGameEventEnum.Shot, OnShot);
         IVGameEvent.RemoveListener(IVGameEventEnum.HoleIn, OnHoneIn);
         IVGameEvent.RemoveListener(IVGameEventEnum.InitializedScene, OnIntializedScene);
+        if (_sessionSO != null)
+            _sessionSO.OnSessionChanged.RemoveListener(OnSessionChanged);
     }
 
     private void OnSceneLoaded()
