@@ -123,8 +123,8 @@ public abstract class IVGameSceneManager : IVSceneManager
 
     protected override IEnumerator ShotDone()
     {
-        // A replay runs first and calls SetupNextPlayer itself, so this path returns without
-        // advancing.
+        // A replay runs first and prepares the next shot and calls SetupNextPlayer itself, so
+        // this path returns without advancing.
         if (IVGameData.NeedReplay)
         {
             StartCoroutine(ReplayCoroutine());
@@ -168,6 +168,15 @@ public abstract class IVGameSceneManager : IVSceneManager
         yield return IVYieldInstructionCache.WaitForSeconds(3f);
         IVGameData.NeedReplay = false;
         IVGameEvent.RaiseEvent(IVGameEventEnum.ReplayDone);
+
+        if (IVGameData.CurrentPlayer.holeEnd)
+        {
+            IVGameData.CurrentPlayer.ball.SetActive(false);
+        }
+        else
+        {
+            SetupNextShot();
+        }
 
         StartCoroutine(SetupNextPlayer());
     }
