@@ -500,9 +500,10 @@ public class IVGameSettingManager : SingletonMonoBehaviour<IVGameSettingManager>
 
     public static object GetGameSettingFromGameSettingEnum(IVGameSettingEnum gameSettingEnum) {
 
-        // The property is looked up by the enum member's name, so a setting only resolves when a
-        // static property of exactly that name exists. Otherwise this returns null.
-        var fieldInfo = Instance.GetType().GetProperty(gameSettingEnum.ToString());
+        // The property is looked up by the enum member's name (Exposure maps to Exoposure), so a
+        // setting only resolves when a static property of that name exists. Otherwise this
+        // returns null.
+        var fieldInfo = Instance.GetType().GetProperty(PropertyNameFor(gameSettingEnum));
 
         if(fieldInfo != null) {
             return fieldInfo.GetValue(Instance);
@@ -514,11 +515,15 @@ public class IVGameSettingManager : SingletonMonoBehaviour<IVGameSettingManager>
         
         // Same name-based lookup as the getter. When no property matches, the value is dropped
         // silently. A value of the wrong type throws from SetValue.
-        var fieldInfo = Instance.GetType().GetProperty(gameSettingEnum.ToString());
+        var fieldInfo = Instance.GetType().GetProperty(PropertyNameFor(gameSettingEnum));
 
         if(fieldInfo != null) {
             fieldInfo.SetValue(Instance, value);
         }
+    }
+
+    private static string PropertyNameFor(IVGameSettingEnum gameSettingEnum) {
+        return gameSettingEnum == IVGameSettingEnum.Exposure ? nameof(Exoposure) : gameSettingEnum.ToString();
     }
 
 
