@@ -22,6 +22,17 @@ public class IVGameSettingPopupCarryDistance : IVGameSettingPopup
 
     private int _remoteHandle = 0;
 
+    protected override void Awake()
+    {
+        // Registered before the base OK handler, so the value is stored before Close(true) sends
+        // the settings with UpdateUserProfile.
+        _OKButton.onClick.AddListener(() =>
+        {
+            IVGameSettingManager.CarryDistanceAdjustment = _currentValue;
+        });
+        base.Awake();
+    }
+
     private void Start()
     {
         IVIRInputManager.AddListener(OnIMEventDelegate);
@@ -46,17 +57,11 @@ public class IVGameSettingPopupCarryDistance : IVGameSettingPopup
         _maxText.text = _optionViewer.GetOptionValue(max);
         _minText.text = _optionViewer.GetOptionValue(min);
         _valueText.text = _optionViewer.GetCurrentOptionValue();
-
-        _OKButton.onClick.AddListener(() =>
-        {
-            IVGameSettingManager.CarryDistanceAdjustment = _currentValue;
-        });
     }
 
     public void OnSliderValueChanged(float value)
     {
         _currentValue = (int)value;
-        IVGameSettingManager.CarryDistanceAdjustment = _currentValue;
         _valueText.text = _optionViewer.GetOptionValue(_currentValue);
         if (_slider.value != value)
         {
