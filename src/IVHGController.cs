@@ -56,6 +56,7 @@ public class IVHGController : MonoBehaviour
         }
 
         // 0 turns detection off and 1 turns it on; the flag is cleared at the same time.
+        StopAllCoroutines();
         SingletonMonoBehaviour<IVHomeGolfManager>.Instance.HG_Detect_Shot(00);
         _isDetecting = false;
     }
