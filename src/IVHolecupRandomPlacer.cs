@@ -8,6 +8,8 @@ public class IVHolecupRandomPlacer : MonoBehaviour
     [SerializeField]
     private IVHoleAssetController _holeAssetController;
 
+    private const int MaxPlacementAttempts = 1000;
+
     public Vector3 GetRandomHolecupPosition()
     {
         float greenspeed = IVUtil.GetStimpValue();
@@ -39,9 +41,11 @@ public class IVHolecupRandomPlacer : MonoBehaviour
         // shared random state for other callers.
         UnityEngine.Random.InitState((int)(System.DateTime.Now.Ticks));
 
-        // Loops until a spot passes every check. With no such spot in the square it never ends.
-        while (!valid_hole)
+        // Loops until a spot passes every check. After MaxPlacementAttempts tries it gives up and uses the fallback.
+        int attempts = 0;
+        while (!valid_hole && attempts < MaxPlacementAttempts)
         {
+            attempts++;
             x = UnityEngine.Random.Range(green_pos_x - green_w / 2, green_pos_x + green_w / 2);
             y = UnityEngine.Random.Range(green_pos_z - green_h / 2, green_pos_z + green_h / 2);
 
