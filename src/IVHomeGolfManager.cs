@@ -217,14 +217,15 @@ public class IVHomeGolfManager : SingletonMonoBehaviour<IVHomeGolfManager>
 
     public int HG_Send_CMD(byte[] msg)
     {
+        byte[] data = (byte[])msg.Clone();
         _messageQueue.Enqueue(() =>
         {
             if (SingletonMonoBehaviour<SQGConnector>.Instance.IsBLEConnected)
             {
                 // The connection is checked again when the message is dequeued, because it may
                 // have dropped while the command was queued.
-                SingletonMonoBehaviour<SQGConnector>.Instance?.SendCommand(msg);
-                Debug.Log(string.Format(" TX(CMD): {0}, tx_id: {1}", BitConverter.ToString(msg).Replace("-", ""), _tx_id));
+                SingletonMonoBehaviour<SQGConnector>.Instance?.SendCommand(data);
+                Debug.Log(string.Format(" TX(CMD): {0}, tx_id: {1}", BitConverter.ToString(data).Replace("-", ""), _tx_id));
             }
         });
 
