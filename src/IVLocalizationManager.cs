@@ -96,7 +96,7 @@ public class IVLocalizationManager : SingletonMonoBehaviour<IVLocalizationManage
 
                 if (splitLine.Length >= languageCount)
                 {
-                    for (int i = 1; i <= languageCount; i++)
+                    for (int i = 1; i <= languageCount && i < splitLine.Length; i++)
                     {
                         splitLine[i] = splitLine[i].Replace("[comma]", ", ");
                     }
@@ -104,7 +104,7 @@ public class IVLocalizationManager : SingletonMonoBehaviour<IVLocalizationManage
 
                 if (!string.IsNullOrEmpty(key) && key.Length > 0)
                 {
-                    for (LanguageOption language = LanguageOption.English; language < (LanguageOption)languageCount; ++language)
+                    for (LanguageOption language = LanguageOption.English; language < (LanguageOption)languageCount && (int)language + 1 < splitLine.Length; ++language)
                     {
                         languageDic[language].Add(key, splitLine[(int)language + 1]);
                     }
