@@ -208,6 +208,8 @@ public class IVMinimap : IVMinimapBase, IPointerDownHandler
 
     private IEnumerator SetMinimapZoom()
     {
+        // Waits, as SetMinimap does, for this hole's bytes from GetRawDataFromAddressables.
+        yield return new WaitUntil(() => _minimapZoomData != null && _minimapHeightData != null);
         // Both images are decoded together so the height overlay is applied to freshly decoded
         // zoom pixels exactly once.
         if (!_hasMinimapZoomDecoded || !_hasMinimapHeightDecoded)
@@ -302,6 +304,9 @@ public class IVMinimap : IVMinimapBase, IPointerDownHandler
         _hasMinimapDecoded          = false;
         _hasMinimapZoomDecoded      = false;
         _hasMinimapHeightDecoded    = false;
+        _minimapRawData             = null;
+        _minimapZoomData            = null;
+        _minimapHeightData          = null;
         // Asset key: lower-case course key plus a two-digit hole number, for example hole 7 gives
         // "...07".
         string courseName = IVGolfCourseManager.Instance.CurrentGCInfo.key.ToLower() + holeNum.ToString("00");
