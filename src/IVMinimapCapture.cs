@@ -45,10 +45,10 @@ public class IVMinimapCapture : MonoBehaviour
     public bool Capturing { get; private set; }
     public readonly Vector2Int MiniMap_Resolution = new Vector2Int(4096, 4096);
     /// <summary>
-    /// Sampled once when the component is created; a later change to the game view size is not seen
-    /// by CheckResoultion or the screenshots.
+    /// Sampled by CheckResoultion, so a later change to the game view size is seen before each
+    /// capture.
     /// </summary>
-    private Vector2Int _resolution = new Vector2Int(Screen.width, Screen.height);
+    private Vector2Int _resolution;
     private Camera _cam;
     private Transform _camTR;
 
@@ -86,6 +86,7 @@ public class IVMinimapCapture : MonoBehaviour
     /// </summary>
     private bool CheckResoultion()
     {
+        _resolution = new Vector2Int(Screen.width, Screen.height);
         int x = _resolution.x;
         int y = _resolution.y;
 
@@ -145,14 +146,13 @@ public class IVMinimapCapture : MonoBehaviour
         CurrentGCInfo = gcInfo;
 
         // Set before the coroutines start so a second Capture or Show call made during loading is
-        // ignored; cleared only at the end of MoveAndCapture.
+        // ignored; cleared when MoveAndCapture finishes or sees a load failure.
         Capturing = true;
 
         _state = AssetState.COURSE_INFO_LOADED;
 
         StartCoroutine(LoadAssets(start, end));
-        // If loading fails, MoveAndCapture exits without clearing Capturing, so later Capture and
-        // Show calls stay blocked.
+        // If loading fails, MoveAndCapture clears Capturing before it exits.
         StartCoroutine(MoveAndCapture(start));
     }
 
@@ -310,7 +310,7 @@ public class IVMinimapCapture : MonoBehaviour
         while (true)
         {
             if (_state == AssetState.ASSET_LOADED) break;
-            else if (_state == AssetState.FAIL) yield break;
+            else if (_state == AssetState.FAIL) { Capturing = false; yield break; }
 
             yield return null;
         }
@@ -349,6 +349,7 @@ public class IVMinimapCapture : MonoBehaviour
                 $"{CurrentGCInfo.key}{start + i:00}_minimap_{_camTR.position.x}_{_camTR.position.z}_{_cam.orthographicSize}";
 
             SaveTextureToPng(tex, fileName);
+            Destroy(tex);
 
             MoveCenterPos(green, _cam);
 
@@ -360,6 +361,7 @@ public class IVMinimapCapture : MonoBehaviour
                 $"{CurrentGCInfo.key}{start + i:00}_minimap_{_camTR.position.x}_{_camTR.position.z}_{_cam.orthographicSize}_c";
 
             SaveTextureToPng(tex2, fileName2);
+            Destroy(tex2);
 
             _courses[i].gameObject.SetActive(false);
         }
@@ -390,6 +392,7 @@ public class IVMinimapCapture : MonoBehaviour
             $"{CurrentGCInfo.key}{start + i:00}_minimap_{_camTR.position.x}_{_camTR.position.z}_{_cam.orthographicSize}_NoFBX";
 
         SaveTextureToPng(texNoFBX, fileNameNoFBX);
+        Destroy(texNoFBX);
         _courses[i].Course.SetActive(true);
 
         // Creating images of hole 
@@ -404,6 +407,7 @@ public class IVMinimapCapture : MonoBehaviour
             $"{CurrentGCInfo.key}{start + i:00}_minimap_{_camTR.position.x}_{_camTR.position.z}_{_cam.orthographicSize}_c_NoFBX";
 
         SaveTextureToPng(tex2NoFBX, fileName2NoFBX);
+        Destroy(tex2NoFBX);
         _courses[i].Course.SetActive(true);
 
 
