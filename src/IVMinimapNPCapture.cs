@@ -19,9 +19,9 @@ public class IVMinimapNPCapture : MonoBehaviour
     public bool Capturing { get; private set; }
     public readonly Vector2Int MiniMap_Resolution = new Vector2Int(4096, 4096);
     /// <summary>
-    /// Sampled once when the component is created, like the main capture tool.
+    /// Sampled when a capture is requested.
     /// </summary>
-    private Vector2Int _resolution = new Vector2Int(Screen.width, Screen.height);
+    private Vector2Int _resolution;
     private Camera _cam;
     private Transform _camTR;
 
@@ -91,6 +91,7 @@ public class IVMinimapNPCapture : MonoBehaviour
             $"{"Nearpin3D_"}01_minimap_{_camTR.position.x}_{_camTR.position.z}_{_cam.orthographicSize}";
 
         IVMinimapCapture.SaveTextureToPng(tex, fileName);
+        Destroy(tex);
 
         // Creating images of hole 
         for (int i = 0; i < greens.Length; i++)
@@ -105,6 +106,7 @@ public class IVMinimapNPCapture : MonoBehaviour
                 $"{"Nearpin3D_"}{i + 1:00}_minimap_{_camTR.position.x}_{_camTR.position.z}_{_cam.orthographicSize}_c";
 
             IVMinimapCapture.SaveTextureToPng(tex2, fileName2);
+            Destroy(tex2);
         }
 
         Capturing = false;
@@ -131,6 +133,7 @@ public class IVMinimapNPCapture : MonoBehaviour
 
     public void Capture()
     {
+        if (!Capturing) _resolution = new Vector2Int(Screen.width, Screen.height);
         if (CheckResoultion() == false) return;
         if (Capturing) return;
 
