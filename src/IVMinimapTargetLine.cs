@@ -120,7 +120,8 @@ public class IVMinimapTargetLine : MonoBehaviour
         }
 
         // The aim line turns red when the landing point is out of bounds.
-        if(IVFieldChecker.IsOB(new Vector3(IPPos.x, IVGlobalConstants.RayHeight, IPPos.y)))
+        Vector2 aimPos = currentPlayer.isPutt ? holePos : IPPos;
+        if(IVFieldChecker.IsOB(new Vector3(aimPos.x, IVGlobalConstants.RayHeight, aimPos.y)))
             _ballToIPLine.color = Color.red;
         else
             _ballToIPLine.color = _lineColor;
@@ -134,11 +135,12 @@ public class IVMinimapTargetLine : MonoBehaviour
     public void UpdateDistanceText(IVPlayerInfoSO currentPlayer, Vector2 ballPos, Vector2 holecupPos, Vector2 ipPos)
     {
         float height = currentPlayer.ball.transform.position.y;
+        Vector2 landPos = currentPlayer.isPutt ? holecupPos : ipPos;
 
         float ipPosY = ipPos.y;
         // The landing height falls back to the XZ y coordinate, not a height, if the callback
         // never runs; otherwise it is the ground height plus the ball radius.
-        IVFieldChecker.GetFieldMask(new Vector3(ipPos.x, height + IVGlobalConstants.RayHeight, ipPos.y), (fieldHeight) =>
+        IVFieldChecker.GetFieldMask(new Vector3(landPos.x, height + IVGlobalConstants.RayHeight, landPos.y), (fieldHeight) =>
         {
 	        ipPosY = fieldHeight + IVGlobalConstants.IV_BALL_RADIUS;
         });
@@ -164,7 +166,7 @@ public class IVMinimapTargetLine : MonoBehaviour
 
         // Height is only refreshed for in-bounds landing points; otherwise the previous text and
         // arrow remain.
-        if (!IVFieldChecker.IsOB(new Vector3(ipPos.x, 100, ipPos.y)))
+        if (!IVFieldChecker.IsOB(new Vector3(landPos.x, 100, landPos.y)))
         {
             if ((int)IVGameSettingManager.DistanceUnit == (int)DistanceUnitOption.Meter)
             {
