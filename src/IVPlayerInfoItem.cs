@@ -140,13 +140,13 @@ public class IVPlayerInfoItem : MonoBehaviour
     }
 
     /// <summary>
-    /// The unit and putt flag come from the current player, not from the player this item shows.
+    /// The putt flag comes from the player this item shows.
     /// </summary>
     private void UpdateDistanceText(float distance)
     {
-        var currentUnitDistance = IVUtil.MeterToCurrentUnit(distance, IVGameData.CurrentPlayer.isPutt);
+        var currentUnitDistance = IVUtil.MeterToCurrentUnit(distance, _player.isPutt);
         if (IVGameSettingManager.DistanceUnit == DistanceUnitOption.YardFeet &&
-            IVGameData.CurrentPlayer.isPutt)
+            _player.isPutt)
         {
             // Yard/feet putts are shown in feet and inches; every other case shows two decimals
             // plus the unit suffix.
