@@ -38,7 +38,7 @@ public class IVPlayerNicknamePopup : IVBasePopup<string>
         // entry. Matching is a substring check against the lowercased input, so the entries need
         // to be lowercase.
         if (_badwords != null)
-            foreach (var item in _badwords.text.Split("\r\n"))
+            foreach (var item in _badwords.text.Split("\r\n", StringSplitOptions.RemoveEmptyEntries))
                 badwordList.Add(item);
     }
 
@@ -97,7 +97,7 @@ public class IVPlayerNicknamePopup : IVBasePopup<string>
                 _input._description.GetComponent<IVLocalizedText>().UpdateLocalizeKey("NicknameChange.Description.Symbol");
                 _input._description.gameObject.SetActive(true);
             }
-            else if (_input._inputField.text.Length < 4 || _input._inputField.text.Length > 15)
+            else if (_input._inputField.text.Length < 4 || _input._inputField.text.Length > 12)
             {
                 _input._filed.color = IVGlobalConstants.IV_COLOR_ACCENT_RED;
 
