@@ -105,7 +105,7 @@ public class IVSecureUtil {
             url = org;
         }
         UnityEngine.Debug.Log("[Encrypt URL in Client] begin --------------");
-        UnityEngine.Debug.Log("org url:\t" + org);
+        UnityEngine.Debug.Log("org url:\t" + org_url[0]);
         UnityEngine.Debug.Log("enc url:\t" + url);
         UnityEngine.Debug.Log("[Encrypt URL in Client] end -----------------");
         return url;
