@@ -20,10 +20,11 @@ public class IVSelectOptionRadioToggle : MonoBehaviour
         _toggle.group = toggleGroup;
 
         // A new listener is added on every call, so calling Set more than once runs the callback
-        // once per call; it fires on both on and off changes.
+        // once per call; it fires only when the toggle turns on.
         _toggle.onValueChanged.AddListener((v) =>
         {
-            callback?.Invoke();
+            if (v)
+                callback?.Invoke();
         });
     }
 }
