@@ -155,5 +155,33 @@ public class IVSessionItem : MonoBehaviour
                 _clubItems[i].UpdateInfo(_clubItems[i].Club, shotCount);
             }
         }
+
+        // A club that gained shots since the list was built gets its row, in the same sorted
+        // order and list size as InstantiateClubItems.
+        var clubs = _sessionSO.ShotCountByClub.Keys.ToList();
+        clubs.Sort();
+        bool added = false;
+        foreach (var club in clubs)
+        {
+            if (_sessionSO.ShotCountByClub[club] == 0 || _clubItems.Any(c => c.Club == club))
+                continue;
+
+            var go = Instantiate(_clubListItemPrefab, _clubConents).GetComponent<IVSessionClubItem>();
+            go.Set(club, _sessionSO.ShotCountByClub[club], _logViewer, _clubItemToggleGroup);
+
+            int index = _clubItems.Count(c => c.Club < club);
+            if (index < _clubItems.Count)
+                go.transform.SetSiblingIndex(_clubItems[index].transform.GetSiblingIndex());
+            _clubItems.Insert(index, go);
+            added = true;
+        }
+
+        if (added)
+        {
+            float rowHeight = _clubListItemPrefab.GetComponent<RectTransform>().sizeDelta.y;
+            _clubList.sizeDelta = new Vector2(_clubList.sizeDelta.x, Mathf.Min(rowHeight * clubs.Count, 280));
+            _clubConents.sizeDelta = new Vector2(_clubConents.sizeDelta.x, rowHeight * clubs.Count);
+            LayoutRebuilder.ForceRebuildLayoutImmediate(_rectTransform);
+        }
     }
 }
