@@ -190,7 +190,7 @@ public class IVShotCheckerGM : IVShotChecker
     /// </summary>
     protected Vector3 GetNearstEscapePosition(Vector3 position)
     {
-        if (_holeAssetController.HazardEscape == null)
+        if (_holeAssetController.HazardEscape == null || _holeAssetController.HazardEscape.Length == 0)
         {
             Debug.LogError("Hazard Escape Poles are not Exist");
             return position;
