@@ -38,6 +38,8 @@ public class IVShotHistrory : IVClubGrouping
 
     private float _totalDistance = 0f;
 
+    private bool _forceRedraw = false;
+
     /// <summary>
     /// Listeners are added here and removed in OnDestroy, so both lists must change together or a
     /// destroyed instance keeps receiving events.
@@ -168,19 +170,21 @@ public class IVShotHistrory : IVClubGrouping
             }
         }
 
-        // Setting the current club to Putter forces RedrawHistory to redraw, unless the player's
-        // club really is Putter, in which case nothing is redrawn.
+        // Setting the current club to Putter and forcing a redraw makes RedrawHistory redraw,
+        // even when the player's club really is Putter.
         _currentClub = IVClubTypeEnum.Putter;
+        _forceRedraw = true;
         RedrawHistory();
     }
 
     /* API */
     public void RedrawHistory()
     {
-        // Only redraws when the selected club differs from the one drawn, so calling it twice for
-        // the same club does nothing.
-        if (_currentClub != IVGameData.CurrentPlayer.currentClub.type)
+        // Only redraws when the selected club differs from the one drawn or a redraw is forced, so
+        // calling it twice for the same club does nothing.
+        if (_forceRedraw || _currentClub != IVGameData.CurrentPlayer.currentClub.type)
         {
+            _forceRedraw = false;
             Clear();
 
             _currentClub = IVGameData.CurrentPlayer.currentClub.type;
