@@ -58,8 +58,8 @@ public class IVShotResultSideErrorHandler : IVShotResultHandler
 			directionStr = IVLocalizationManager.Localize("DataUnit.Left");
 		}
 
-		// No unit conversion here, unlike the other distance results.
-		return directionStr + Mathf.Abs(value).ToString(format);
+		// Converted to the current unit, like the other distance results.
+		return directionStr + Mathf.Abs(IVUtil.MeterToCurrentUnit(value, IVGameData.ShotData.IsPutt)).ToString(format);
 	}
 }
 
