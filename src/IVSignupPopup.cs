@@ -30,6 +30,9 @@ public class IVSignupPopup : IVBasePopup<(bool success, string id)>
 	private string _signPW;
 	private string _signNick;
 	private string _signEmail;
+	// Number of the latest ID or e-mail check; a server reply for an older check is ignored.
+	private int _idCheck;
+	private int _emailCheck;
 	/// <summary>
 	/// Index of the field last selected (0 id, 1 password, 2 confirm, 3 e-mail); ScrollMove uses it
 	/// to pick the scroll target.
@@ -124,6 +127,7 @@ public class IVSignupPopup : IVBasePopup<(bool success, string id)>
 		// Cleared first, so any failed check or pending server reply leaves no stale accepted id
 		// for OnClickSignup.
 		_signID = "";
+		int check = ++_idCheck;
 		if (inputText.Contains(" "))
 		{
 			_idInputTPL._filed.color = IVGlobalConstants.IV_COLOR_ACCENT_RED;
@@ -141,9 +145,12 @@ public class IVSignupPopup : IVBasePopup<(bool success, string id)>
 
 		_idInputTPL._description.GetComponent<IVLocalizedText>().UpdateLocalizeKey("Login.CreateProfile.Checking.Duplication");
 		_idInputTPL._filed.color = IVGlobalConstants.IV_COLOR_YELLO;
-		// The reply arrives later; _signID is set only when the server returns 200 or 201.
+		// The reply arrives later; _signID is set only when the server returns 200 or 201 for the
+		// latest check.
 		VELSALIO.Web.Api.ExistID(inputText, (res) =>
 		{
+			if (check != _idCheck)
+				return;
 			if (res == null)
 			{
 				_idInputTPL._filed.color = IVGlobalConstants.IV_COLOR_ACCENT_RED;
@@ -180,8 +187,10 @@ public class IVSignupPopup : IVBasePopup<(bool success, string id)>
 	/// <param name="inputText"></param>
 	public void OnPWInput(string inputText)
 	{
-		// This only colours the password field; _signPW is set in OnPWConfirm, so a password
-		// change needs the confirm field to be re-checked.
+		// A changed password drops the confirmed one; _signPW is set only in OnPWConfirm, so the
+		// confirm field has to be re-checked.
+		if (_signPW != inputText)
+			_signPW = "";
 		if (inputText.Contains(" "))
 		{ 
 			_pwInputTPL._filed.color = IVGlobalConstants.IV_COLOR_ACCENT_RED;
@@ -239,6 +248,7 @@ public class IVSignupPopup : IVBasePopup<(bool success, string id)>
 	public void OnEmailInput(string inputText)
 	{
 		_signEmail = "";
+		int check = ++_emailCheck;
 		if (Regex.IsMatch(inputText, @"[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])?\.)+[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])?") == false)
 		{
 			_emailInputTPL._filed.color = IVGlobalConstants.IV_COLOR_ACCENT_RED;
@@ -252,6 +262,8 @@ public class IVSignupPopup : IVBasePopup<(bool success, string id)>
 		_emailInputTPL._filed.color = IVGlobalConstants.IV_COLOR_YELLO;
 		VELSALIO.Web.Api.ExistEmail(inputText, (res) =>
 		{
+			if (check != _emailCheck)
+				return;
 			if (res == null)
 			{
 				_emailInputTPL._filed.color = IVGlobalConstants.IV_COLOR_ACCENT_RED;
