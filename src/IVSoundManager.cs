@@ -59,6 +59,9 @@ public class IVSoundManager : SingletonMonoBehaviour<IVSoundManager>
 		if (irEvent == IVIRInputManager.IREvent.Mute && irAction == IVIRInputManager.IRAction.Pressed)
 		{
 			_isMute = !_isMute;
+			_bgmSource.mute = _isMute;
+			_effectSource.mute = _isMute;
+			_ballFlightSource.mute = _isMute;
 		}
 	}
 
@@ -430,7 +433,7 @@ public class IVSoundManager : SingletonMonoBehaviour<IVSoundManager>
 	{
 		if (Quitting || Instance == null) return;
 
-		if (IVGameSettingManager.SoundEffect == OnOffOption.Off)
+		if (IVGameSettingManager.SoundEffect == OnOffOption.Off || Instance._isMute)
 		{
 			return;
 		}
