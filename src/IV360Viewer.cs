@@ -1,3 +1,4 @@
+using System.Globalization;
 using Cysharp.Threading.Tasks;
 using System;
 using System.Collections;
@@ -84,7 +85,7 @@ public class IV360Viewer : MonoBehaviour
             return;
         }
 
-        float degree = float.Parse(split[6]);
+        float degree = float.Parse(split[6], CultureInfo.InvariantCulture);
 
         // A degree of 123 gives index 12. A value that rounds to 36 or more, or below 0, would
         // fall outside _load.

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -79,9 +80,9 @@ public abstract class IVMinimapBase : MonoBehaviour
 
         phyW  = Int32.Parse(arr_phyZoneData[5]) * 2;
         phyH  = Int32.Parse(arr_phyZoneData[5]) * 2;
-        phySX = float.Parse(arr_phyZoneData[3]) - phyW / 2;
+        phySX = float.Parse(arr_phyZoneData[3], CultureInfo.InvariantCulture) - phyW / 2;
         // Uses phyW for Y as well, which is correct only because phyW equals phyH.
-        phySY = float.Parse(arr_phyZoneData[4]) + phyW / 2;
+        phySY = float.Parse(arr_phyZoneData[4], CultureInfo.InvariantCulture) + phyW / 2;
     }
 
     protected virtual void SetImageData(Vector2 src, Vector2 dest)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -100,13 +101,13 @@ public abstract class IVPracticeSceneManager : IVSceneManager
         int len = splited.Length;
         if (splited.Length < 6)
         {
-            // Names need at least 6 fields. float.Parse uses the current culture.
+            // Names need at least 6 fields; the numbers are read with the invariant culture.
             throw new Exception("Image file Name dose not fit in format");
         }
 
-        float y = float.Parse(splited[len - 4]);
-        float z = float.Parse(splited[len - 3]);
-        float x = float.Parse(splited[len - 2]);
+        float y = float.Parse(splited[len - 4], CultureInfo.InvariantCulture);
+        float z = float.Parse(splited[len - 3], CultureInfo.InvariantCulture);
+        float x = float.Parse(splited[len - 2], CultureInfo.InvariantCulture);
         return new Vector3(y, z, x);
     }
 }

@@ -3,6 +3,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
@@ -377,7 +378,7 @@ public class IVSpotFinder : IVSingleton<IVSpotFinder>
                             string y = m[4];
                             string z = m[5];
 
-                            _position360.Add(new Vector3(float.Parse(x), float.Parse(y), float.Parse(z)));
+                            _position360.Add(new Vector3(float.Parse(x, CultureInfo.InvariantCulture), float.Parse(y, CultureInfo.InvariantCulture), float.Parse(z, CultureInfo.InvariantCulture)));
                         }
                     }
                 }
@@ -474,7 +475,7 @@ public class IVSpotFinder : IVSingleton<IVSpotFinder>
                             string y = m[5];
                             string z = m[6];
 
-                            _positionCube.Add(new Vector3(float.Parse(x), float.Parse(y), float.Parse(z)));
+                            _positionCube.Add(new Vector3(float.Parse(x, CultureInfo.InvariantCulture), float.Parse(y, CultureInfo.InvariantCulture), float.Parse(z, CultureInfo.InvariantCulture)));
                         }
                     }
                 }
@@ -532,9 +533,9 @@ public class IVSpotFinder : IVSingleton<IVSpotFinder>
                     {
                         k = GetSpotKey(list_pos[i]);
                         // The file name repeats the spot coordinates through float.ToString, so
-                        // they have to print exactly as they appear in the server file names. This
-                        // depends on the current culture's decimal separator.
-                        filename = "h" + holenum.ToString("00") + filterName + list_pos[i].x + "_" + list_pos[i].y + "_" + list_pos[i].z + "_";
+                        // they have to print exactly as they appear in the server file names. They
+                        // are printed with the invariant culture.
+                        filename = "h" + holenum.ToString("00") + filterName + list_pos[i].x.ToString(CultureInfo.InvariantCulture) + "_" + list_pos[i].y.ToString(CultureInfo.InvariantCulture) + "_" + list_pos[i].z.ToString(CultureInfo.InvariantCulture) + "_";
                         if (isCube == true)
                         {
                             filename = k + "/" + filename + "m.astc";
@@ -558,7 +559,7 @@ public class IVSpotFinder : IVSingleton<IVSpotFinder>
             if (isCube == false)
             {
                 k = GetSpotKey(list_pos[0]);
-                filename = "h" + holenum.ToString("00") + filterName + list_pos[0].x + "_" + list_pos[0].y + "_" + list_pos[0].z + "_";
+                filename = "h" + holenum.ToString("00") + filterName + list_pos[0].x.ToString(CultureInfo.InvariantCulture) + "_" + list_pos[0].y.ToString(CultureInfo.InvariantCulture) + "_" + list_pos[0].z.ToString(CultureInfo.InvariantCulture) + "_";
                 filename = k + "/" + filename;
 
                 inputURL = IVUtil.CleanURL(IVConfig.IV_MAP_CDN_ROOT + SingletonMonoBehaviour<IVGolfCourseManager>.Instance.CurrentGCInfo.folder + "h" + holenum.ToString("00") + path + filename);
@@ -589,7 +590,7 @@ public class IVSpotFinder : IVSingleton<IVSpotFinder>
                 }
                 
                 k = GetSpotKey(CenterPosition);
-                filename = "h" + holenum.ToString("00") + filterName + CenterPosition.x + "_" + CenterPosition.y + "_" + CenterPosition.z + "_m.astc";
+                filename = "h" + holenum.ToString("00") + filterName + CenterPosition.x.ToString(CultureInfo.InvariantCulture) + "_" + CenterPosition.y.ToString(CultureInfo.InvariantCulture) + "_" + CenterPosition.z.ToString(CultureInfo.InvariantCulture) + "_m.astc";
                 filename = k + "/" + filename;
 
                 inputURL = IVUtil.CleanURL(IVConfig.IV_MAP_CDN_ROOT + SingletonMonoBehaviour<IVGolfCourseManager>.Instance.CurrentGCInfo.folder + "h" + holenum.ToString("00") + path + filename);
@@ -601,7 +602,7 @@ public class IVSpotFinder : IVSingleton<IVSpotFinder>
         else
         {
             k = GetSpotKey(list_pos[0]);
-            filename = "h" + holenum.ToString("00") + filterName + list_pos[0].x + "_" + list_pos[0].y + "_" + list_pos[0].z + "_";
+            filename = "h" + holenum.ToString("00") + filterName + list_pos[0].x.ToString(CultureInfo.InvariantCulture) + "_" + list_pos[0].y.ToString(CultureInfo.InvariantCulture) + "_" + list_pos[0].z.ToString(CultureInfo.InvariantCulture) + "_";
             if (isCube == true)
             {
                 filename = k + "/" + filename + "m.astc";
