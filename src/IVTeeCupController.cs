@@ -34,6 +34,7 @@ public class IVTeeCupController : MonoBehaviour
         IVGameEvent.RemoveListener(IVGameEventEnum.ChangeHole, OnShot);
         IVGameEvent.RemoveListener(IVGameEventEnum.Mulligan, OnShot);
         IVGameEvent.RemoveListener(IVGameEventEnum.Shot, OnShot);
+        IVGameEvent.RemoveListener(IVGameEventEnum.ClubChanged, OnClubChanged);
     }
 
     private void OnInitailizedScene()
