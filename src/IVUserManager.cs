@@ -353,8 +353,27 @@ public class IVUserManager : SingletonMonoBehaviour<IVUserManager>
 
     public string ToJson()
     {
-        // This serializes the component's public properties.
-        return JsonConvert.SerializeObject(this);
+        // This serializes the manager's own public user properties.
+        return JsonConvert.SerializeObject(new
+        {
+            UUID,
+            UserName,
+            Email,
+            Authenticated,
+            IsLogin,
+            IsGuest,
+            Nickname,
+            Emoji,
+            Rank,
+            Rank_Yearly,
+            Rank_Monthly,
+            Play_Time,
+            Handed,
+            Level,
+            Tee,
+            CreditBalance,
+            PointBalance
+        });
     }
 
     public void EarnPoint(string reason, int amount)
