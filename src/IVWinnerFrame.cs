@@ -16,6 +16,7 @@ public class IVWinnerFrame : MonoBehaviour
     public void SetPlayerInfo(string name, int score, string profileImage, Color playerColor)
     {
         PlayerNameText.text = name;
+        ScoreText.text = score.ToString();
         // The sprite is looked up by name in the atlas, so profileImage must match a sprite name
         // packed in _profileAtalas.
         ProfileImage.sprite = _profileAtalas.GetSprite(profileImage);
