@@ -12,6 +12,8 @@ public class NestedSOCreationConverter<T> : JsonConverter where T : ScriptableOb
     {
         // A ScriptableObject must come from CreateInstance, so the instance is made first and then
         // filled from the JSON fields.
+        if (reader.TokenType == JsonToken.Null)
+            return null;
         ScriptableObject instance = ScriptableObject.CreateInstance(objectType);
         serializer.Populate(reader, instance);
         return instance;
