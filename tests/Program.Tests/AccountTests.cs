@@ -145,8 +145,10 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         var id = NewId();
         (bool, string)? result = null;
         var popup = Popup<IVSignupPopup, (bool, string)>(r => result = r);
+        popup.OnIDInput(NewId());
         popup.OnIDInput("ab");
         Assert.Equal(IVGlobalConstants.IV_COLOR_ACCENT_RED, Tpl(popup, "_idInputTPL")._filed.color);
+        Assert.False(Run(() => Tpl(popup, "_idInputTPL")._filed.color != IVGlobalConstants.IV_COLOR_ACCENT_RED, 2), "reply for the ID before the edit");
         popup.OnIDInput(id);
         Assert.Equal(IVGlobalConstants.IV_COLOR_YELLO, Tpl(popup, "_idInputTPL")._filed.color);
         popup.OnEmailInput(id + "@example.invalid");
@@ -281,6 +283,9 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         Field(popup, "_input").text = "Stupid1";
         popup.OnOkButton();
         Assert.Equal("NicknameChange.Description.BadWord", Tpl(popup, "_input")._description.GetComponent<IVLocalizedText>().LocalizationKey);
+        Field(popup, "_input").text = "Abcdefghijklm";
+        popup.OnOkButton();
+        Assert.Equal("NicknameChange.Description.Lengh", Tpl(popup, "_input")._description.GetComponent<IVLocalizedText>().LocalizationKey);
         Field(popup, "_input").text = "Birdie42";
         popup.OnOkButton();
         Assert.True(Run(() => closed == true), "nickname popup");

@@ -278,5 +278,9 @@ public class FlightTests : IDisposable
             Assert.InRange(cup.z, 496.49f, 503.51f);
             Assert.Equal(0, cup.y, 3);
         }
+        // Off any green no spot passes; the placer gives up and reports it.
+        var none = Vector3.zero;
+        var placing = System.Threading.Tasks.Task.Run(() => IVHolecupRandomPlacer.Green_hole_pos(new Vector3(5000, 0, 5000), 20, 20, IVUtil.GetStimpValue(), ref none));
+        Assert.True(placing.Wait(20000) && !placing.Result, "placer ends");
     }
 }

@@ -18,6 +18,7 @@ public class OwnCodeTests
         Assert.Equal("100.0", carry.OnValueChanged(100));
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.YardYard;
         Assert.Equal("109.4", carry.OnValueChanged(100));
+        Assert.EndsWith("10.9", IVShotResultHandlerFactory.GetHandler(ShotResultEnum.SideError).OnValueChanged(10));
         // A putt in yards and feet reads in feet and inches.
         IVGameData.ShotData.IsPutt = true;
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.YardFeet;

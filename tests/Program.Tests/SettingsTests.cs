@@ -133,6 +133,10 @@ public class SettingsTests : IDisposable
         Click((Component)Get(carry, "_OKButton"));
         Assert.Equal(3, IVGameSettingManager.CarryDistanceAdjustment);
         Assert.Equal("+3%", Label(Option(page, "CarryDistanceAdjustment")));
+        var cancelled = Open<IVGameSettingPopupCarryDistance>(Option(page, "CarryDistanceAdjustment"));
+        ((Slider)Get(cancelled, "_slider")).value = 7;
+        Click((Component)Get(cancelled, "_CancelButton"));
+        Assert.Equal(3, IVGameSettingManager.CarryDistanceAdjustment);
 
         var distance = IVGameSettingPopupFactory.CreatePopup(IVGameSettingEnum.PT_DistanceFixed);
         HostLoop.Step(1 / 60f);
@@ -205,6 +209,7 @@ public class SettingsTests : IDisposable
         Set<IVGraphicSettingSharpness>("_slider", s => ((Slider)s).value = 2);
         Assert.Equal(GraphicQuailtyOption.Medium, IVGameSettingManager.GraphicQuality);
         Assert.Equal(4 / 20f, IVGameSettingManager.Exoposure);
+        Assert.Equal(4 / 20f, Value("Exposure"));
         Assert.NotEqual(0f, IVGameSettingManager.Saturation);
         Assert.NotEqual(0f, IVGameSettingManager.Sharpness);
 
