@@ -17,7 +17,7 @@ using VELSALIO.Web;
 using Xunit;
 using static TestHost;
 
-// J12-J31: accounts and credits through the popups and managers of the Main scene against the
+// Accounts and credits through the popups and managers of the Main scene against the
 // server stand-in (stubs/Server), started here on a free loopback port with its own data folder.
 public sealed class AccountServer : IDisposable
 {
@@ -114,7 +114,7 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         return id;
     }
 
-    // J12 as the login popup does it: type, press Login, wait until it closes.
+    // Login as the login popup does it: type, press Login, wait until it closes.
     static bool LogIn(string id, string pw, out IVLoginPopup popup)
     {
         bool? closed = null;
@@ -204,7 +204,7 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         Assert.True(User.IsLogin && !User.IsGuest);
         Assert.Equal(id, User.UserName);
         Assert.Equal("password1", PlayerPrefs.GetString("userPW"));
-        // J27: the login activity reaches the server.
+        // The login activity reaches the server.
         Assert.True(Run(() => server.Activities(User.UUID).Any(a => (string)a["activity"] == "Login")));
 
         // The session is still open on the server: 605, sign out, then the retry logs in.
@@ -214,7 +214,7 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         Assert.True(Run(() => server.Log.Count(l => l.StartsWith("POST /v1/auth/signout")) > signouts));
     }
 
-    // J23 the account page shows the signed-in user; J13 a guest (from the login popup's guest button) gets dimmed sections.
+    // The account page shows the signed-in user; a guest (from the login popup's guest button) gets dimmed sections.
     [Fact]
     public void AccountPageShowsTheUserAndDimsItForAGuest()
     {
@@ -245,14 +245,14 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
     {
         var id = Register();
         Assert.True(LogIn(id, "password1", out _));
-        // J18 as IVMain does it: the local logout follows the server's answer.
+        // Logout as IVMain does it: the local logout follows the server's answer.
         var res = Call(cb => Api.Logout(User.UserName, cb));
         Assert.True(res.IsSuccess);
         User.LogOut();
         Assert.False(User.IsLogin);
         Assert.Null(User.UUID);
 
-        // J20: a wrong current password gets 403 and a red field; the right one closes the popup.
+        // A wrong current password gets 403 and a red field; the right one closes the popup.
         Assert.True(LogIn(id, "password1", out _));
         bool? closed = null;
         var popup = Popup<IVChangePasswordPopup>(r => closed = r);
@@ -274,7 +274,7 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
     public void ProfileChangesReachTheServer()
     {
         Assert.True(LogIn(Register(), "password1", out _), "login");
-        // J21: the nickname popup checks the name, the server takes it, then J26 sends the whole profile.
+        // The nickname popup checks the name, the server takes it, then the whole profile is sent.
         bool? closed = null;
         var popup = Popup<IVChangeNicknamePopup>(r => closed = r);
         Field(popup, "_input").text = "ab!";
@@ -291,7 +291,7 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         Assert.True(Run(() => closed == true), "nickname popup");
         Assert.Equal("Birdie42", User.Nickname);
         Assert.True(Run(() => server.Log.Any(l => l.Contains("nickname=Birdie42 emoji="))), "whole profile sent");
-        // J22: emoji, then handedness. Each change sends the whole profile; the requests are not ordered, so one at a time.
+        // Emoji, then handedness. Each change sends the whole profile; the requests are not ordered, so one at a time.
         User.Emoji = "Smile";
         ServerProfile(p => (string)p["emoji"] == "Smile");
         User.Handed = HandedOption.Left;
@@ -320,7 +320,7 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
     {
         Assert.True(LogIn(Register(), "password1", out _));
         var label = Manager<IVCreditUI>();
-        // J30: an unknown code shows the server's error text and logs the failure.
+        // An unknown code shows the server's error text and logs the failure.
         var popup = Popup<IVCouponCodeRegisterPopup>();
         TypeCoupon(popup, "abcdefghijklmnop");
         Assert.True(Run(() => popup._input._description.text == "The coupon code is not valid. (606)"));
@@ -330,10 +330,10 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         bool? closed = null;
         TypeCoupon(Popup<IVCouponCodeRegisterPopup>(r => closed = r), "welcome100");
         Assert.True(Run(() => closed == true && User.CreditBalance == 100));
-        // J28: the balance label follows.
+        // The balance label follows.
         Assert.Equal("100", Get<TMP_Text>(label, "_creditText").text);
 
-        // J31: a hole's end charges one credit per player and waits until the balance drops.
+        // A hole's end charges one credit per player and waits until the balance drops.
         var courses = Manager<IVGolfCourseManager>();
         bool loaded = false;
         courses.StartCoroutine(courses.GetCourseInfoListFromAddressable(() => loaded = true));
@@ -371,7 +371,7 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
     public void FindIdPasswordAndResendTheMail()
     {
         var id = Register();
-        // J15: a known e-mail gets the "sent" notice; an unknown one the server's error text.
+        // A known e-mail gets the "sent" notice; an unknown one the server's error text.
         bool? closed = null;
         var find = Popup<IVFindIDPopup>(r => closed = r);
         find.OnEmailInput("nobody@example.invalid");
@@ -381,10 +381,10 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         find._findButton.onClick.Invoke();
         CloseDescription();
         Assert.True(closed);
-        // J16: the same server check with the ID as well.
+        // The same server check with the ID as well.
         Assert.True(Call(cb => Api.FindPW(id, id + "@example.invalid", cb)).IsSuccess);
         Assert.Equal("610", Call(cb => Api.FindPW(NewId(), id + "@example.invalid", cb)).detailCode);
-        // J17: the resend popup (the login popup's resend button opens it) sends the ID and e-mail; an empty e-mail is refused.
+        // The resend popup (the login popup's resend button opens it) sends the ID and e-mail; an empty e-mail is refused.
         bool? sent = null;
         var resend = Popup<IVResendTokenPopup>(r => sent = r);
         resend.OnIDInput(id);

@@ -20,7 +20,7 @@ public class Course3DTests : CoursePlay, IClassFixture<AccountServer>
         bool sized = false;
         IVAsset3DStroageManager.Instance.StartCoroutine(IVAsset3DStroageManager.Instance.CheckAsset3DSize(() => sized = true));
         Assert.True(Run(() => sized));
-        // J56: the 3D course and its halves.
+        // The 3D course and its halves.
         IVGameSettingManager.GM_Course = 2;
         IVGameSettingManager.GM_Front9Hole = 0;
         IVGameSettingManager.GM_Back9Hole = 1;
@@ -30,10 +30,10 @@ public class Course3DTests : CoursePlay, IClassFixture<AccountServer>
 
     static void LoadGame3D() => LoadGame("Game3D", IVSceneEnum.GAME3D_SCENE);
 
-    // J61: the first hole's background, course and hole assets load from the content; the cup is on the green, the balls on the
+    // The first hole's background, course and hole assets load from the content; the cup is on the green, the balls on the
     // tee; a shot flies, lands on the fairway, counts, reads its lie and turns to the other player.
     [Fact]
-    public void J61_HoleLoadsAndAShotCounts()
+    public void HoleLoadsAndAShotCounts()
     {
         LoadGame3D();
         var asset = UnityEngine.Object.FindObjectOfType<IVGameAsset3DController>();
@@ -55,10 +55,10 @@ public class Course3DTests : CoursePlay, IClassFixture<AccountServer>
 
     static object Field(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
 
-    // J64: the hole's minimap images are decoded (a blank grey picture) and framed from ball to cup; the wind, the distances
+    // The hole's minimap images are decoded (a blank grey picture) and framed from ball to cup; the wind, the distances
     // to the aim point and on to the cup, the par and the lie are shown.
     [Fact]
-    public void J64_MinimapAndLabelsShowTheHole()
+    public void MinimapAndLabelsShowTheHole()
     {
         LoadGame3D();
         var map = UnityEngine.Object.FindObjectOfType<IVMinimap>();
@@ -75,10 +75,10 @@ public class Course3DTests : CoursePlay, IClassFixture<AccountServer>
         Assert.Equal(new[] { (int)IVFieldChecker.MaskType.MT_TEE }, Enumerable.Range(0, lie.Length).Where(i => lie[i].activeSelf));
     }
 
-    // J59: the loading screen before a 3D course: the cache (the course's earlier download and other data, at the 15 GB limit)
+    // The loading screen before a 3D course: the cache (the course's earlier download and other data, at the 15 GB limit)
     // is trimmed by the log's least recently used course, the course's holes are downloaded again and the log marks it used now.
     [Fact]
-    public void J59_LoadingA3DCourseTrimsTheCacheAndLogsTheDownload()
+    public void LoadingA3DCourseTrimsTheCacheAndLogsTheDownload()
     {
         // An earlier download of the course; other cached data fills the cache to its limit.
         var cache = Caching.defaultCache.path;
@@ -109,11 +109,11 @@ public class Course3DTests : CoursePlay, IClassFixture<AccountServer>
         File.Delete(Path.Combine(cache, "other"));
     }
 
-    // J83: the capture tool (a camera, a 4096x4096 screen) lists the 3D courses and shoots a hole without and with its course
+    // The capture tool (a camera, a 4096x4096 screen) lists the 3D courses and shoots a hole without and with its course
     // meshes, whole and at the green, to PNGs under the fixed "D:/MinimapCapture" (here under the data folder); each name
     // carries the camera's centre and size as the game's minimap names read them.
     [Fact]
-    public void J83_CourseMinimapsAreWrittenAsPng()
+    public void CourseMinimapsAreWrittenAsPng()
     {
         var (w, h, mode) = (Screen.width, Screen.height, Screen.fullScreenMode);
         Screen.SetResolution(4096, 4096, FullScreenMode.Windowed);

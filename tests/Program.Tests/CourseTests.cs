@@ -21,9 +21,9 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
     public CourseTests(AccountServer server)
     {
         this.server = server;
-        // J57's result: two players playing, from the front tee.
+        // The player setting's result: two players playing, from the front tee.
         foreach (var p in players) (p.tee, p.level) = (TeeOption.Front, LevelOption.Amature);
-        // J56: the 2D course and its halves.
+        // The 2D course and its halves.
         Settings();
     }
 
@@ -37,10 +37,10 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
     }
 
 
-    // J56: the course list gives the 2D course; the game page's half button lists its nines and picks one (the front on Forest
+    // The course list gives the 2D course; the game page's half button lists its nines and picks one (the front on Forest
     // moves the back to Lake), and the round then plays the course's holes 10..18 before 1..9, with their pars.
     [Fact]
-    public void J56_CourseAndHalvesGiveTheHoleNumbersAndPars()
+    public void CourseAndHalvesGiveTheHoleNumbersAndPars()
     {
         Assert.Equal("Lakeside", Course.CurrentGCInfo.key);
         SignIn(false);
@@ -69,9 +69,9 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         return UnityEngine.Object.FindObjectOfType<IVMainMenuPanelGame>();
     }
 
-    // J58: the entrance popup lets a round start only with a credit per hole and player.
+    // The entrance popup lets a round start only with a credit per hole and player.
     [Fact]
-    public void J58_CreditGateNeedsAHoleTimesPlayersCredits()
+    public void CreditGateNeedsAHoleTimesPlayersCredits()
     {
         // A signed-in user's credit wallet.
         var user = typeof(IVUserManager).GetField("_user", Any).GetValue(Manager<IVUserManager>());
@@ -88,11 +88,11 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.True(((Button)typeof(IVGameSceneEntrancePopup).GetField("_playButton", Any).GetValue(ok)).interactable);
     }
 
-    // J60: the Game scene loads the first hole from the content (onemesh, tees, centre line), places the cup on the green,
+    // The Game scene loads the first hole from the content (onemesh, tees, centre line), places the cup on the green,
     // loads the hole's spot lists from the server and puts each player's ball on the tee spot; the farthest player starts.
-    // J45: the remote's Right key turns the view (the tee's cube view) right of the target, a degree a step.
+    // The remote's Right key turns the view (the tee's cube view) right of the target, a degree a step.
     [Fact]
-    public void J60_FirstHoleIsSetUpFromTheContentAndTheCdn()
+    public void FirstHoleIsSetUpFromTheContentAndTheCdn()
     {
         LoadGame();
         var hole = UnityEngine.Object.FindObjectOfType<IVHoleAssetController>();
@@ -119,10 +119,10 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
     static void LoadGame() => LoadGame("Game", IVSceneEnum.GAME_SCENE);
 
 
-    // J60: a shot from the sensor's data through the Game scene's shot checker: the ball flies and stops, the stroke counts,
+    // A shot from the sensor's data through the Game scene's shot checker: the ball flies and stops, the stroke counts,
     // the lie is read and the next view is set up for the player farthest from the cup.
     [Fact]
-    public void J60_ShotThroughTheShotCheckerCountsAndTurnsToTheNextPlayer()
+    public void ShotThroughTheShotCheckerCountsAndTurnsToTheNextPlayer()
     {
         LoadGame();
         var first = IVGameData.CurrentPlayer;
@@ -246,10 +246,10 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.Same(players[1], pc.GetNextPlayer());
     }
 
-    // Hole-in (the cup's trigger raises HoleIn): the hole ends and is scored against par; J25: the signed-in first player
+    // Hole-in (the cup's trigger raises HoleIn): the hole ends and is scored against par; the signed-in first player
     // earns points by the result (a birdie: 20).
     [Fact]
-    public void J25_HoleInScoresAgainstParAndEarnsPoints()
+    public void HoleInScoresAgainstParAndEarnsPoints()
     {
         Hole();
         typeof(IVUserManager).GetProperty("IsGuest").SetValue(Manager<IVUserManager>(), false);
@@ -280,10 +280,10 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.Same(players[1], pc.GetNextPlayer());
     }
 
-    // J63: the round's end (GameEnd after the last hole's credits) shows the winner, the fewest strokes, and the scoreboard
+    // The round's end (GameEnd after the last hole's credits) shows the winner, the fewest strokes, and the scoreboard
     // with its way back to Main.
     [Fact]
-    public void J63_RoundEndShowsTheWinnerAndTheScoreboard()
+    public void RoundEndShowsTheWinnerAndTheScoreboard()
     {
         LoadGame();
         (players[0].totalShotCount, players[0].totalScore, players[1].totalShotCount, players[1].totalScore) = (60, 6, 55, 1);
@@ -298,9 +298,9 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.Equal(new[] { "6", "1" }, players.Take(2).Select(p => rows.Single(r => r.player == p).total.text));
     }
 
-    // J62: a saved round comes back with its settings, hole, wind, cup and players.
+    // A saved round comes back with its settings, hole, wind, cup and players.
     [Fact]
-    public void J62_SaveAndResumeRoundTrip()
+    public void SaveAndResumeRoundTrip()
     {
         Hole();
         var save = Manager<IVGameSaveManager>();
@@ -335,7 +335,7 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         return r;
     }
 
-    // A new user signed in as the login popup leaves it, with the coupon's credits if asked (J14, J12, J30 on the server).
+    // A new user signed in as the login popup leaves it, with the coupon's credits if asked, through the server.
     static string SignIn(bool coupon)
     {
         var um = Manager<IVUserManager>();
@@ -376,9 +376,9 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         }
     }
 
-    // J31: when the last player's hole ends, the server charges a credit per player, and only then the next hole starts.
+    // When the last player's hole ends, the server charges a credit per player, and only then the next hole starts.
     [Fact]
-    public void J31_EachHoleChargesACreditPerPlayerBeforeTheNextHole()
+    public void EachHoleChargesACreditPerPlayerBeforeTheNextHole()
     {
         SignIn(true);
         LoadCounted();
@@ -394,9 +394,9 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.True(Run(() => server.Activities(IVUserManager.Instance.UUID).Count(a => (string)a["activity"] == "Credit Changed") == 2));
     }
 
-    // J6: a charge the server refuses (no credits) shows the error popup; its retry charges again, and the hole waits meanwhile.
+    // A charge the server refuses (no credits) shows the error popup; its retry charges again, and the hole waits meanwhile.
     [Fact]
-    public void J6_RefusedChargeShowsTheErrorPopupWithRetry()
+    public void RefusedChargeShowsTheErrorPopupWithRetry()
     {
         SignIn(false);
         LoadCounted();
@@ -410,9 +410,9 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.Equal(0, Wallet());
     }
 
-    // J47: after a shot, the next view offers the previous player a mulligan; using it puts that player back before the shot.
+    // After a shot, the next view offers the previous player a mulligan; using it puts that player back before the shot.
     [Fact]
-    public void J47_MulliganTakesTheLastShotBack()
+    public void MulliganTakesTheLastShotBack()
     {
         LoadCounted();
         var first = IVGameData.CurrentPlayer;
@@ -437,10 +437,10 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         Assert.True(first.useMulligan);
     }
 
-    // J57: the game page's player panel adds a player, names them and sets their level; its rows hold the round's player
+    // The game page's player panel adds a player, names them and sets their level; its rows hold the round's player
     // assets, each saved; a third player is added and removed again.
     [Fact]
-    public void J57_PlayerPanelAddsAndNamesAPlayer()
+    public void PlayerPanelAddsAndNamesAPlayer()
     {
         players[1].isPlaying = false;
         SignIn(false);

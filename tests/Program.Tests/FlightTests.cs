@@ -6,7 +6,7 @@ using UnityEngine.Host;
 using Object = UnityEngine.Object;
 using Xunit;
 
-// J88 (flight and putt), J89 (lie under the ball), J90's lie penalty and J92 (random cup), through
+// Flight and putt, the lie under the ball, the lie penalty and the random cup, through
 // the player's ball (IVPlayerInfoSO.Init of a prefab with IVBallController, Rigidbody and IVShot)
 // on a flat course mesh: rough behind the tee, fairway, a 14 x 14 green at z 500; an OB mesh
 // tagged "Map" over |x| <= 40 and "Hazard" beyond x 40.
@@ -132,7 +132,7 @@ public class FlightTests : IDisposable
     }
 
     [Fact]
-    public void J89_LieHeightAndBoundsUnderTheBall()
+    public void LieHeightAndBoundsUnderTheBall()
     {
         IVBallFieldInfo At(Vector3 p)
         {
@@ -154,7 +154,7 @@ public class FlightTests : IDisposable
     }
 
     [Fact]
-    public void J88_ShotReportsApexCarryRunSideErrorAndLandingAngle()
+    public void ShotReportsApexCarryRunSideErrorAndLandingAngle()
     {
         var simulated = 0;
         UnityEngine.Events.UnityAction count = () => simulated++;
@@ -201,7 +201,7 @@ public class FlightTests : IDisposable
     }
 
     [Fact]
-    public void J88_LiveShotFliesLandsRollsAndStopsWhereTheSimulationSays()
+    public void LiveShotFliesLandsRollsAndStopsWhereTheSimulationSays()
     {
         dataChecker.SetActive(false);
         built.Add(HostObjects.Build(typeof(IVShotChecker), "ShotChecker", false));
@@ -218,7 +218,7 @@ public class FlightTests : IDisposable
     }
 
     [Fact]
-    public void J88_FasterShotCarriesFartherWindAndSpinAxisBendItTheirWay()
+    public void FasterShotCarriesFartherWindAndSpinAxisBendItTheirWay()
     {
         var soft = Shoot(Tee, 40, 14, 4000);
         var hard = Shoot(Tee, 65, 14, 4000);
@@ -239,7 +239,7 @@ public class FlightTests : IDisposable
     }
 
     [Fact]
-    public void J90_RoughLieShortensTheCarryExceptOffTheTee()
+    public void RoughLieShortensTheCarryExceptOffTheTee()
     {
         var ivShot = player.ivShot;
         ivShot.useShotPanelty = true;
@@ -252,7 +252,7 @@ public class FlightTests : IDisposable
     }
 
     [Fact]
-    public void J88_PuttStopsShortOnASlowerGreen()
+    public void PuttStopsShortOnASlowerGreen()
     {
         var was = IVGameSettingManager.GreenSpeed;
         try
@@ -268,7 +268,7 @@ public class FlightTests : IDisposable
     }
 
     [Fact]
-    public void J92_RandomCupLiesOnTheGreenAwayFromItsEdge()
+    public void RandomCupLiesOnTheGreenAwayFromItsEdge()
     {
         for (int i = 0; i < 5; i++)
         {

@@ -12,7 +12,7 @@ using UnityEngine.Host;
 using Xunit;
 using static TestHost;
 
-// J96: the debug tools' mail sender against the mail stand-in (stubs/Mail), started here on a loopback address of its own at
+// The debug tools' mail sender against the mail stand-in (stubs/Mail), started here on a loopback address of its own at
 // the code's port 587. The code's host name reaches it through the name-service stand-in (libhosts.so, which test.sh loads
 // with LD_PRELOAD) and STANDIN_HOSTS; the stand-in's certificate is trusted through the Mono user store that XDG_CONFIG_HOME names.
 public class MailTests : IClassFixture<MailTests.MailHost>, IDisposable
@@ -71,9 +71,9 @@ public class MailTests : IClassFixture<MailTests.MailHost>, IDisposable
 
     static string Log(IVSMTPMailSender mail) => ((TextMeshProUGUI)Get(mail, "_smtpLogText")).text;
 
-    // J96: logged in, the sender mails the performance log to its own address over STARTTLS; the mail host keeps subject and body.
+    // Logged in, the sender mails the performance log to its own address over STARTTLS; the mail host keeps subject and body.
     [Fact]
-    public void J96_LoggedInSenderMailsTheLog()
+    public void LoggedInSenderMailsTheLog()
     {
         var mail = LogIn("secret");
         mail.SendEmail("time 20261214_143000", "Device: CPU: [x]\n 1.000 2.000");

@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 using Xunit;
 using static TestHost;
 
-// J39-J48: the practice scenes through the Player's scene table and its Setup hook (as Program.cs sets them),
+// The practice scenes through the Player's scene table and its Setup hook (as Program.cs sets them),
 // after the start to Main as a guest; each scene loaded by IVSceneController, a shot through the Shot event
 // (the sensor's club data after it), the result read from the scene's viewers.
 public class PracticeTests : IClassFixture<AccountServer>
@@ -77,7 +77,7 @@ public class PracticeTests : IClassFixture<AccountServer>
     static float Value(string name) => float.Parse(Text(name).TrimStart('L', 'R'), System.Globalization.CultureInfo.InvariantCulture);
 
     [Fact]
-    public void J39_J44_RangeGraphicModeShowsTheFlightInTheChosenUnit()
+    public void J44_RangeGraphicModeShowsTheFlightInTheChosenUnit()
     {
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
         Load(IVSceneEnum.DRIVINGRANGES_SCENE);
@@ -107,7 +107,7 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     [Fact]
-    public void J44_TheChosenDistanceMovesTheCup()
+    public void TheChosenDistanceMovesTheCup()
     {
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
         float Cup() => IVUtil.DistanceXZ(IVGameData.BallStartPosition, IVGameData.HolecupPosition);
@@ -125,7 +125,7 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     [Fact]
-    public void J40_DataModeSwitchTurnsTheDataCheckerOn()
+    public void DataModeSwitchTurnsTheDataCheckerOn()
     {
         Load(IVSceneEnum.DRIVINGRANGES_SCENE);
         var button = Object.FindObjectOfType<IVDataModeSwitch>().GetComponent<Button>();
@@ -154,7 +154,7 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     [Fact]
-    public void J55_RangeHistoryPlotsEachShotAndTheTrailFollowsTheFlight()
+    public void RangeHistoryPlotsEachShotAndTheTrailFollowsTheFlight()
     {
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
         IVGameSettingManager.CameraWork = CameraWorkOption.Fixed;
@@ -173,7 +173,7 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     [Fact]
-    public void J41_Range3D()
+    public void Range3D()
     {
         Load(IVSceneEnum.DRIVINGRANGES3D_SCENE);
         Shoot(60, 12, 3000);
@@ -182,7 +182,7 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     [Fact]
-    public void J42_J45_J46_NearPinCupOnAGreenAimAndClub()
+    public void J45_J46_NearPinCupOnAGreenAimAndClub()
     {
         // Putting on: a ball that stops on the green is putted from where it lies, at the same pin.
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
@@ -193,11 +193,11 @@ public class PracticeTests : IClassFixture<AccountServer>
         Assert.InRange(cup.x, -15, 15);
         // The minimap draws the green's zoom image.
         Assert.True(Run(() => ((Image)Get(Object.FindObjectOfType<IVMinimapNearPin3D>(), "_minimapImage")).sprite != null, 10), "minimap");
-        // J46: club up by the remote.
+        // Club up by the remote.
         var club = IVGameData.CurrentPlayer.currentClub;
         IR(104);
         Assert.NotEqual(club, IVGameData.CurrentPlayer.currentClub);
-        // J45: aim right by the rotate button's remote key.
+        // Aim right by the rotate button's remote key.
         IR(106);
         Assert.NotEqual(0, IVGameData.RotateDirection);
         // A chip from 10 m that stops on the green short of the cup.
@@ -208,14 +208,14 @@ public class PracticeTests : IClassFixture<AccountServer>
         Assert.Equal(cup, IVGameData.HolecupPosition);
         Assert.Equal("PT", IVGameData.CurrentPlayer.currentClub.shortName);
         Assert.Equal(IVUtil.DistanceXZ(IVGameData.ShotResult.StopPosition, cup).ToString("N2"), ((TMP_Text)Get(Object.FindObjectOfType<IVHolecupMarkerUI>(), "_markerDistanceValue")).text);
-        // J45 after the shot: the aim turns again.
+        // After the shot: the aim turns again.
         IR(106);
         Assert.NotEqual(0, IVGameData.RotateDirection);
         IVGameSettingManager.NP_Putting = OnOffOption.Off;
     }
 
     [Fact]
-    public void J47_MulliganInNearPinPutsBackThePin()
+    public void MulliganInNearPinPutsBackThePin()
     {
         Load(IVSceneEnum.NEARPIN3D_SCENE);
         var pin = IVGameData.HolecupPosition;
@@ -232,7 +232,7 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     [Fact]
-    public void J43_PuttingCupAtTheTargetDistanceAndHoleIn()
+    public void PuttingCupAtTheTargetDistanceAndHoleIn()
     {
         IVGameSettingManager.DistanceUnit = DistanceUnitOption.Meter;
         Load(IVSceneEnum.PUTTINGPRACTICE_SCENE);
@@ -257,7 +257,7 @@ public class PracticeTests : IClassFixture<AccountServer>
     }
 
     [Fact]
-    public void J48_InGameMenuBackToMain()
+    public void InGameMenuBackToMain()
     {
         Load(IVSceneEnum.DRIVINGRANGES_SCENE);
         IR(139);

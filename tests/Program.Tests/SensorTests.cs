@@ -12,8 +12,8 @@ using UnityEngine.Host;
 using UnityEngine.UI;
 using Xunit;
 
-// J32-J38, J9, J46: the launch monitor over BLE (SQGConnector + IVHomeGolfManager, as the scene
-// "SQGConnect" holds them) against the sensor stand-in libplugin.so (J35 with the server stand-in's
+// The launch monitor over BLE (SQGConnector + IVHomeGolfManager, as the scene
+// "SQGConnect" holds them) against the sensor stand-in libplugin.so (the firmware update with the server stand-in's
 // config and firmware file), then the rules they rest on.
 // One process-wide plugin and scene, so every test first brings the link to the state it needs.
 public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<AccountServer>
@@ -101,7 +101,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J32_ScanConnectAndPollStatus()
+    public void ScanConnectAndPollStatus()
     {
         Disconnect();
         var rssi = new System.Collections.Generic.Dictionary<string, int>();
@@ -123,7 +123,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J33_DisconnectClearsDevice()
+    public void DisconnectClearsDevice()
     {
         Connect();
         Sensor.DisconnectBLE();
@@ -135,7 +135,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J34_ReconnectsAfterResume()
+    public void ReconnectsAfterResume()
     {
         Connect();
         // The resume shows the waiting popup while it reconnects.
@@ -151,7 +151,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J36_AimingStickAlignment()
+    public void AimingStickAlignment()
     {
         Connect();
         standin_set_aim(-2.35);
@@ -175,7 +175,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J37_BatteryAndVersions()
+    public void BatteryAndVersions()
     {
         Connect();
         (int level, BLEChargingStauts status) got = default;
@@ -195,7 +195,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J38_J46_DetectionBallReadyAndShot()
+    public void J46_DetectionBallReadyAndShot()
     {
         Connect();
         if (!controller) controller = HostObjects.Build(typeof(IVHGController), "IVHGController", false);
@@ -207,7 +207,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
         UnityEngine.Events.UnityAction onShot = () => shots++;
         IVGameEvent.AddListener(IVGameEventEnum.Shot, onShot);
 
-        // J46: the club choice reaches the sensor, which echoes it in its status reply.
+        // The club choice reaches the sensor, which echoes it in its status reply.
         Assert.True(Logged("club_sel 3, club_num 7", () => player.SetClub(Club(IVClubTypeEnum.Iron7, 7, 3))));
         IVGameEvent.RaiseEvent(IVGameEventEnum.InitializedScene);
         Assert.True(Run(() => IVGameData.BallReadyData.Status == IVBallReadyStatus.BallReady));
@@ -222,7 +222,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J9_IrKeyDrivesUi()
+    public void IrKeyDrivesUi()
     {
         Connect();
         var got = (IVIRInputManager.IREvent.Null, IVIRInputManager.IRAction.Released);
@@ -246,7 +246,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
 
     static string Text(Component c, string child) => c.transform.Find(child).GetComponent<TMP_Text>().text;
 
-    // J35's start: a device whose MMI (1.9.3) compares above the server config's (1.9.2) connects while
+    // The firmware update's start: a device whose MMI (1.9.3) compares above the server config's (1.9.2) connects while
     // the Bluetooth popup is open; OnConnected offers the update. Its OS 1.2 picks the spin mode.
     static IVFirmwarePopup OfferUpdate()
     {
@@ -288,7 +288,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J35_FirmwareUpdateWrittenInChunksThenDeviceReboots()
+    public void FirmwareUpdateWrittenInChunksThenDeviceReboots()
     {
         try
         {
@@ -312,7 +312,7 @@ public class SensorTests : IClassFixture<SensorTests.Cleanup>, IClassFixture<Acc
     }
 
     [Fact]
-    public void J35_FirmwareDownloadFails()
+    public void FirmwareDownloadFails()
     {
         var server = HostSettings.ServerUrl;
         try

@@ -14,7 +14,7 @@ using Xunit;
 using static TestHost;
 using Object = UnityEngine.Object;
 
-// J49-J53, J55, J70, J71, J97: practice sessions, shot logs, CSV export, the mini board and the golf bag, through the
+// Practice sessions, shot logs, CSV export, the mini board and the golf bag, through the
 // session popup, IVShotLogger, IVSessionSO, the printers and the bag popup, against the SQLite file
 // that SimpleSQL's stand-in keeps in a fresh data folder.
 public class SessionTests : IDisposable
@@ -135,7 +135,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void J97_TheMigrationRunsOnTheShippedTablesAndQueriesTakeParameters()
+    public void TheMigrationRunsOnTheShippedTablesAndQueriesTakeParameters()
     {
         Assert.Equal(2, PlayerPrefs.GetInt("IVDatabaseVersion", 0));
         Assert.True(Db.ExistTable<IVSession>() && Db.ExistTable<IVShotLog>() && Db.ExistTable<IVMyBagPreset>() && Db.ExistTable<IVMyBagPresetClub>());
@@ -161,7 +161,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void J49_NewSessionIsStoredPerModeAndContinued()
+    public void NewSessionIsStoredPerModeAndContinued()
     {
         Db.Insert(new IVSession { Name = "Putts", Mode = 2, CreatedAt = "01-01-2024", LastModified = "2024.01.01-10:00:00" });
         var popup = OpenPopup("Range1");
@@ -185,7 +185,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void J50_EveryShotIsLoggedWithItsDataAndCounts()
+    public void EveryShotIsLoggedWithItsDataAndCounts()
     {
         Practice();
         var id = current.Session.SessionID;
@@ -202,7 +202,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void J51_ReviewShowsTheClubsTableAveragesAndEllipse()
+    public void ReviewShowsTheClubsTableAveragesAndEllipse()
     {
         Practice();
         var popup = OpenPopup();
@@ -226,7 +226,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void J52_DeletingAShotUpdatesCountsAndDeletingASessionItsLogs()
+    public void DeletingAShotUpdatesCountsAndDeletingASessionItsLogs()
     {
         Practice();
         var id = current.Session.SessionID;
@@ -256,7 +256,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void J53_ExportWritesTheCsvHandsItOnAndShowsThePath()
+    public void ExportWritesTheCsvHandsItOnAndShowsThePath()
     {
         Practice();
         var popup = OpenPopup();
@@ -272,7 +272,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void J55_TheMiniBoardCountsTheSessionsShots()
+    public void TheMiniBoardCountsTheSessionsShots()
     {
         var board = Scene<IVGameBoardMiniUI>();
         var shots = (TMP_Text)typeof(IVGameBoardMiniUI).GetField("_shotsValue", Any).GetValue(board);
@@ -330,7 +330,7 @@ public class SessionTests : IDisposable
     }
 
     [Fact]
-    public void J70_J71_BagIsSavedAsAPresetLoadedAndDeleted()
+    public void J71_BagIsSavedAsAPresetLoadedAndDeleted()
     {
         var bag = IVGameData.CurrentPlayer.myBag;
         // The club list is in club order; a 5-iron at 175 and a swing stick on the 7-iron.

@@ -13,7 +13,7 @@ using UnityEngine.UI;
 using Xunit;
 using static TestHost;
 
-// J65-J69 and J72 (settings through the settings page the Player builds), J74 (home panels), J75 (test-mode taps).
+// Settings through the settings page the Player builds, the home panels and the test-mode taps.
 public class SettingsTests : IDisposable
 {
     readonly Action<GameObject[]> setup = HostObjects.Setup;
@@ -77,7 +77,7 @@ public class SettingsTests : IDisposable
     static string Loc(object option) => IVLocalizationManager.Localize(option.GetType().Name + "." + option);
     static object Value(string setting) => IVGameSettingManager.GetGameSettingFromGameSettingEnum((IVGameSettingEnum)Enum.Parse(typeof(IVGameSettingEnum), setting));
 
-    // J65 (select options) and the rule: each option is listed with its label, and choosing it saves it and relabels the page.
+    // Select options and the rule: each option is listed with its label, and choosing it saves it and relabels the page.
     [Fact]
     public void EverySelectOptionIsListedAndChoosingItSavesAndRelabels()
     {
@@ -112,7 +112,7 @@ public class SettingsTests : IDisposable
         Assert.Contains("\"SoundEffect\":1", PlayerPrefs.GetString("LastGameSetting").Replace(" ", ""));
     }
 
-    // J65 (up-down, carry distance, distance): the green speed steps within its list, the carry slider labels its value.
+    // The green speed steps within its list, the carry slider labels its value.
     [Fact]
     public void UpDownCarryAndDistancePopupsSaveTheirValues()
     {
@@ -145,7 +145,7 @@ public class SettingsTests : IDisposable
         Assert.True(distance == null);
     }
 
-    // J67: the spin-measurement popup stores the mode and shows its descriptions; the advanced list only for Measurement.
+    // The spin-measurement popup stores the mode and shows its descriptions; the advanced list only for Measurement.
     [Fact]
     public void SpinModeStoresTheModeAndSwitchesItsDescription()
     {
@@ -161,7 +161,7 @@ public class SettingsTests : IDisposable
         Assert.Equal(Loc(SpinMeasurementOption.Calculation), Label(Option(page, "SpinMeasurement")));
     }
 
-    // J66: choosing a language switches the localization and relabels the page's texts.
+    // Choosing a language switches the localization and relabels the page's texts.
     [Fact]
     public void LanguageSwitchRelabelsThePage()
     {
@@ -178,7 +178,7 @@ public class SettingsTests : IDisposable
         Assert.Equal(Loc(LanguageOption.Japanese), Label(language));
     }
 
-    // J68, J69: from the Main scene's settings page (as the Player's scene table builds it), the graphic panel saves quality,
+    // From the Main scene's settings page (as the Player's scene table builds it), the graphic panel saves quality,
     // exposure, saturation and sharpness, and gives the main canvas back on close.
     [Fact]
     public void GraphicSettingsSaveEachPanel()
@@ -218,7 +218,7 @@ public class SettingsTests : IDisposable
         Assert.True(g == null);
     }
 
-    // J72: the settings page's tutorial button opens the tutorial; a section's button opens its first page, Next and Prev
+    // The settings page's tutorial button opens the tutorial; a section's button opens its first page, Next and Prev
     // page through it, Next on the last page returns home, and the exit button closes the tutorial.
     [Fact]
     public void TutorialOpensFromSettingsAndPagesBackHome()
@@ -244,7 +244,7 @@ public class SettingsTests : IDisposable
         Assert.True(t == null);
     }
 
-    // J74, J75: the home labels; three taps, seven corner clicks and three taps turn on test mode, a fourth phase sets the boot flag and quits.
+    // The home labels; three taps, seven corner clicks and three taps turn on test mode, a fourth phase sets the boot flag and quits.
     [Fact]
     public void HomeLabelsAndTheTestModeTapSequence()
     {

@@ -1,6 +1,6 @@
 using Xunit;
 
-// J90: lie penalty and level bonus.
+// Lie penalty and level bonus.
 public class ShotRulesTests
 {
     static (IVShotData shot, float wind) Bonus(int level, float target, IVFieldChecker.MaskType lie, float speed)

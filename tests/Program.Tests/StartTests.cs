@@ -8,8 +8,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static TestHost;
 
-// J1 (the start to the main menu through the Player's scene table), J3 (the CDN region from the
-// config), J10 (localization) and J73 (notices), against the server stand-in.
+// The start to the main menu through the Player's scene table, the CDN region from the config,
+// localization and notices, against the server stand-in.
 public class StartTests : IClassFixture<AccountServer>
 {
 

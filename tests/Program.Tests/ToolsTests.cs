@@ -15,7 +15,7 @@ using Xunit;
 using static TestHost;
 using Object = UnityEngine.Object;
 
-// J76-J82, J84-J86 (debug and capture tools), J7 (crash-report metadata), J2 (compatibility), J8 (popups and the back button), J11 (sounds).
+// Debug and capture tools, crash-report metadata, compatibility, popups and the back button, sounds.
 public class ToolsTests : IClassFixture<AccountServer>, IDisposable
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
@@ -69,9 +69,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         (IVGameData.CurrentPlayer.currentClub = ScriptableObject.CreateInstance<IVClubInfoSO>()).type = club;
     }
 
-    // J76: the generator's shot with the debugger's #9 preset: ShotData holds it, Shot is raised, club data follows 0.5 s later.
+    // The generator's shot with the debugger's #9 preset: ShotData holds it, Shot is raised, club data follows 0.5 s later.
     [Fact]
-    public void J76_PresetShotRaisesShotWithGeneratedData()
+    public void PresetShotRaisesShotWithGeneratedData()
     {
         Player(IVClubTypeEnum.Iron7);
         var gen = Build<IVShotGenerator>();
@@ -92,10 +92,10 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         IVGameEvent.RemoveListener(IVGameEventEnum.Shot, on);
     }
 
-    // J76 (the debugger's shot inputs): a slider sets its shot value and the field shows it; a typed value sets it; a preset
+    // A slider sets its shot value and the field shows it; a typed value sets it; a preset
     // button moves the sliders; a shot locks the inputs.
     [Fact]
-    public void J76_DebuggerShotInputsSetAndShowTheShotData()
+    public void DebuggerShotInputsSetAndShowTheShotData()
     {
         Player(IVClubTypeEnum.Driver);
         IVGameData.CurrentPlayer.ball = Node("Ball");
@@ -111,9 +111,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal((38f, false, false), (IVGameData.ShotData.Speed, d.speed.slider.interactable, d.speed.input.interactable));
     }
 
-    // J79: in test mode the logger fills the loaded session with 10-29 simulated shots, stored as rows; outside it, nothing.
+    // In test mode the logger fills the loaded session with 10-29 simulated shots, stored as rows; outside it, nothing.
     [Fact]
-    public void J79_TestShotLogsFillTheCurrentSession()
+    public void TestShotLogsFillTheCurrentSession()
     {
         foreach (var old in Object.FindObjectsOfType<IVDatabaseManager>()) Object.Destroy(old.gameObject);
         HostLoop.Step(1 / 60f);
@@ -136,9 +136,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(rows.Count, IVDatabaseManager.Instance.Query<IVSession>("SELECT * FROM IVSession WHERE SessionID = ?", id).Single().ShotCount);
     }
 
-    // J81: Basic mode writes the device header then a line of frame timings a frame to DebugLogs/time <date>.txt.
+    // Basic mode writes the device header then a line of frame timings a frame to DebugLogs/time <date>.txt.
     [Fact]
-    public void J81_PerformanceLogWritesFrameTimingsToFile()
+    public void PerformanceLogWritesFrameTimingsToFile()
     {
         // The header names the current course: the course list is loaded, as in the program.
         if (!Directory.Exists(HostSettings.ContentPath)) HostSettings.ContentPath = Path.Combine(TestHost.Root, "src/Content");
@@ -155,9 +155,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(11, lines.Last().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length);
     }
 
-    // J82: the debugger's frame setter: its slider sets the rounded target frame rate; the debugger's clear wipes the prefs.
+    // The debugger's frame setter: its slider sets the rounded target frame rate; the debugger's clear wipes the prefs.
     [Fact]
-    public void J82_FrameRateFromSliderAndPrefsCleared()
+    public void FrameRateFromSliderAndPrefsCleared()
     {
         var d = Build<IVDebugger>();
         var field = (SlideInputField)Get(d.GetComponentInChildren<IVDebugFrameSetter>(), "_frameSetting");
@@ -168,10 +168,10 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(0, PlayerPrefs.GetInt("Tutorial", 0));
     }
 
-    // J2: off Windows the decode path is AVX2 without asking; on Windows it is what the decoder stand-in answers for this CPU
+    // Off Windows the decode path is AVX2 without asking; on Windows it is what the decoder stand-in answers for this CPU
     // (with neither feature the value set before stays).
     [Fact]
-    public void J2_CompatibilityChoosesTheAstcDecodePath()
+    public void CompatibilityChoosesTheAstcDecodePath()
     {
         var check = Build<IVCompatibilityManager>();
         bool done = false;
@@ -188,9 +188,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(expected, IVCompatibilityManager.ASTC_DEC_SUPPORT);
     }
 
-    // J8: popups stack; the remote's Back key (IR code 158) closes the top one a frame later, then the next.
+    // Popups stack; the remote's Back key (IR code 158) closes the top one a frame later, then the next.
     [Fact]
-    public void J8_BackKeyClosesTopPopupFirst()
+    public void BackKeyClosesTopPopupFirst()
     {
         var sensor = SQGConnector.Instance;
         Build<IVIRInputManager>();
@@ -207,9 +207,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.True(Run(() => closed.Count == 2, 5) && IVPopupManager.Instance.PopupCount == 0, "back closes the next");
     }
 
-    // J11: the clips are what Resources/Sound holds, by file name; a known name plays on its source, an unknown one plays nothing.
+    // The clips are what Resources/Sound holds, by file name; a known name plays on its source, an unknown one plays nothing.
     [Fact]
-    public void J11_SoundsPlayTheClipChosenByName()
+    public void SoundsPlayTheClipChosenByName()
     {
         HostSettings.ContentPath = Path.Combine(HostSettings.DataPath, "Content");
         var sounds = Directory.CreateDirectory(Path.Combine(HostSettings.ContentPath, "Resources", "Sound")).FullName;
@@ -227,9 +227,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(("nature_bird", false), (effect.clip.name, bgm.isPlaying));
     }
 
-    // J86: the viewer under the image manager reads a local 360 file and its existing neighbours, decodes them and shows the centre.
+    // The viewer under the image manager reads a local 360 file and its existing neighbours, decodes them and shows the centre.
     [Fact]
-    public void J86_LocalPanoramaIsReadDecodedAndShown()
+    public void LocalPanoramaIsReadDecodedAndShown()
     {
         static byte[] Deflate(byte[] d) { var ms = new MemoryStream(); using (var z = new DeflateStream(ms, CompressionMode.Compress)) z.Write(d, 0, d.Length); return ms.ToArray(); }
         var (color, depth) = (Deflate(new byte[205 * 103 * 16 + 16]), Deflate(new byte[672 * 340 * 2]));
@@ -271,10 +271,10 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         try { a(); } finally { Environment.CurrentDirectory = cwd; }
     }
 
-    // J85: one hole's green is ray-cast on the Green layer, coloured, blurred and written as JPG to the fixed
+    // One hole's green is ray-cast on the Green layer, coloured, blurred and written as JPG to the fixed
     // D:\temp\... name: here a file of that name in the data folder.
     [Fact]
-    public void J85_GreenHeightMapIsWrittenAsJpg()
+    public void GreenHeightMapIsWrittenAsJpg()
     {
         var root = Node("TestCourse");
         Node("Hole01Green", root).AddComponent<MeshCollider>().sharedMesh = Quad(10, 2);
@@ -288,10 +288,10 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(file).Take(2));
     }
 
-    // J84: the near-pin tool (4096x4096 screen) shoots the course then each of the three greens to PNGs under the fixed
+    // The near-pin tool (4096x4096 screen) shoots the course then each of the three greens to PNGs under the fixed
     // "D:/MinimapCapture", here under the data folder. The near-pin asset is not in the content: the course is laid out as it gives it.
     [Fact]
-    public void J84_NearPinMinimapsAreWrittenAsPng()
+    public void NearPinMinimapsAreWrittenAsPng()
     {
         var course = Node("GroundCourse");
         var rough = Node("Spline__Hole01-path4387_Rough", course);
@@ -319,7 +319,7 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
     }
 
     // A round: the Game scene as the Player's scene table builds it, two players on the shipped 2D course (as CourseTests);
-    // then J75's end, test mode, which puts the debugger prefab on the scene's main canvas.
+    // then the test-mode taps' end, test mode, which puts the debugger prefab on the scene's main canvas.
     IVDebugger Round()
     {
         HostScenes.Table = Scenes.Roots;
@@ -344,9 +344,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
 
     static string Text(IVDebugger d, string f) => ((TMP_Text)Get(d, f)).text;
 
-    // J78: the debugger's labels show the current player, strokes, ball position, lie and the sensor's status each frame.
+    // The debugger's labels show the current player, strokes, ball position, lie and the sensor's status each frame.
     [Fact]
-    public void J78_DebuggerLabelsShowTheLiveRound()
+    public void DebuggerLabelsShowTheLiveRound()
     {
         var d = Round();
         var p = IVGameData.CurrentPlayer;
@@ -363,12 +363,12 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         HostLoop.Step(1 / 60f);
     }
 
-    // J77: ScoreBoard shows the board (the debugger moves to the camera canvas while the main canvas hides) and hides it again,
+    // ScoreBoard shows the board (the debugger moves to the camera canvas while the main canvas hides) and hides it again,
     // the debugger back on the main canvas; GoTo puts the ball at the typed spot and ends the stroke (the next player's view
     // follows); Green (key G) drops the current ball on the green away from the cup; the wind fields set the wind; ShotCount
     // stays below double par; Next (key N) ends the hole for every playing player.
     [Fact]
-    public void J77_DebuggerMovesTheBallAndEndsTheHole()
+    public void DebuggerMovesTheBallAndEndsTheHole()
     {
         var d = Round();
         var board = Object.FindObjectOfType<IVScoreBoard>(true).gameObject;
@@ -394,9 +394,9 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.All(Object.FindObjectOfType<IVPlayerController>().playerInfo, p => Assert.True(p.holeEnd));
     }
 
-    // J80: the debugger hides and shows the hole's onemesh; its object switcher lists the scene's named objects and turns the chosen one off.
+    // The debugger hides and shows the hole's onemesh; its object switcher lists the scene's named objects and turns the chosen one off.
     [Fact]
-    public void J80_DebuggerTogglesTheOnemeshAndSceneObjects()
+    public void DebuggerTogglesTheOnemeshAndSceneObjects()
     {
         var d = Round();
         var mesh = Object.FindObjectOfType<IVHoleAssetController>().Onemesh.GetComponent<Renderer>();
@@ -414,10 +414,10 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal("IVCloudShadow", Label("_objectText"));
     }
 
-    // J7: crash reports carry the boot's mode, the user and test mode: a test-mode boot flag gives "Test" (and is spent), a guest
+    // Crash reports carry the boot's mode, the user and test mode: a test-mode boot flag gives "Test" (and is spent), a guest
     // login the guest's name under "User ID" (underscores become spaces), the test-mode taps in Main "Debug".
     [Fact]
-    public void J7_CrashReportMetadataFollowsModeAndUser()
+    public void CrashReportMetadataFollowsModeAndUser()
     {
         PlayerPrefs.SetInt("IVIsTestMode", 1);
         foreach (var old in Object.FindObjectsOfType<IVAddressableManager>()) Object.Destroy(old.gameObject);

@@ -11,12 +11,12 @@ using UnityEngine.Host;
 using Xunit;
 using CT = IVADLUtil.CompressType;
 
-// J94 (ADL compression), J95 (ASTC course imagery) and J98 (small helpers).
+// ADL compression, ASTC course imagery and small helpers.
 public class UtilitiesTests
 {
     static readonly CT[] Compressors = { CT.lzma, CT.zip, CT.flz, CT.lz4, CT.brotli };
 
-    // J94: a block tagged with its compressor's header comes back whole.
+    // A block tagged with its compressor's header comes back whole.
     [Fact]
     public void AdlBlocksRoundTripWithEachCompressor()
     {
@@ -83,7 +83,7 @@ public class UtilitiesTests
         task.GetAwaiter().GetResult();
     }
 
-    // J95: a 360 image is split, inflated, decoded to RGBA (the decoder stand-in gives opaque black) and loaded.
+    // A 360 image is split, inflated, decoded to RGBA (the decoder stand-in gives opaque black) and loaded.
     [Fact]
     public void PanoramaDecodesToRgbaAndDepthToRgb()
     {
@@ -149,7 +149,7 @@ public class UtilitiesTests
         }
     }
 
-    // J98: IVHelper runs a callback after N frames or after scaled seconds.
+    // IVHelper runs a callback after N frames or after scaled seconds.
     [Fact]
     public void HelperCallsBackAfterFramesOrSeconds()
     {

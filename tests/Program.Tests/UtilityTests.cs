@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-// J93 (encrypt and hash strings) and J91 (shot statistics and JSON).
+// Encrypting and hashing strings, shot statistics and JSON.
 public class UtilityTests
 {
     [Fact]
