@@ -224,12 +224,12 @@ public class Grid2 : MonoBehaviour
         Transform.LookAt(ballPos);
 
         //check field grid
-        Vector3 MaxLength = ballPos;
+        Vector3 probePos = ballPos;
         {
-            int o = IVFieldChecker.GetFieldMask(MaxLength);
+            int mask = IVFieldChecker.GetFieldMask(probePos);
             // Masks 2 and 5 are the only values that show the grid; the ball spot is checked
             // first, then the loop below.
-            if (o == 2 || o == 5)
+            if (mask == 2 || mask == 5)
             {
                 gameObject.SetActive(true);
                 Draw();
@@ -242,9 +242,9 @@ public class Grid2 : MonoBehaviour
         const int cnt = 9;
         for (int i = 0; i < cnt; ++i)
         {
-            MaxLength += fwd.normalized;
-            int o = IVFieldChecker.GetFieldMask(MaxLength);
-            if (o == 2 || o == 5)
+            probePos += fwd.normalized;
+            int mask = IVFieldChecker.GetFieldMask(probePos);
+            if (mask == 2 || mask == 5)
             {
                 gameObject.SetActive(true);
                 Draw();

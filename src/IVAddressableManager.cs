@@ -228,7 +228,7 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
         if (keys == null || keys.Length == 0)
             yield break;
 
-        int handleFlag = 0;
+        int completedCount = 0;
         bool success = true;
         AsyncOperationHandle[] handles = new AsyncOperationHandle[keys.Length];
 
@@ -237,14 +237,14 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
             handles[i] = Addressables.DownloadDependenciesAsync(keys[i]);
             handles[i].Completed += (op) =>
             {
-                handleFlag++;
+                completedCount++;
                 success &= op.Status == AsyncOperationStatus.Succeeded;
             };
         }
 
         // The loop stops when every handle has completed or as soon as one fails. The &= keeps
         // success false once any download fails.
-        while (handleFlag < handles.Length && success)
+        while (completedCount < handles.Length && success)
         {
             float percent = 0;
             for (int i = 0; i < handles.Length; i++)
@@ -279,7 +279,7 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
         // keys are cleared. It is released only after every clear has completed.
         yield return commonAssetHandle;
 
-        int handleFlag = 0;
+        int completedCount = 0;
         bool success = true;
 
         for (int i = 0; i < keys.Length; i++)
@@ -287,7 +287,7 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
             string key = keys[i];
             Addressables.ClearDependencyCacheAsync(key, false).Completed += (op) =>
             {
-                handleFlag++;
+                completedCount++;
                 success &= op.Status == AsyncOperationStatus.Succeeded;
                 if (!success)
                 {
@@ -297,7 +297,7 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
         }
 
         // Failed clears also increment the counter, so this wait ends even when some deletes fail.
-        yield return new WaitUntil(() => handleFlag == keys.Length);
+        yield return new WaitUntil(() => completedCount == keys.Length);
         Addressables.Release(commonAssetHandle);
     }
 

@@ -305,7 +305,7 @@ public class IVAsset3DStroageManager : SingletonMonoBehaviour<IVAsset3DStroageMa
     private class MultiSizeChecker
     {
         private int _totalCheckCount = 0;
-        private int _flag = 0;
+        private int _completedCount = 0;
         private Queue<System.Action> _checkActionQ = new Queue<System.Action>();
 
         private string _sizeLog = "";
@@ -322,7 +322,7 @@ public class IVAsset3DStroageManager : SingletonMonoBehaviour<IVAsset3DStroageMa
                 {
                     // Counted before the callbacks, so the check only completes once every handle
                     // has reported, failed ones included.
-                    _flag++;
+                    _completedCount++;
                     if (res.Status == AsyncOperationStatus.Succeeded)
                     {
                         onColpleteCallback?.Invoke(true, res.Result);
@@ -353,13 +353,13 @@ public class IVAsset3DStroageManager : SingletonMonoBehaviour<IVAsset3DStroageMa
 
         public bool IsCheckEnd()
         {
-            return _flag == _totalCheckCount;
+            return _completedCount == _totalCheckCount;
         }
 
         private bool CheckEnd()
         {
             // In flight = queued total minus those still waiting minus those completed.
-            int checkingCount = _totalCheckCount - _checkActionQ.Count - _flag;
+            int checkingCount = _totalCheckCount - _checkActionQ.Count - _completedCount;
             // Starts at most one new request per frame, even when more slots are free.
             if (_checkActionQ.Count > 0 && checkingCount < MaxLoadCount)
             {

@@ -62,7 +62,7 @@ public class IVClubGrouping : MonoBehaviour
 		if(_drawAxis) return;
 		_drawAxis = true;
 
-		float yarn = 50f;
+		float ringSpacing = 50f;
 		float[] wLeft = new float[] { 0f, 110f, 210f, 310f };
 		float[] wRight = new float[] { 90f, 190f, 290f, 400f };
 
@@ -70,7 +70,7 @@ public class IVClubGrouping : MonoBehaviour
 		// guard above prevents a second pass.
 		if (IVGameSettingManager.DistanceUnit > DistanceUnitOption.Meter)
 		{
-			yarn = IVUtil.YardToMeter(yarn);
+			ringSpacing = IVUtil.YardToMeter(ringSpacing);
 			for (int i = 0; i < 4; i++)
 			{
 				wLeft[i] = IVUtil.YardToMeter(wLeft[i]);
@@ -102,7 +102,7 @@ public class IVClubGrouping : MonoBehaviour
 
 				line.color = _axisColor;
 
-				float r = yarn * i * _meterPerUnit;
+				float r = ringSpacing * i * _meterPerUnit;
 				float from = 80f;
 				float to = 100f;
 				// The arc runs 80 to 100 degrees around the origin, so it appears as a short cross

@@ -120,28 +120,28 @@ public class IVGame2DSceneManager : IVGameSceneManager
         int[] x = { 0, 1, 1, 0, -1, -1, -1, 0, 1 };
         int[] z = { 0, 0, 1, 1, 1, 0, -1, -1, -1 };
 
-        Vector3 temp = Vector3.zero;
+        Vector3 cellOffset = Vector3.zero;
         Vector3 spotFinderFoundPos = Vector3.zero;
 
-        bool isEnemy = false;
+        bool useCubemap = false;
         Vector3 prevPosition = IVGameData.CurrentPlayer.stopBallPos;
 
         // If no cell yields a URL, nextShotURL stays null and the found position stays
         // Vector3.zero.
         while(count < x.Length)
         {
-            temp = new Vector3(x[count], 0, z[count]);
+            cellOffset = new Vector3(x[count], 0, z[count]);
 
-            //temp와 다음 이미지 위치가 같은 필드인 경우 사용
-            isEnemy = IVSingleton<IVSpotFinder>.Instance.GetImageType(IVGameData.CurrentPlayer.stopBallPos + temp, IVGameData.CurrentPlayer.newHolePos);
-            IVGameData.CurrentPlayer.nextShotURL = IVSingleton<IVSpotFinder>.Instance.FindSpot(IVGameData.CurrentPlayer.stopBallPos + temp, isEnemy, SingletonMonoBehaviour<IVGolfCourseManager>.Instance.CourseNum, ref spotFinderFoundPos, false);
+            //cellOffset와 다음 이미지 위치가 같은 필드인 경우 사용
+            useCubemap = IVSingleton<IVSpotFinder>.Instance.GetImageType(IVGameData.CurrentPlayer.stopBallPos + cellOffset, IVGameData.CurrentPlayer.newHolePos);
+            IVGameData.CurrentPlayer.nextShotURL = IVSingleton<IVSpotFinder>.Instance.FindSpot(IVGameData.CurrentPlayer.stopBallPos + cellOffset, useCubemap, SingletonMonoBehaviour<IVGolfCourseManager>.Instance.CourseNum, ref spotFinderFoundPos, false);
             if (IVGameData.CurrentPlayer.nextShotURL != null) break;
             
             ++count;
         }
         // Records the image type of the last cell tried, which is the cell that matched when the
         // loop breaks.
-        IVGameData.CurrentPlayer.nextShotUseCubemap = isEnemy;
+        IVGameData.CurrentPlayer.nextShotUseCubemap = useCubemap;
         IVGameData.CurrentPlayer.nextImageCenterPos = spotFinderFoundPos;
 
         Vector3 fieldMaskpoint = spotFinderFoundPos;
@@ -230,12 +230,8 @@ public class IVGame2DSceneManager : IVGameSceneManager
             return;
         }
 
-        float playerToDGCMag, startToPlayerMag;
-
-        Vector3 tempVectorVariable = result.CarryPosition - _DGCPosition;
-        playerToDGCMag = tempVectorVariable.magnitude;
-        tempVectorVariable = IVGameData.BallStartPosition - result.CarryPosition;
-        startToPlayerMag = tempVectorVariable.magnitude;
+        float playerToDGCMag = (result.CarryPosition - _DGCPosition).magnitude;
+        float startToPlayerMag = (IVGameData.BallStartPosition - result.CarryPosition).magnitude;
 
         // For short flights under 3 s, the DGC view is chosen only if the landing spot is closer
         // to the DGC than to the start.

@@ -303,12 +303,12 @@ public class IVHolecupRandomPlacer : MonoBehaviour
     /// </summary>
     private static bool Get_grad_mag(float x, float z, out float mag)
     {
-        float x1 = 0.0f;
-        float y1 = 0.0f;
-        float x2 = 0.0f;
-        float y2 = 0.0f;
-        float tempy1 = 0.0f;
-        float rad, deg, grad;
+        float heightZMinus = 0.0f;
+        float heightXPlus = 0.0f;
+        float heightZPlus = 0.0f;
+        float slopeZ = 0.0f;
+        float heightXMinus = 0.0f;
+        float slopeZRad, slopeZDeg, grad;
 
         Vector3 ray_orig;
         ray_orig = new Vector3();
@@ -320,7 +320,7 @@ public class IVHolecupRandomPlacer : MonoBehaviour
         RaycastHit hit;
         if (Physics.Raycast(ray_orig, Vector3.down, out hit, Mathf.Infinity, IVUtil.FindLayerMask("Onemesh")))
         {
-            tempy1 = hit.point.y;
+            heightXMinus = hit.point.y;
         }
         else
         {
@@ -334,7 +334,7 @@ public class IVHolecupRandomPlacer : MonoBehaviour
 
         if (Physics.Raycast(ray_orig, Vector3.down, out hit, Mathf.Infinity, IVUtil.FindLayerMask("Onemesh")))
         {
-            y1 = hit.point.y;
+            heightXPlus = hit.point.y;
         }
         else
         {
@@ -348,7 +348,7 @@ public class IVHolecupRandomPlacer : MonoBehaviour
 
         if (Physics.Raycast(ray_orig, Vector3.down, out hit, Mathf.Infinity, IVUtil.FindLayerMask("Onemesh")))
         {
-            x1 = hit.point.y;
+            heightZMinus = hit.point.y;
         }
         else
         {
@@ -361,7 +361,7 @@ public class IVHolecupRandomPlacer : MonoBehaviour
 
         if (Physics.Raycast(ray_orig, Vector3.down, out hit, Mathf.Infinity, IVUtil.FindLayerMask("Onemesh")))
         {
-            x2 = hit.point.y;
+            heightZPlus = hit.point.y;
         }
         else
         {
@@ -371,16 +371,16 @@ public class IVHolecupRandomPlacer : MonoBehaviour
 
 
 
-        float gx = (y1 - tempy1) * 5;
-        y2 = (x2 - x1) * 5;
+        float slopeX = (heightXPlus - heightXMinus) * 5;
+        slopeZ = (heightZPlus - heightZMinus) * 5;
 
-        float tmp1 = Mathf.Atan(gx) * 57.29578f;
-        rad = Mathf.Atan(y2);
-        deg = rad * 57.29578f;
+        float slopeXDeg = Mathf.Atan(slopeX) * Mathf.Rad2Deg;
+        slopeZRad = Mathf.Atan(slopeZ);
+        slopeZDeg = slopeZRad * Mathf.Rad2Deg;
 
 
         // Combines the x and z slope angles, e.g. 3 and 4 degrees give 5.
-        grad = Mathf.Sqrt(tmp1 * tmp1 + deg * deg);
+        grad = Mathf.Sqrt(slopeXDeg * slopeXDeg + slopeZDeg * slopeZDeg);
 
         mag = grad;
 

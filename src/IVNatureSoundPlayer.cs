@@ -62,12 +62,12 @@ public class IVNatureSoundPlayer : MonoBehaviour
         while (true)
         {
             float random = Random.value;
-            float pitch = Random.Range(0.03f, 0.0525f);
+            float volume = Random.Range(0.03f, 0.0525f);
             // With _percent at 10 a sound plays on about one second in ten on average.
             if (_percent / 100f >= random)
             {
                 int randomIndex = Random.Range(0, _sounds.Length);
-                IVSoundManager.PlayNatureSound(_sounds[randomIndex], pitch);
+                IVSoundManager.PlayNatureSound(_sounds[randomIndex], volume);
             }
             yield return IVYieldInstructionCache.WaitForSeconds(1f);
         }

@@ -187,7 +187,7 @@ public class IVSoundManager : SingletonMonoBehaviour<IVSoundManager>
 			// The Lerp clamps t to 0.75, giving 0.25·(speed/distance) + 0.05625 within the
 			// speed/distance to 0.075 range. Example: speed 20 at distance 40 gives 0.18125, and
 			// the volume is three times that.
-			float when = Mathf.Lerp(ball.GetComponent<Rigidbody>().velocity.magnitude / distance, 0.075f, 0.75f);
+			float volume = Mathf.Lerp(ball.GetComponent<Rigidbody>().velocity.magnitude / distance, 0.075f, 0.75f);
 			string playClip = string.Empty;
 
 			// An unmatched mask leaves the clip empty, so nothing plays.
@@ -206,7 +206,7 @@ public class IVSoundManager : SingletonMonoBehaviour<IVSoundManager>
 					break;
 				case 8: // water
 					// Water ignores distance and always plays at 0.075 × 3 = 0.225.
-					when = 0.075f;
+					volume = 0.075f;
 					playClip = "effect_collision_water";
 					break;
 				case 9: // tree
@@ -223,7 +223,7 @@ public class IVSoundManager : SingletonMonoBehaviour<IVSoundManager>
 					break;
 			}
 			
-			PlayOneShot(playClip, when * 3f);
+			PlayOneShot(playClip, volume * 3f);
 		}
 	}
 

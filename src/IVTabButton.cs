@@ -7,10 +7,10 @@ using UnityEngine.EventSystems;
 /// </summary>
 public class IVTabButton : MonoBehaviour
 {
-    private GameObject _temp;
+    private GameObject _selectionBeforeMove;
     private void Update()
     {
-        if (_flag)
+        if (_tabBlocked)
         {
             return;
         }
@@ -21,12 +21,12 @@ public class IVTabButton : MonoBehaviour
             {
                 if (Input.GetKeyDown(KeyCode.Tab))
                 {
-                    _flag = true;
-                    _temp = EventSystem.current.currentSelectedGameObject;
+                    _tabBlocked = true;
+                    _selectionBeforeMove = EventSystem.current.currentSelectedGameObject;
                     SingletonMonoBehaviour<IVIRInputManager>.Instance.UIMove(MoveDirection.Up);
                     // Still this object after the vertical move means nothing lay in that
                     // direction, so the horizontal move is tried.
-                    if (_temp == gameObject)
+                    if (_selectionBeforeMove == gameObject)
                     {
                         SingletonMonoBehaviour<IVIRInputManager>.Instance.UIMove(MoveDirection.Left);
                     }
@@ -39,10 +39,10 @@ public class IVTabButton : MonoBehaviour
             {
                 if (Input.GetKeyDown(KeyCode.Tab))
                 {
-                    _flag = true;
-                    _temp = EventSystem.current.currentSelectedGameObject;
+                    _tabBlocked = true;
+                    _selectionBeforeMove = EventSystem.current.currentSelectedGameObject;
                     SingletonMonoBehaviour<IVIRInputManager>.Instance.UIMove(MoveDirection.Down);
-                    if (_temp == gameObject)
+                    if (_selectionBeforeMove == gameObject)
                     {
                         SingletonMonoBehaviour<IVIRInputManager>.Instance.UIMove(MoveDirection.Right);
                     }
@@ -54,12 +54,12 @@ public class IVTabButton : MonoBehaviour
 
     private void InvokeFlag()
     {
-        _flag = false;
+        _tabBlocked = false;
     }
     
     /// <summary>
     /// Static and shared by all instances. After one button moves focus, the newly selected button
     /// can't react to the same Tab press in that frame, and all of them ignore Tab for 0.2 s.
     /// </summary>
-    public static bool _flag = false;
+    public static bool _tabBlocked = false;
 }
