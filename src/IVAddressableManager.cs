@@ -451,7 +451,7 @@ public class IVAddressableManager : SingletonMonoBehaviour<IVAddressableManager>
                 var asset = UnityEngine.Object.Instantiate(holeAsset);
                 asset.name = holeAsset.name;
 
-                onLoadedCallback.Invoke(asset as GameObject);
+                onLoadedCallback.Invoke(asset);
             }
         }
         // The asset log is updated even when either load failed.

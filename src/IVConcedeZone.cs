@@ -81,8 +81,8 @@ public class IVConcedeZone : MonoBehaviour
         float rayCastPosUp = center.y + 10f;
         for (int i = 0; i < 360; i++)
         {
-            float cos = center.x + Mathf.Cos((float)(i) * Mathf.Deg2Rad) * (radius + additionalRadius);
-            float sin = center.z + Mathf.Sin((float)(i) * Mathf.Deg2Rad) * (radius + additionalRadius);
+            float cos = center.x + Mathf.Cos(i * Mathf.Deg2Rad) * (radius + additionalRadius);
+            float sin = center.z + Mathf.Sin(i * Mathf.Deg2Rad) * (radius + additionalRadius);
 
             if (Physics.Raycast(new Vector3(cos, rayCastPosUp, sin), Vector3.down, out RaycastHit hit, 100f, IVUtil.FindLayerMask("Onemesh")))
             {

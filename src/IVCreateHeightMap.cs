@@ -238,10 +238,10 @@ public class IVCreateHeightMap : MonoBehaviour
 		{
 			for (int j = 0; j < max; j++)
 			{
-				_heightMapBlur[(int)(max * i + j)].r = 0;
-				_heightMapBlur[(int)(max * i + j)].g = 0;
-				_heightMapBlur[(int)(max * i + j)].b = 0;
-				_heightMapBlur[(int)(max * i + j)].a = 0;
+				_heightMapBlur[max * i + j].r = 0;
+				_heightMapBlur[max * i + j].g = 0;
+				_heightMapBlur[max * i + j].b = 0;
+				_heightMapBlur[max * i + j].a = 0;
 			}
 		}
 
@@ -258,9 +258,9 @@ public class IVCreateHeightMap : MonoBehaviour
 					n = 0;
 					for (int k1 = -kh; k1 <= kh; k1++)
 					{
-						tmp_r[k2 + kh] += _heightMapSrc[(int)((i + k2) * max + j + k1)].r * weight[n];
-						tmp_g[k2 + kh] += _heightMapSrc[(int)((i + k2) * max + j + k1)].g * weight[n];
-						tmp_b[k2 + kh] += _heightMapSrc[(int)((i + k2) * max + j + k1)].b * weight[n];
+						tmp_r[k2 + kh] += _heightMapSrc[(i + k2) * max + j + k1].r * weight[n];
+						tmp_g[k2 + kh] += _heightMapSrc[(i + k2) * max + j + k1].g * weight[n];
+						tmp_b[k2 + kh] += _heightMapSrc[(i + k2) * max + j + k1].b * weight[n];
 						n++;
 					}
 				}
@@ -288,10 +288,10 @@ public class IVCreateHeightMap : MonoBehaviour
 				if (b < 0.0f) b = 0.0f;
 				else if (b > 255.0f) b = 255.0f;
 
-				_heightMapBlur[(int)(i * max + j)].r = (byte)r;
-				_heightMapBlur[(int)(i * max + j)].g = (byte)g;
-				_heightMapBlur[(int)(i * max + j)].b = (byte)b;
-				_heightMapBlur[(int)(i * max + j)].a = _heightMapSrc[(int)(i * max + j)].a;
+				_heightMapBlur[i * max + j].r = (byte)r;
+				_heightMapBlur[i * max + j].g = (byte)g;
+				_heightMapBlur[i * max + j].b = (byte)b;
+				_heightMapBlur[i * max + j].a = _heightMapSrc[i * max + j].a;
 			}
 		}
 	}

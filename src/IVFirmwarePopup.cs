@@ -144,7 +144,7 @@ public class IVFirmwarePopup : IVBasePopup<bool>
 
     public void OnDownloadProgress(HTTPRequest request, long downloaded, long length)
     {
-        var per = (int)(((float)downloaded/(float)length) * 100f);
+        var per = (int)(((float)downloaded / length) * 100f);
         _progressText.text = string.Format("{0}%", per);
         _progress.value = per;
     }

@@ -518,9 +518,9 @@ public class IVHomeGolfManager : SingletonMonoBehaviour<IVHomeGolfManager>
                 ++IVGameData.BallReadyData.Status;
             }
 
-            IVGameData.BallReadyData.BallX = (float)BitConverter.ToInt32(message, 4) / 100.0f;
-            IVGameData.BallReadyData.BallY = (float)BitConverter.ToInt32(message, 8) / 100.0f;
-            IVGameData.BallReadyData.BallZ = (float)BitConverter.ToInt32(message, 12) / 100.0f;
+            IVGameData.BallReadyData.BallX = BitConverter.ToInt32(message, 4) / 100.0f;
+            IVGameData.BallReadyData.BallY = BitConverter.ToInt32(message, 8) / 100.0f;
+            IVGameData.BallReadyData.BallZ = BitConverter.ToInt32(message, 12) / 100.0f;
             
             // For swing sticks on firmware newer than 1.8.23, X and Y both zero means Found, and
             // any other position shifts the status by two values.

@@ -64,7 +64,7 @@ public class IVMinimapNearPin3D : IVMinimapBase
     protected override void Start()
     {
         base.Start();
-        _windSpeed.text = (int)IVGameSettingManager.SpeedUnit == (int)SpeedUnitOption.MeterPerSecond ? "0.0m/s" : "0.0mph";
+        _windSpeed.text = IVGameSettingManager.SpeedUnit == SpeedUnitOption.MeterPerSecond ? "0.0m/s" : "0.0mph";
         _windDirection.GetComponent<RectTransform>().localEulerAngles = new Vector3(0, 0, -90);
     }
     private void OnShot()

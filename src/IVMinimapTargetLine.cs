@@ -149,7 +149,7 @@ public class IVMinimapTargetLine : MonoBehaviour
         float differenceHeight = ipPosY - height;
         
         float yardage = Vector2.Distance(ballPos, ipPos);
-        if ((int)IVGameSettingManager.DistanceUnit == (int)DistanceUnitOption.Meter)
+        if (IVGameSettingManager.DistanceUnit == DistanceUnitOption.Meter)
         {
             _ballToIPText.text = yardage.ToString("N1") + "m";
         }
@@ -168,7 +168,7 @@ public class IVMinimapTargetLine : MonoBehaviour
         // arrow remain.
         if (!IVFieldChecker.IsOB(new Vector3(landPos.x, 100, landPos.y)))
         {
-            if ((int)IVGameSettingManager.DistanceUnit == (int)DistanceUnitOption.Meter)
+            if (IVGameSettingManager.DistanceUnit == DistanceUnitOption.Meter)
             {
                 _ballToIPHeightText.text = Mathf.Abs(differenceHeight).ToString("N1") + "m";
             }
@@ -207,7 +207,7 @@ public class IVMinimapTargetLine : MonoBehaviour
         // putting.
         if (currentPlayer.isPutt || yardage2 > 10)
         {
-            if ((int)IVGameSettingManager.DistanceUnit == (int)DistanceUnitOption.Meter)
+            if (IVGameSettingManager.DistanceUnit == DistanceUnitOption.Meter)
             {
                 _ipToHoleText.text = yardage2.ToString(decimalValue) + "m";
             }

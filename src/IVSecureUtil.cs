@@ -78,9 +78,9 @@ public class IVSecureUtil {
         }
         else if (org_url.Length == 2)
         {
-            string[] arr_url = (((string)(org_url[1]).ToString()) + "&clientssl=" + IVAES.getSSLType()).Split("&"[0]);
+            string[] arr_url = (org_url[1] + "&clientssl=" + IVAES.getSSLType()).Split("&"[0]);
             IVAES aes = new IVAES();
-            string surl = ((string)(org_url[0]).ToString() + "?deviceid=" + IVSecureUtil.getDeviceID());
+            string surl = (org_url[0] + "?deviceid=" + IVSecureUtil.getDeviceID());
             for (int i = 0; i < arr_url.Length; i++)
             {
                 int idx = arr_url[i].IndexOf("="[0]);
