@@ -229,7 +229,7 @@ public class Grid2 : MonoBehaviour
             int mask = IVFieldChecker.GetFieldMask(probePos);
             // Masks 2 and 5 are the only values that show the grid; the ball spot is checked
             // first, then the loop below.
-            if (mask == 2 || mask == 5)
+            if (mask == (int)IVFieldChecker.MaskType.MT_GREEN || mask == (int)IVFieldChecker.MaskType.MT_APRON)
             {
                 gameObject.SetActive(true);
                 Draw();
@@ -244,7 +244,7 @@ public class Grid2 : MonoBehaviour
         {
             probePos += fwd.normalized;
             int mask = IVFieldChecker.GetFieldMask(probePos);
-            if (mask == 2 || mask == 5)
+            if (mask == (int)IVFieldChecker.MaskType.MT_GREEN || mask == (int)IVFieldChecker.MaskType.MT_APRON)
             {
                 gameObject.SetActive(true);
                 Draw();

@@ -185,7 +185,7 @@ public class IVBallPhysics
         // The tick is captured once. If Time.fixedDeltaTime changes later, sim_rb_Update
         // integrates with a stale step.
         _gfp.ttick = Time.fixedDeltaTime;
-        _gfp.b_rad = 0.02135f;		//  golf ball radius = 21.35mm
+        _gfp.b_rad = IVGlobalConstants.IV_BALL_RADIUS;		//  golf ball radius = 21.35mm
         _gfp.w_hgt = 10.0f;
         _gfp.mu = 0.00001849f;         //  공기의 점성계수
         _gfp.roe = 1.1839f;       // 공기 밀도 [kg/m^3]; 20C
@@ -1700,7 +1700,7 @@ public class IVBallPhysics
         newv.y = v3.y;
         newv.z = v3.z;
         // 벙커에 빠질 경우 벙커의 특성에 따라 조정
-        if (mask == 6)
+        if (mask == (int)IVFieldChecker.MaskType.MT_BUNKER)
         {
             newv.x *= 0.4f;
             newv.y *= 0.4f;

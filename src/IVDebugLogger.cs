@@ -116,7 +116,7 @@ public class IVDebugLogger : MonoBehaviour
     {
         if (_logType == LogType.Hole)
         {
-            float lefstHole = 18 - IVGolfCourseManager.Instance.HoleNum;
+            float lefstHole = CommonConstants.NUMBER_OF_HOLES_18 - IVGolfCourseManager.Instance.HoleNum;
             _debugLoggerSetting.SetRange(1, lefstHole, lefstHole);
         }
     }
@@ -193,7 +193,7 @@ public class IVDebugLogger : MonoBehaviour
                 SetActiveSetting(true);
                 _debugLoggerSettingText.text = "Rest Hole";
 
-                float lefstHole = 18 - IVGolfCourseManager.Instance.HoleNum;
+                float lefstHole = CommonConstants.NUMBER_OF_HOLES_18 - IVGolfCourseManager.Instance.HoleNum;
                 _debugLoggerSetting.SetRange(1, lefstHole, lefstHole);
                 break;
             case LogType.Long:

@@ -376,7 +376,7 @@ public class IVDebugger : MonoBehaviour
             
             distanceToHolecup = Vector3.Distance(ballPos, holeCupPosition);
             
-            if ((mask == 2 || mask == 5) && distanceToHolecup > 1.2f)
+            if ((mask == (int)IVFieldChecker.MaskType.MT_GREEN || mask == (int)IVFieldChecker.MaskType.MT_APRON) && distanceToHolecup > 1.2f)
             {
                 found = true;
                 break;

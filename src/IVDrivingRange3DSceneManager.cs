@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class IVDrivingRange3DSceneManager : IVSceneManager
 {
-    private const string LOAD_ASSET_KEY = "drivingranges3d";
+    private const string LOAD_ASSET_KEY = IVConfig.IV_DRIVING3D_ASSET_KEY;
 
     [Space(10)]
     [SerializeField]

@@ -34,7 +34,7 @@ public class IVGame3DSceneManager : IVGameSceneManager
 
         // On reaching hole 18 the game ends instead of loading assets, though base setup still
         // runs afterwards.
-        if (SingletonMonoBehaviour<IVGolfCourseManager>.Instance.HoleNum >= 18)
+        if (SingletonMonoBehaviour<IVGolfCourseManager>.Instance.HoleNum >= CommonConstants.NUMBER_OF_HOLES_18)
         {
             base.StartCoroutine(GameEnd());
         }

@@ -75,7 +75,7 @@ public class IVGameLoadPopup : IVBasePopup<bool>
             _playerList[i].subtotal[1].text = _playerList[i].player.subTotal18.ToString();
         }
 
-        int holeCount = 18 - IVGameSaveManager.Instance.loadedHoleNum;
+        int holeCount = CommonConstants.NUMBER_OF_HOLES_18 - IVGameSaveManager.Instance.loadedHoleNum;
         _description2Text.UpdateValue(holeCount.ToString());
         if (IVUserManager.Instance.CreditBalance < holeCount * _playerList.Count)
         {

@@ -282,13 +282,12 @@ public abstract class IVGameSceneManager : IVSceneManager
         // One credit per player per hole; the log label uses HoleNum + 1 as the 1-based hole.
         int numOfPlayer = (int)IVGameSettingManager.GM_NumOfPlayer;
         int prevCredit = SingletonMonoBehaviour<IVUserManager>.Instance.CreditBalance;
-        int amount = numOfPlayer;
 
-        Api.UseCredit("PlayGame", "User", numOfPlayer.ToString(), SingletonMonoBehaviour<IVUserManager>.Instance.UUID, SQGConnector.CONNECTED_DEVICE_SERIALNUMBER, (result) =>
+        Api.UseCredit(IVConfig.IV_USE_CREDIT_REASON_GAME, IVConfig.IV_USE_CREDIT_TYPE_USER, numOfPlayer.ToString(), SingletonMonoBehaviour<IVUserManager>.Instance.UUID, SQGConnector.CONNECTED_DEVICE_SERIALNUMBER, (result) =>
         {
             if (result.IsSuccess)
             {
-                SingletonMonoBehaviour<IVUserManager>.Instance.CreditBalance -= amount;
+                SingletonMonoBehaviour<IVUserManager>.Instance.CreditBalance -= numOfPlayer;
                 SingletonMonoBehaviour<IVUserActivityManager>.Instance.LogCreditChanged(prevCredit, SingletonMonoBehaviour<IVUserManager>.Instance.CreditBalance, $"Game - {SingletonMonoBehaviour<IVGolfCourseManager>.Instance.CurrentGCInfo.GolfCourseName}/h{SingletonMonoBehaviour<IVGolfCourseManager>.Instance.HoleNum + 1}/{numOfPlayer}players");
             }
             else

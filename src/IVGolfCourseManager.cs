@@ -24,7 +24,7 @@ public class IVGolfCourseManager : SingletonMonoBehaviour<IVGolfCourseManager>
     /// <summary>
     /// GameCourse Num : 1 ~
     /// </summary>
-    private int[] _courseNum = new int[18];
+    private int[] _courseNum = new int[CommonConstants.NUMBER_OF_HOLES_18];
     /// <summary>
     /// Throws while HoleNum is still -1 after InitGameCourse; HoleNum must be set to 0..17 first.
     /// </summary>
@@ -144,7 +144,7 @@ public class IVGolfCourseManager : SingletonMonoBehaviour<IVGolfCourseManager>
                                     },
             onFailedCallback: retryCallback);
 
-        yield return SingletonMonoBehaviour<IVAddressableManager>.Instance.LoadAssetAsync<SpriteAtlas>("GolfCourseThumbnailAtlas", 
+        yield return SingletonMonoBehaviour<IVAddressableManager>.Instance.LoadAssetAsync<SpriteAtlas>(IVConfig.IV_GOLF_COURSE_THUMBNAIL_ATLAS_NAME, 
             release: true,
             onFinishedCallback: (result) => Thumbnails = result,
             onFailedCallback: retryCallback);

@@ -56,7 +56,7 @@ public static class IVGraphicQualitySetter
     /// </summary>
     private static Vector2Int GetDeviceResolution()
     {
-        const int maxPixelCnt = 2073600; // 1920 * 1080
+        const int maxPixelCnt = RESOLUTION_WIDTH * RESOLUTION_HEIGHT;
         int gcd = IVUtil.GCD(ORIGINAL_RESOLUTION.x, ORIGINAL_RESOLUTION.y);
         // A small gcd gives a ratio step too fine to use, so 10 is used instead; the aspect ratio
         // may then be slightly off.

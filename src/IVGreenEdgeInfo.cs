@@ -53,8 +53,8 @@ public class IVGreenEdgeInfo : MonoBehaviour
     {
         // Mask values 2 and 5 at the ball position hide the marker; 2 is also the value the search
         // below treats as the green edge.
-        if (IVFieldChecker.GetFieldMask(IVGameData.BallStartPosition) == 2 ||
-            IVFieldChecker.GetFieldMask(IVGameData.BallStartPosition) == 5)
+        if (IVFieldChecker.GetFieldMask(IVGameData.BallStartPosition) == (int)IVFieldChecker.MaskType.MT_GREEN ||
+            IVFieldChecker.GetFieldMask(IVGameData.BallStartPosition) == (int)IVFieldChecker.MaskType.MT_APRON)
         {
             Hide();
             return;
@@ -79,7 +79,7 @@ public class IVGreenEdgeInfo : MonoBehaviour
         // rotated away from the cup.
         for (; rayLength <= distance + 30f; rayLength++)
         {
-            if (IVFieldChecker.GetFieldMask(IVGameData.BallStartPosition + dirToTarget * rayLength, out _hit) == 2)
+            if (IVFieldChecker.GetFieldMask(IVGameData.BallStartPosition + dirToTarget * rayLength, out _hit) == (int)IVFieldChecker.MaskType.MT_GREEN)
             {
                 _distance = rayLength;
                 _point = _hit.point;
@@ -98,7 +98,7 @@ public class IVGreenEdgeInfo : MonoBehaviour
         // 1m 구간 정밀 검사
         for (var f = rayLength - 1; f <= rayLength; f += 0.1f)
         {
-            if (IVFieldChecker.GetFieldMask(IVGameData.BallStartPosition + dirToTarget * f, out _hit) == 2)
+            if (IVFieldChecker.GetFieldMask(IVGameData.BallStartPosition + dirToTarget * f, out _hit) == (int)IVFieldChecker.MaskType.MT_GREEN)
             {
                 _distance = f;
                 _point = _hit.point;

@@ -160,7 +160,7 @@ public class IVHolecupRandomPlacer : MonoBehaviour
         {
             origin.x = x + xPos_9holes[i] * dist;
             origin.z = z + zPos_9holes[i] * dist;
-            if (IVFieldChecker.GetFieldMask(origin) != 2)
+            if (IVFieldChecker.GetFieldMask(origin) != (int)IVFieldChecker.MaskType.MT_GREEN)
             {
                 return false;
             }

@@ -67,9 +67,9 @@ public class IVPlayerController : MonoBehaviour
                 playerInfo[i].ivShot.useLevelBonus = true;
 
                 // Score arrays hold one slot per hole of an 18-hole round, indexed by hole number.
-                if (playerInfo[i].scoreArray == null || playerInfo[i].scoreArray.Length < 18)
+                if (playerInfo[i].scoreArray == null || playerInfo[i].scoreArray.Length < CommonConstants.NUMBER_OF_HOLES_18)
                 {
-                    playerInfo[i].scoreArray = new int[18];
+                    playerInfo[i].scoreArray = new int[CommonConstants.NUMBER_OF_HOLES_18];
                 }
 
                 playerInfo[i].ball.transform.SetParent(transform);
@@ -174,7 +174,7 @@ public class IVPlayerController : MonoBehaviour
         IVGameData.CurrentPlayer.totalShotCount += IVGameData.CurrentPlayer.shotCount;
 
         // Holes with index below 9 count to the front nine subtotal, the rest to the back nine.
-        if(SingletonMonoBehaviour<IVGolfCourseManager>.Instance.HoleNum < 9)
+        if(SingletonMonoBehaviour<IVGolfCourseManager>.Instance.HoleNum < CommonConstants.NUMBER_OF_HOLES_9)
         {
             IVGameData.CurrentPlayer.subTotal9 += IVGameData.CurrentPlayer.shotCount;
         }
@@ -362,10 +362,9 @@ public class IVPlayerController : MonoBehaviour
 
     private IVPlayerInfoSO GetFarthestPlayer()
     {
-        // Sorting reorders playerInfo itself, since temp is the same list.
-        var temp = playerInfo;
-        temp.Sort(Compare);
-        return temp[0];
+        // Sorting reorders playerInfo itself.
+        playerInfo.Sort(Compare);
+        return playerInfo[0];
     }
 
     /// <summary>
