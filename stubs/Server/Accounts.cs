@@ -78,16 +78,16 @@ class Accounts
 
     (int, JToken)? Route(string m, string p, Dictionary<string, string> f)
     {
-        string G(string k) => f.TryGetValue(k, out var v) ? v : null;
-        Account ByUuid(string k) => s.Users.Find(x => x.Uuid == G(k));
-        Account ByName() => s.Users.Find(x => x.Username == G("username"));
+        string Field(string k) => f.TryGetValue(k, out var v) ? v : null;
+        Account ByUuid(string k) => s.Users.Find(x => x.Uuid == Field(k));
+        Account ByName() => s.Users.Find(x => x.Username == Field("username"));
         Account u;
         int n;
         switch (p)
         {
             case "auth/signin":
                 if ((u = ByName()) == null) return E(401, "601");
-                if (u.Password != G("password")) return E(401, "602");
+                if (u.Password != Field("password")) return E(401, "602");
                 if (u.Session) { u.Session = false; return E(409, "605"); }
                 u.Session = true;
                 return (200, new JObject { ["uuid"] = u.Uuid });
@@ -98,70 +98,70 @@ class Accounts
             case "auth/resendToken":
             case "idInquiry":
             case "pwInquiry":
-                if (string.IsNullOrEmpty(G("email"))) return E(400, "600");
-                return s.Users.Exists(x => x.Email == G("email") && (string.IsNullOrEmpty(G("username")) || x.Username == G("username"))) ? Ok() : E(404, "610");
+                if (string.IsNullOrEmpty(Field("email"))) return E(400, "600");
+                return s.Users.Exists(x => x.Email == Field("email") && (string.IsNullOrEmpty(Field("username")) || x.Username == Field("username"))) ? Ok() : E(404, "610");
             case "usernameCheck":
-                if (string.IsNullOrEmpty(G("username"))) return E(400, "600");
+                if (string.IsNullOrEmpty(Field("username"))) return E(400, "600");
                 return ByName() != null ? E(406, "603") : Ok();
             case "emailCheck":
-                if (string.IsNullOrEmpty(G("email"))) return E(400, "600");
-                return s.Users.Exists(x => x.Email == G("email")) ? E(406, "604") : Ok();
+                if (string.IsNullOrEmpty(Field("email"))) return E(400, "600");
+                return s.Users.Exists(x => x.Email == Field("email")) ? E(406, "604") : Ok();
             case "user" when m == "GET":
                 return (u = ByUuid("uuid")) == null ? E(404, "601") : (200, UserJson(u));
             case "user" when m == "POST":
-                if (string.IsNullOrEmpty(G("username")) || string.IsNullOrEmpty(G("password")) || string.IsNullOrEmpty(G("email"))) return E(400, "600");
+                if (string.IsNullOrEmpty(Field("username")) || string.IsNullOrEmpty(Field("password")) || string.IsNullOrEmpty(Field("email"))) return E(400, "600");
                 if (ByName() != null) return E(406, "603");
-                if (s.Users.Exists(x => x.Email == G("email"))) return E(406, "604");
-                u = new Account { Uuid = Guid.NewGuid().ToString(), Username = G("username"), Password = G("password"), Email = G("email") };
+                if (s.Users.Exists(x => x.Email == Field("email"))) return E(406, "604");
+                u = new Account { Uuid = Guid.NewGuid().ToString(), Username = Field("username"), Password = Field("password"), Email = Field("email") };
                 u.Profile.uuid = Guid.NewGuid().ToString();
                 u.Profile.nickname = u.Username;
                 s.Users.Add(u);
                 return (201, new JObject { ["uuid"] = u.Uuid });
             case "user":
                 if ((u = ByUuid("uuid")) == null) return E(404, "601");
-                if (u.Password != G("password")) return E(403, "602");
-                if (G("email") != null && s.Users.Exists(x => x != u && x.Email == G("email"))) return E(406, "604");
-                u.Password = G("new_password") ?? u.Password;
-                u.Email = G("email") ?? u.Email;
+                if (u.Password != Field("password")) return E(403, "602");
+                if (Field("email") != null && s.Users.Exists(x => x != u && x.Email == Field("email"))) return E(406, "604");
+                u.Password = Field("new_password") ?? u.Password;
+                u.Email = Field("email") ?? u.Email;
                 return Ok();
             case "user/retire":
                 if ((u = ByName()) == null) return E(404, "601");
-                if (u.Password != G("password")) return E(401, "602");
+                if (u.Password != Field("password")) return E(401, "602");
                 s.Users.Remove(u);
                 return Ok();
             case "profile":
                 if ((u = ByUuid("userUuid")) == null) return E(404, "601");
                 var pr = u.Profile;
-                pr.nickname = G("nickname") ?? pr.nickname;
-                pr.emoji = G("emoji") ?? pr.emoji;
-                pr.teePosition = G("teePosition") ?? pr.teePosition;
-                pr.difficulty = G("difficulty") ?? pr.difficulty;
-                pr.handed = G("handed") ?? pr.handed;
-                if (G("distance") != null) pr.distance = G("distance") == "" ? null : G("distance");
-                if (G("settings") != null) pr.settings = G("settings") == "" ? null : G("settings");
+                pr.nickname = Field("nickname") ?? pr.nickname;
+                pr.emoji = Field("emoji") ?? pr.emoji;
+                pr.teePosition = Field("teePosition") ?? pr.teePosition;
+                pr.difficulty = Field("difficulty") ?? pr.difficulty;
+                pr.handed = Field("handed") ?? pr.handed;
+                if (Field("distance") != null) pr.distance = Field("distance") == "" ? null : Field("distance");
+                if (Field("settings") != null) pr.settings = Field("settings") == "" ? null : Field("settings");
                 return Ok();
             case "activity":
                 if ((u = ByUuid("uuid")) == null) return E(404, "601");
-                if (string.IsNullOrEmpty(G("content"))) return E(400, "600");
+                if (string.IsNullOrEmpty(Field("content"))) return E(400, "600");
                 JToken content;
-                try { content = JToken.Parse(G("content")); } catch { content = G("content"); }
+                try { content = JToken.Parse(Field("content")); } catch { content = Field("content"); }
                 s.Activities.Add(new JObject { ["uuid"] = u.Uuid, ["received"] = DateTime.UtcNow.ToString("o"), ["content"] = content });
                 return Ok(201);
             case "point/earn":
                 if ((u = ByUuid("userUuid")) == null) return E(404, "601");
-                if (!int.TryParse(G("amount"), out n)) return E(400, "600");
+                if (!int.TryParse(Field("amount"), out n)) return E(400, "600");
                 u.Point += n;
                 return Ok();
             case "point" when m == "GET":
                 return (u = ByUuid("uuid")) == null ? E(404, "601") : (200, new JObject { ["balance"] = u.Point });
             case "point":
                 if ((u = ByUuid("uuid")) == null) return E(404, "601");
-                if (!int.TryParse(G("number"), out n)) return E(400, "600");
+                if (!int.TryParse(Field("number"), out n)) return E(400, "600");
                 u.Point += n;
                 return Ok();
             case "coupon/register":
                 if ((u = ByUuid("userUuid")) == null) return E(404, "601");
-                string code = (G("couponSerialNumber") ?? "").Replace("-", "").Trim().ToUpperInvariant();
+                string code = (Field("couponSerialNumber") ?? "").Replace("-", "").Trim().ToUpperInvariant();
                 if (!KnownCoupons.TryGetValue(code, out n)) return E(404, "606");
                 if (u.Coupons.Contains(code)) return E(409, "607");
                 u.Coupons.Add(code);
@@ -171,7 +171,7 @@ class Accounts
                 return (u = ByUuid("userUuid")) == null ? E(404, "601") : (200, new JObject { ["userCreditWallet"] = new JObject { ["balance"] = u.Credit } });
             case "credit/use":
                 if ((u = ByUuid("userUuid")) == null) return E(404, "601");
-                if (!int.TryParse(G("amount"), out n) || n < 0) return E(400, "600");
+                if (!int.TryParse(Field("amount"), out n) || n < 0) return E(400, "600");
                 if (u.Credit < n) return E(402, "608");
                 u.Credit -= n;
                 return Ok();

@@ -59,24 +59,24 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum W { Frame, Time, EndOfFrame, Fixed, Cond }
+        internal enum WaitKind { Frame, Time, EndOfFrame, Fixed, Cond }
         internal readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         readonly List<Coroutine> waiters = new List<Coroutine>();
         internal bool done;
-        internal W wait;
+        internal WaitKind wait;
         int frame; float until; object cond;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
-        internal bool Ready(W phase)
+        internal bool Ready(WaitKind phase)
         {
             if (done) return false;
             switch (wait)
             {
-                case W.Frame: return phase == W.Frame && Time.frameCount > frame;
-                case W.Time: return phase == W.Frame && Time.time >= until;
-                case W.Cond: return phase == W.Frame && cond is AsyncOperation op && op.isDone;
+                case WaitKind.Frame: return phase == WaitKind.Frame && Time.frameCount > frame;
+                case WaitKind.Time: return phase == WaitKind.Frame && Time.time >= until;
+                case WaitKind.Cond: return phase == WaitKind.Frame && cond is AsyncOperation op && op.isDone;
                 default: return phase == wait;
             }
         }
@@ -95,14 +95,14 @@ namespace UnityEngine
                 frame = Time.frameCount;
                 switch (top.Current)
                 {
-                    case null: wait = W.Frame; return;
-                    case WaitForSeconds w: wait = W.Time; until = Time.time + w.s; return;
-                    case WaitForEndOfFrame _: wait = W.EndOfFrame; return;
-                    case WaitForFixedUpdate _: wait = W.Fixed; return;
-                    case Coroutine c: if (c.done) continue; wait = W.Cond; cond = c; c.waiters.Add(this); return;
-                    case AsyncOperation op: if (op.isDone) continue; wait = W.Cond; cond = op; return;
+                    case null: wait = WaitKind.Frame; return;
+                    case WaitForSeconds w: wait = WaitKind.Time; until = Time.time + w.s; return;
+                    case WaitForEndOfFrame _: wait = WaitKind.EndOfFrame; return;
+                    case WaitForFixedUpdate _: wait = WaitKind.Fixed; return;
+                    case Coroutine c: if (c.done) continue; wait = WaitKind.Cond; cond = c; c.waiters.Add(this); return;
+                    case AsyncOperation op: if (op.isDone) continue; wait = WaitKind.Cond; cond = op; return;
                     case IEnumerator e: stack.Push(e); continue;
-                    default: wait = W.Frame; return;
+                    default: wait = WaitKind.Frame; return;
                 }
             }
         }

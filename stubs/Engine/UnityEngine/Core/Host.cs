@@ -38,7 +38,7 @@ namespace UnityEngine.Host
                 Time.inFixed = true;
                 try { Runtime.Broadcast("FixedUpdate", true); } finally { Time.inFixed = false; }
                 Physics.HostFixedStep();
-                Runtime.Resume(Coroutine.W.Fixed);
+                Runtime.Resume(Coroutine.WaitKind.Fixed);
             }
             Physics.HostSimulate();
             Runtime.Broadcast("Update", true);
@@ -47,9 +47,9 @@ namespace UnityEngine.Host
                 Runtime.invokes.Remove(i);
                 if (i.mb) Runtime.Call(i.mb, i.name);
             }
-            Runtime.Resume(Coroutine.W.Frame);
+            Runtime.Resume(Coroutine.WaitKind.Frame);
             Runtime.Broadcast("LateUpdate", true);
-            Runtime.Resume(Coroutine.W.EndOfFrame);
+            Runtime.Resume(Coroutine.WaitKind.EndOfFrame);
             HostInput.EndFrame();
             Runtime.FlushDestroy();
             SceneManager.Process();
@@ -243,7 +243,7 @@ namespace UnityEngine.Host
                 if (mb._live && !mb._destroyed && (!started || mb._started)) Call(mb, name, arg);
         }
 
-        internal static void Resume(Coroutine.W phase)
+        internal static void Resume(Coroutine.WaitKind phase)
         {
             foreach (var c in coroutines.ToArray()) if (c.Ready(phase)) c.Advance();
         }

@@ -86,7 +86,6 @@ namespace UnityEngine
         public int renderQueue { get; set; } = 2000;
         public static Shader Find(string name) => new Shader { name = name };
         public static int PropertyToID(string name) { lock (ids) { if (!ids.TryGetValue(name, out int i)) ids[name] = i = ids.Count + 1; return i; } }
-        static T G<T>(int id) => globals.TryGetValue(id, out var v) && v is T t ? t : default;
         public static void SetGlobalFloat(string name, float v) => globals[PropertyToID(name)] = v;
         public static void SetGlobalFloat(int id, float v) => globals[id] = v;
         public static void SetGlobalInteger(string name, int v) => globals[PropertyToID(name)] = (float)v;
@@ -112,28 +111,28 @@ namespace UnityEngine
 
         static int Id(string n) => Shader.PropertyToID(n);
         int Find(int id) => props.FindIndex(p => p.id == id);
-        void S(int id, object v) { int i = Find(id); if (i >= 0) props[i] = (id, v); else props.Add((id, v)); }
-        T G<T>(int id) { int i = Find(id); return i >= 0 && props[i].v is T t ? t : default; }
+        void SetProperty(int id, object v) { int i = Find(id); if (i >= 0) props[i] = (id, v); else props.Add((id, v)); }
+        T GetProperty<T>(int id) { int i = Find(id); return i >= 0 && props[i].v is T t ? t : default; }
         public bool HasProperty(string name) => Find(Id(name)) >= 0;
         public bool HasProperty(int id) => Find(id) >= 0;
-        public void SetFloat(string name, float v) => S(Id(name), v);
-        public void SetFloat(int id, float v) => S(id, v);
-        public float GetFloat(string name) => G<float>(Id(name));
-        public float GetFloat(int id) => G<float>(id);
-        public void SetInt(string name, int v) => S(Id(name), (float)v);
-        public void SetInteger(string name, int v) => S(Id(name), (float)v);
-        public int GetInt(string name) => (int)G<float>(Id(name));
-        public void SetColor(string name, Color v) => S(Id(name), v);
-        public void SetColor(int id, Color v) => S(id, v);
-        public Color GetColor(string name) => HasProperty(name) ? G<Color>(Id(name)) : new Color(1, 1, 1, 1);
-        public void SetVector(string name, Vector4 v) => S(Id(name), v);
-        public void SetVector(int id, Vector4 v) => S(id, v);
-        public void SetTexture(string name, Texture v) => S(Id(name), v);
-        public void SetTexture(int id, Texture v) => S(id, v);
-        public Texture GetTexture(string name) => G<Texture>(Id(name));
-        public Texture GetTexture(int id) => G<Texture>(id);
-        public void SetFloatArray(string name, float[] v) => S(Id(name), v.Clone());
-        public void SetFloatArray(string name, List<float> v) => S(Id(name), v.ToArray());
+        public void SetFloat(string name, float v) => SetProperty(Id(name), v);
+        public void SetFloat(int id, float v) => SetProperty(id, v);
+        public float GetFloat(string name) => GetProperty<float>(Id(name));
+        public float GetFloat(int id) => GetProperty<float>(id);
+        public void SetInt(string name, int v) => SetProperty(Id(name), (float)v);
+        public void SetInteger(string name, int v) => SetProperty(Id(name), (float)v);
+        public int GetInt(string name) => (int)GetProperty<float>(Id(name));
+        public void SetColor(string name, Color v) => SetProperty(Id(name), v);
+        public void SetColor(int id, Color v) => SetProperty(id, v);
+        public Color GetColor(string name) => HasProperty(name) ? GetProperty<Color>(Id(name)) : new Color(1, 1, 1, 1);
+        public void SetVector(string name, Vector4 v) => SetProperty(Id(name), v);
+        public void SetVector(int id, Vector4 v) => SetProperty(id, v);
+        public void SetTexture(string name, Texture v) => SetProperty(Id(name), v);
+        public void SetTexture(int id, Texture v) => SetProperty(id, v);
+        public Texture GetTexture(string name) => GetProperty<Texture>(Id(name));
+        public Texture GetTexture(int id) => GetProperty<Texture>(id);
+        public void SetFloatArray(string name, float[] v) => SetProperty(Id(name), v.Clone());
+        public void SetFloatArray(string name, List<float> v) => SetProperty(Id(name), v.ToArray());
     }
 
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
