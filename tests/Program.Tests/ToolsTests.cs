@@ -196,15 +196,16 @@ public class ToolsTests : IClassFixture<AccountServer>, IDisposable
         Build<IVIRInputManager>();
         IVSceneController.RaiseEvent(IVSceneEnum.MAIN_SCENE);
         var closed = new List<string>();
+        int open = IVPopupManager.Instance.PopupCount;
         var first = IVPopupManager.CreatePopup<bool>("Popup/IVSimplePopup", r => closed.Add("first"));
         var second = IVPopupManager.CreatePopup<bool>(Resources.Load<GameObject>("Popup/IVSimplePopup"), r => closed.Add("second"));
         HostLoop.Step(1 / 60f);
-        Assert.Equal(2, IVPopupManager.Instance.PopupCount);
+        Assert.Equal(open + 2, IVPopupManager.Instance.PopupCount);
         sensor.OnIRMessage(new byte[] { 158, 0, 0, 0, 1 });
         Assert.True(Run(() => closed.Count == 1, 5), "back closes one");
-        Assert.True(closed[0] == "second" && second == null && first != null && IVPopupManager.Instance.PopupCount == 1);
+        Assert.True(closed[0] == "second" && second == null && first != null && IVPopupManager.Instance.PopupCount == open + 1);
         sensor.OnIRMessage(new byte[] { 158, 0, 0, 0, 1 });
-        Assert.True(Run(() => closed.Count == 2, 5) && IVPopupManager.Instance.PopupCount == 0, "back closes the next");
+        Assert.True(Run(() => closed.Count == 2, 5) && IVPopupManager.Instance.PopupCount == open, "back closes the next");
     }
 
     // The clips are what Resources/Sound holds, by file name; a known name plays on its source, an unknown one plays nothing.
