@@ -150,7 +150,9 @@ public class IVChangePasswordPopup : IVBasePopup<bool>
                 {
                     Debug.Log($" @[Update PW] Success !!  : {res.statusCode}");
                         
-                    PlayerPrefs.SetString("userPW", _newPW);
+                    // The login popup keeps the password only for remember-me.
+                    if (PlayerPrefs.GetInt("rememberMe", 1) == 1)
+                        PlayerPrefs.SetString("userPW", _newPW);
                     Close(true);
                 }
 

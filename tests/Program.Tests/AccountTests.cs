@@ -268,6 +268,24 @@ public class AccountTests : IClassFixture<AccountServer>, IDisposable
         Assert.Equal("newpassword2", PlayerPrefs.GetString("userPW"));
         Call(cb => Api.Logout(id, cb));
         Assert.True(Call(cb => Api.Login(id, "newpassword2", cb)).IsSuccess);
+        // Signed in without remember-me, the new password is not kept either.
+        Call(cb => Api.Logout(id, cb));
+        User.LogOut();
+        var login = Popup<IVLoginPopup>(r => closed = r);
+        Get<UnityEngine.UI.Toggle>(login, "_rememberMe").isOn = false;
+        Field(login, "_idInputTPL").text = id;
+        Field(login, "_pwInputTPL").text = "newpassword2";
+        closed = null;
+        Get<UnityEngine.UI.Button>(login, "_loginButton").onClick.Invoke();
+        Assert.True(Run(() => closed == true) && PlayerPrefs.GetString("userPW") == "", "login without remember-me");
+        closed = null;
+        popup = Popup<IVChangePasswordPopup>(r => closed = r);
+        Field(popup, "_currentPWInput").text = "newpassword2";
+        Field(popup, "_newPWInput").text = "newpassword3";
+        Field(popup, "_newPWInput2").text = "newpassword3";
+        popup.OnOkButton();
+        Assert.True(Run(() => closed == true));
+        Assert.Equal("", PlayerPrefs.GetString("userPW"));
     }
 
     [Fact]
