@@ -104,15 +104,17 @@ public class IVClubData
     {
         int count = list.Count; // 카운트를 전에 가지고 있숴야한다.
         IVClubData avg = new IVClubData();
+        // Only values flagged valid are summed, each counted under its flag.
+        int pathCount = 0, faceAngleCount = 0, attackAngleCount = 0, dynamicLoftCount = 0;
 
         for (int i = 0; i < list.Count; i++)
         {
             var clubData = list[i];
             // Backing fields are written directly, so building the result fires no events.
-            avg._path += clubData._path;
-            avg._faceAngle += clubData._faceAngle;
-            avg._attackAngle += clubData._attackAngle;
-            avg._dynamicLoft += clubData._dynamicLoft;
+            if (clubData.IsValidPath) { avg._path += clubData._path; pathCount++; }
+            if (clubData.IsValidFaceAngle) { avg._faceAngle += clubData._faceAngle; faceAngleCount++; }
+            if (clubData.IsValidAttackAngle) { avg._attackAngle += clubData._attackAngle; attackAngleCount++; }
+            if (clubData.IsValidDynamicLoft) { avg._dynamicLoft += clubData._dynamicLoft; dynamicLoftCount++; }
         }
 
 
@@ -121,9 +123,9 @@ public class IVClubData
         if (count < 2)
             return avg;
 
-        // Example: paths 2 and 4 give 6 / 2 = 3. The IsValid flags of the result keep their
-        // default of false.
-        return new IVClubData { _path = avg._path / count, _faceAngle = avg._faceAngle / count, _attackAngle = avg._attackAngle / count, _dynamicLoft = avg._dynamicLoft / count };
+        // Example: paths 2 and 4 give 6 / 2 = 3; a field with no valid value keeps its sum of 0.
+        // The IsValid flags of the result keep their default of false.
+        return new IVClubData { _path = avg._path / Mathf.Max(pathCount, 1), _faceAngle = avg._faceAngle / Mathf.Max(faceAngleCount, 1), _attackAngle = avg._attackAngle / Mathf.Max(attackAngleCount, 1), _dynamicLoft = avg._dynamicLoft / Mathf.Max(dynamicLoftCount, 1) };
     }
 
     /// <summary>
@@ -137,6 +139,8 @@ public class IVClubData
         // Fewer than two items gives all-zero deviation.
         if (count < 2)
             return deviation;
+        // Over the values flagged valid, as in Average.
+        int pathCount = 0, faceAngleCount = 0, attackAngleCount = 0, dynamicLoftCount = 0;
 
         for (int i = 0; i < list.Count; i++)
         {
@@ -144,17 +148,17 @@ public class IVClubData
             var faceAngleDiv = list[i]._faceAngle - average._faceAngle;
             var attackAngleDiv = list[i]._attackAngle - average._attackAngle;
             var dynamicLoftDiv = list[i]._dynamicLoft - average._dynamicLoft;
-            deviation._path += pathDiv * pathDiv;
-            deviation._faceAngle += faceAngleDiv * faceAngleDiv;
-            deviation._attackAngle += attackAngleDiv * attackAngleDiv;
-            deviation._dynamicLoft += dynamicLoftDiv * dynamicLoftDiv;
+            if (list[i].IsValidPath) { deviation._path += pathDiv * pathDiv; pathCount++; }
+            if (list[i].IsValidFaceAngle) { deviation._faceAngle += faceAngleDiv * faceAngleDiv; faceAngleCount++; }
+            if (list[i].IsValidAttackAngle) { deviation._attackAngle += attackAngleDiv * attackAngleDiv; attackAngleCount++; }
+            if (list[i].IsValidDynamicLoft) { deviation._dynamicLoft += dynamicLoftDiv * dynamicLoftDiv; dynamicLoftCount++; }
         }
 
         // Example: paths 2 and 4 with mean 3 give sqrt((1 + 1) / 2) = 1.
-        deviation._path = Mathf.Sqrt(deviation._path / count);
-        deviation._faceAngle = Mathf.Sqrt(deviation._faceAngle / count);
-        deviation._attackAngle = Mathf.Sqrt(deviation._attackAngle / count);
-        deviation._dynamicLoft = Mathf.Sqrt(deviation._dynamicLoft / count);
+        deviation._path = Mathf.Sqrt(deviation._path / Mathf.Max(pathCount, 1));
+        deviation._faceAngle = Mathf.Sqrt(deviation._faceAngle / Mathf.Max(faceAngleCount, 1));
+        deviation._attackAngle = Mathf.Sqrt(deviation._attackAngle / Mathf.Max(attackAngleCount, 1));
+        deviation._dynamicLoft = Mathf.Sqrt(deviation._dynamicLoft / Mathf.Max(dynamicLoftCount, 1));
 
         return deviation;
     }

@@ -157,17 +157,17 @@ public class IVShotData : System.ICloneable
     {
         int count = list.Count; // 카운트를 전에 가지고 있숴야한다.
         IVShotData avg = new IVShotData();
+        // Only values flagged valid are summed, each counted under its flag.
+        int speedCount = 0, spinRateCount = 0, spinAxisCount = 0, backSpinCount = 0, sideSpinCount = 0;
 
         for (int i = 0; i < list.Count; i++)
         {
             var shotData = list[i];
-            avg._speed += shotData._speed;
-            avg._angle += shotData._angle;
-            avg._direction += shotData._direction;
-            avg._spinRate += shotData._spinRate;
-            avg._spinAxis += shotData._spinAxis;
-            avg._backSpin += shotData._backSpin;
-            avg._sideSpin += shotData._sideSpin;
+            if (shotData.IsValidSpeed) { avg._speed += shotData._speed; avg._angle += shotData._angle; avg._direction += shotData._direction; speedCount++; }
+            if (shotData.IsValidSpinRate) { avg._spinRate += shotData._spinRate; spinRateCount++; }
+            if (shotData.IsValidSpinAxis) { avg._spinAxis += shotData._spinAxis; spinAxisCount++; }
+            if (shotData.IsValidBackSpin) { avg._backSpin += shotData._backSpin; backSpinCount++; }
+            if (shotData.IsValidSideSpin) { avg._sideSpin += shotData._sideSpin; sideSpinCount++; }
         }
 
 
@@ -177,12 +177,13 @@ public class IVShotData : System.ICloneable
 
 
         // Back and side spin are averaged on their own, not derived from the averaged rate and
-        // axis.
-        return new IVShotData { _speed = avg._speed / count, _angle = avg._angle / count, _direction = avg._direction / count, _spinRate = avg._spinRate / count, _spinAxis = avg._spinAxis / count, _backSpin = avg._backSpin / count, _sideSpin = avg._sideSpin / count };
+        // axis. A field with no valid value keeps its sum of 0.
+        return new IVShotData { _speed = avg._speed / Mathf.Max(speedCount, 1), _angle = avg._angle / Mathf.Max(speedCount, 1), _direction = avg._direction / Mathf.Max(speedCount, 1), _spinRate = avg._spinRate / Mathf.Max(spinRateCount, 1), _spinAxis = avg._spinAxis / Mathf.Max(spinAxisCount, 1), _backSpin = avg._backSpin / Mathf.Max(backSpinCount, 1), _sideSpin = avg._sideSpin / Mathf.Max(sideSpinCount, 1) };
     }
 
     /// <summary>
-    /// Population standard deviation (divide by n) per field against the given average.
+    /// Population standard deviation (divide by n) per field against the given average, over the
+    /// values flagged valid as in Average.
     /// </summary>
     public static IVShotData Deviation(List<IVShotData> list, IVShotData average)
     {
@@ -191,6 +192,7 @@ public class IVShotData : System.ICloneable
         // Fewer than two samples returns all zeros.
         if (count < 2)
             return deviation;
+        int speedCount = 0, spinRateCount = 0, spinAxisCount = 0, backSpinCount = 0, sideSpinCount = 0;
 
         for (int i = 0; i < list.Count; i++)
         {
@@ -201,23 +203,21 @@ public class IVShotData : System.ICloneable
             var spinAxisDiv = list[i]._spinAxis - average._spinAxis;
             var backSpinDiv = list[i]._backSpin - average._backSpin;
             var sideSpinDiv = list[i]._sideSpin - average._sideSpin;
-            deviation._speed += speedDiv * speedDiv;
-            deviation._angle += angleDiv * angleDiv;
-            deviation._direction += directionDiv * directionDiv;
-            deviation._spinRate += spinRateDiv * spinRateDiv;
-            deviation._spinAxis += spinAxisDiv * spinAxisDiv;
-            deviation._backSpin += backSpinDiv * backSpinDiv;
-            deviation._sideSpin += sideSpinDiv * sideSpinDiv;
+            if (list[i].IsValidSpeed) { deviation._speed += speedDiv * speedDiv; deviation._angle += angleDiv * angleDiv; deviation._direction += directionDiv * directionDiv; speedCount++; }
+            if (list[i].IsValidSpinRate) { deviation._spinRate += spinRateDiv * spinRateDiv; spinRateCount++; }
+            if (list[i].IsValidSpinAxis) { deviation._spinAxis += spinAxisDiv * spinAxisDiv; spinAxisCount++; }
+            if (list[i].IsValidBackSpin) { deviation._backSpin += backSpinDiv * backSpinDiv; backSpinCount++; }
+            if (list[i].IsValidSideSpin) { deviation._sideSpin += sideSpinDiv * sideSpinDiv; sideSpinCount++; }
         }
 
         // Example: speeds 40 and 44 with mean 42 give sqrt(8 / 2) = 2.
-        deviation._speed = Mathf.Sqrt(deviation._speed / count);
-        deviation._angle = Mathf.Sqrt(deviation._angle / count);
-        deviation._direction = Mathf.Sqrt(deviation._direction / count);
-        deviation._spinRate = Mathf.Sqrt(deviation._spinRate / count);
-        deviation._spinAxis = Mathf.Sqrt(deviation._spinAxis / count);
-        deviation._backSpin = Mathf.Sqrt(deviation._backSpin / count);
-        deviation._sideSpin = Mathf.Sqrt(deviation._sideSpin / count);
+        deviation._speed = Mathf.Sqrt(deviation._speed / Mathf.Max(speedCount, 1));
+        deviation._angle = Mathf.Sqrt(deviation._angle / Mathf.Max(speedCount, 1));
+        deviation._direction = Mathf.Sqrt(deviation._direction / Mathf.Max(speedCount, 1));
+        deviation._spinRate = Mathf.Sqrt(deviation._spinRate / Mathf.Max(spinRateCount, 1));
+        deviation._spinAxis = Mathf.Sqrt(deviation._spinAxis / Mathf.Max(spinAxisCount, 1));
+        deviation._backSpin = Mathf.Sqrt(deviation._backSpin / Mathf.Max(backSpinCount, 1));
+        deviation._sideSpin = Mathf.Sqrt(deviation._sideSpin / Mathf.Max(sideSpinCount, 1));
 
         return deviation;
     }

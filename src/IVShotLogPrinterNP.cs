@@ -62,6 +62,11 @@ public class IVShotLogPrinterNP : IVShotLogPrinter
                 IVShotData sumShotData = new IVShotData();
                 IVShotResult sumShotResult = new IVShotResult();
                 IVClubData sumClubData = new IVClubData();
+                // Only values flagged valid are summed, each counted under its flag. Back and side
+                // spin are summed apart, as the rate and axis setters recompute them on sumShotData.
+                float backSpinSum = 0, sideSpinSum = 0;
+                int speedCount = 0, spinRateCount = 0, spinAxisCount = 0, backSpinCount = 0, sideSpinCount = 0;
+                int pathCount = 0, faceAngleCount = 0, attackAngleCount = 0, dynamicLoftCount = 0;
                 for (int j = 0; j < list.Count; j++)
                 {
                     IVShotLog log = list[j];
@@ -74,23 +79,21 @@ public class IVShotLogPrinterNP : IVShotLogPrinter
                     IVClubData _clubData = IVClubData.FromJson(log.ClubData);
 
                     string speed = _shotDataHandler[ShotDataEnum.Speed].OnValueChanged(_shotData.Speed, _shotData.IsValidSpeed, "N1");
-                    // The raw value is summed whatever its validity flag, so shots flagged invalid
-                    // still count in the average.
-                    sumShotData.Speed += _shotData.Speed;
+                    if (_shotData.IsValidSpeed) { sumShotData.Speed += _shotData.Speed; speedCount++; }
                     string angle = _shotDataHandler[ShotDataEnum.Angle].OnValueChanged(_shotData.Angle, _shotData.IsValidAngle, "N1");
-                    sumShotData.Angle += _shotData.Angle;
+                    if (_shotData.IsValidAngle) sumShotData.Angle += _shotData.Angle;
                     string direction = _shotDataHandler[ShotDataEnum.Direction].OnValueChanged(_shotData.Direction, _shotData.IsValidDirection, "F2");
-                    sumShotData.Direction += _shotData.Direction;
+                    if (_shotData.IsValidDirection) sumShotData.Direction += _shotData.Direction;
 
                     string spinRate = _shotDataHandler[ShotDataEnum.SpinRate].OnValueChanged(_shotData.SpinRate, _shotData.IsValidSpinRate, "F0");
-                    sumShotData.SpinRate += _shotData.SpinRate;
+                    if (_shotData.IsValidSpinRate) { sumShotData.SpinRate += _shotData.SpinRate; spinRateCount++; }
                     string spinAxis = _shotDataHandler[ShotDataEnum.SpinAxis].OnValueChanged(_shotData.SpinAxis, _shotData.IsValidSpinAxis, "N1");
-                    sumShotData.SpinAxis += _shotData.SpinAxis;
+                    if (_shotData.IsValidSpinAxis) { sumShotData.SpinAxis += _shotData.SpinAxis; spinAxisCount++; }
 
                     string backSpin = _shotDataHandler[ShotDataEnum.BackSpin].OnValueChanged(_shotData.BackSpin, _shotData.IsValidBackSpin, "F0");
-                    sumShotData.BackSpin += _shotData.BackSpin;
+                    if (_shotData.IsValidBackSpin) { backSpinSum += _shotData.BackSpin; backSpinCount++; }
                     string sideSpin = _shotDataHandler[ShotDataEnum.SideSpin].OnValueChanged(_shotData.SideSpin, _shotData.IsValidSideSpin, "F0");
-                    sumShotData.SideSpin += _shotData.SideSpin;
+                    if (_shotData.IsValidSideSpin) { sideSpinSum += _shotData.SideSpin; sideSpinCount++; }
 
 
                     string apex = _shotResultHandler[ShotResultEnum.ApexHeight].OnValueChanged(_shotResult.ApexHeight, "N1");
@@ -103,38 +106,37 @@ public class IVShotLogPrinterNP : IVShotLogPrinter
                     sumShotResult.DistanceToHole += _shotResult.DistanceToHole;
 
                     string path = _clubDataHandler[ClubDataEnum.Path].OnValueChanged(_clubData.Path, _clubData.IsValidPath, format:"F1", useSymbol:false);
-                    sumClubData.Path += _clubData.Path;
+                    if (_clubData.IsValidPath) { sumClubData.Path += _clubData.Path; pathCount++; }
                     string faceAngle = _clubDataHandler[ClubDataEnum.FaceAngle].OnValueChanged(_clubData.FaceAngle, _clubData.IsValidFaceAngle, format:"F1", useSymbol:false);
-                    sumClubData.FaceAngle += _clubData.FaceAngle;
+                    if (_clubData.IsValidFaceAngle) { sumClubData.FaceAngle += _clubData.FaceAngle; faceAngleCount++; }
                     string attackAngle = _clubDataHandler[ClubDataEnum.AttackAngle].OnValueChanged(_clubData.AttackAngle, _clubData.IsValidAttackAngle, format:"F1", useSymbol:false);
-                    sumClubData.AttackAngle += _clubData.AttackAngle;
+                    if (_clubData.IsValidAttackAngle) { sumClubData.AttackAngle += _clubData.AttackAngle; attackAngleCount++; }
                     string dynamicLoft = _clubDataHandler[ClubDataEnum.DynamicLoft].OnValueChanged(_clubData.DynamicLoft, _clubData.IsValidDynamicLoft, format:"F1", useSymbol:false);
-                    sumClubData.DynamicLoft += _clubData.DynamicLoft;
+                    if (_clubData.IsValidDynamicLoft) { sumClubData.DynamicLoft += _clubData.DynamicLoft; dynamicLoftCount++; }
 
                     // After the target column come seventeen values, in the same order as the
                     // header line.
                     sb.AppendLine(string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16}",
                 j, log.GreenSpeed, speed, angle, direction, spinRate, spinAxis, backSpin, sideSpin, apex, carry, total, dth, path, faceAngle, attackAngle, dynamicLoft));
                 }
-                // Every group is created holding one shot, so the count is at least 1. Example:
-                // speeds 60 and 64 average to 62.
-                sumShotData.Speed /= list.Count;
-                // Averages are always formatted as valid values.
-                string speedAvg = _shotDataHandler[ShotDataEnum.Speed].OnValueChanged(sumShotData.Speed, true, "N1");
-                sumShotData.Angle /= list.Count;
-                string angleAvg = _shotDataHandler[ShotDataEnum.Angle].OnValueChanged(sumShotData.Angle, true, "N1");
-                sumShotData.Direction /= list.Count;
-                string directionAvg = _shotDataHandler[ShotDataEnum.Direction].OnValueChanged(sumShotData.Direction, true, "N1");
+                // Each average divides by its count of valid values, and is valid when there was
+                // one (a zero count leaves the sum of 0). Example: speeds 60 and 64 average to 62.
+                sumShotData.Speed /= Mathf.Max(speedCount, 1);
+                string speedAvg = _shotDataHandler[ShotDataEnum.Speed].OnValueChanged(sumShotData.Speed, speedCount > 0, "N1");
+                sumShotData.Angle /= Mathf.Max(speedCount, 1);
+                string angleAvg = _shotDataHandler[ShotDataEnum.Angle].OnValueChanged(sumShotData.Angle, speedCount > 0, "N1");
+                sumShotData.Direction /= Mathf.Max(speedCount, 1);
+                string directionAvg = _shotDataHandler[ShotDataEnum.Direction].OnValueChanged(sumShotData.Direction, speedCount > 0, "N1");
 
-                sumShotData.SpinRate /= list.Count;
-                string spinRateAvg = _shotDataHandler[ShotDataEnum.SpinRate].OnValueChanged(sumShotData.SpinRate, true, "F0");
-                sumShotData.SpinAxis /= list.Count;
-                string spinAxisAvg = _shotDataHandler[ShotDataEnum.SpinAxis].OnValueChanged(sumShotData.SpinAxis, true, "N1");
+                sumShotData.SpinRate /= Mathf.Max(spinRateCount, 1);
+                string spinRateAvg = _shotDataHandler[ShotDataEnum.SpinRate].OnValueChanged(sumShotData.SpinRate, spinRateCount > 0, "F0");
+                sumShotData.SpinAxis /= Mathf.Max(spinAxisCount, 1);
+                string spinAxisAvg = _shotDataHandler[ShotDataEnum.SpinAxis].OnValueChanged(sumShotData.SpinAxis, spinAxisCount > 0, "N1");
 
-                sumShotData.BackSpin /= list.Count;
-                string backSpinAvg = _shotDataHandler[ShotDataEnum.BackSpin].OnValueChanged(sumShotData.BackSpin, true, "F0");
-                sumShotData.SideSpin /= list.Count;
-                string sideSpinAvg = _shotDataHandler[ShotDataEnum.SideSpin].OnValueChanged(sumShotData.SideSpin, true, "F0");
+                sumShotData.BackSpin = backSpinSum / Mathf.Max(backSpinCount, 1);
+                string backSpinAvg = _shotDataHandler[ShotDataEnum.BackSpin].OnValueChanged(sumShotData.BackSpin, backSpinCount > 0, "F0");
+                sumShotData.SideSpin = sideSpinSum / Mathf.Max(sideSpinCount, 1);
+                string sideSpinAvg = _shotDataHandler[ShotDataEnum.SideSpin].OnValueChanged(sumShotData.SideSpin, sideSpinCount > 0, "F0");
 
                 sumShotResult.ApexHeight /= list.Count;
                 string apexAvg = _shotResultHandler[ShotResultEnum.ApexHeight].OnValueChanged(sumShotResult.ApexHeight, "N1");
@@ -145,14 +147,14 @@ public class IVShotLogPrinterNP : IVShotLogPrinter
                 sumShotResult.DistanceToHole /= list.Count;
                 string dthAvg = _shotResultHandler[ShotResultEnum.DistanceToHole].OnValueChanged(sumShotResult.DistanceToHole, "N1");
 
-                sumClubData.Path /= list.Count;
-                string pathAvg = _clubDataHandler[ClubDataEnum.Path].OnValueChanged(sumClubData.Path, true, format:"F1", useSymbol:false);
-                sumClubData.FaceAngle /= list.Count;
-                string faceAngleAvg = _clubDataHandler[ClubDataEnum.FaceAngle].OnValueChanged(sumClubData.FaceAngle, true, format:"F1", useSymbol:false);
-                sumClubData.AttackAngle /= list.Count;
-                string attackAngleAvg = _clubDataHandler[ClubDataEnum.AttackAngle].OnValueChanged(sumClubData.AttackAngle, true, format:"F1", useSymbol:false);
-                sumClubData.DynamicLoft /= list.Count;
-                string dynamicLoftAvg = _clubDataHandler[ClubDataEnum.DynamicLoft].OnValueChanged(sumClubData.DynamicLoft, true, format:"F1", useSymbol:false);
+                sumClubData.Path /= Mathf.Max(pathCount, 1);
+                string pathAvg = _clubDataHandler[ClubDataEnum.Path].OnValueChanged(sumClubData.Path, pathCount > 0, format:"F1", useSymbol:false);
+                sumClubData.FaceAngle /= Mathf.Max(faceAngleCount, 1);
+                string faceAngleAvg = _clubDataHandler[ClubDataEnum.FaceAngle].OnValueChanged(sumClubData.FaceAngle, faceAngleCount > 0, format:"F1", useSymbol:false);
+                sumClubData.AttackAngle /= Mathf.Max(attackAngleCount, 1);
+                string attackAngleAvg = _clubDataHandler[ClubDataEnum.AttackAngle].OnValueChanged(sumClubData.AttackAngle, attackAngleCount > 0, format:"F1", useSymbol:false);
+                sumClubData.DynamicLoft /= Mathf.Max(dynamicLoftCount, 1);
+                string dynamicLoftAvg = _clubDataHandler[ClubDataEnum.DynamicLoft].OnValueChanged(sumClubData.DynamicLoft, dynamicLoftCount > 0, format:"F1", useSymbol:false);
                 // Target Distance and Green Speed are left empty and "Average" sits in the Index
                 // column, so the values stay under their headers.
                 sb.AppendLine(",Average,," + speedAvg + "," + angleAvg + "," + directionAvg +

@@ -318,6 +318,14 @@ public class SessionTests : IDisposable
         Assert.StartsWith("Dates,d,Place,Closest to Pin", np[0]);
         Assert.StartsWith("Target Distance,Index,Green Speed", np[2]);
         Assert.StartsWith("100,0,10,", np[3]);
+        // Its Average row takes only the values flagged valid: a spin not measured and club data left unflagged stay out.
+        var spun = new IVShotLog { TargetDistance = 50, GreenSpeed = "10", ShotData = new IVShotData { Speed = 30, SpinRate = 4000 }.ToJson(), ShotResult = new IVShotResult().ToJson(), ClubData = new IVClubData { IsValidPath = true, Path = 4 }.ToJson() };
+        var unspun = new IVShotLog { TargetDistance = 50, GreenSpeed = "10", ShotData = new IVShotData { Speed = 34, IsValidSpinRate = false, IsValidBackSpin = false }.ToJson(), ShotResult = new IVShotResult().ToJson(), ClubData = new IVClubData().ToJson() };
+        var average = new IVShotLogPrinterNP().ToSCV(new List<IVShotLog> { spun, unspun }, "d").Split('\n')[5].Split(',');
+        Assert.Equal(("Average", "32.0", "4000", "4000", "4.0"), (average[1], average[3], average[6], average[8], average[14]));
+        // The range's Average and Deviation rows too (spin rate column).
+        var range = new IVShotLogPrinterDR().ToSCV(new List<IVShotLog> { spun, unspun }, "d").Split('\n').Select(l => l.Split(',')).Where(c => c.Length > 5 && (c[1] == "Average" || c[1] == "Deviation"));
+        Assert.Equal(new[] { "4000", "0" }, range.Select(c => c[5]));
         Assert.Contains("Putt", new IVShotLogPrinterPT().ToSCV(new List<IVShotLog> { Log(IVClubTypeEnum.Putter, 3, 2) }, "d").Split('\n')[0]);
     }
 
