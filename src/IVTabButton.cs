@@ -26,7 +26,7 @@ public class IVTabButton : MonoBehaviour
                     SingletonMonoBehaviour<IVIRInputManager>.Instance.UIMove(MoveDirection.Up);
                     // Still this object after the vertical move means nothing lay in that
                     // direction, so the horizontal move is tried.
-                    if (_selectionBeforeMove == gameObject)
+                    if (EventSystem.current.currentSelectedGameObject == _selectionBeforeMove)
                     {
                         SingletonMonoBehaviour<IVIRInputManager>.Instance.UIMove(MoveDirection.Left);
                     }
@@ -42,7 +42,7 @@ public class IVTabButton : MonoBehaviour
                     _tabBlocked = true;
                     _selectionBeforeMove = EventSystem.current.currentSelectedGameObject;
                     SingletonMonoBehaviour<IVIRInputManager>.Instance.UIMove(MoveDirection.Down);
-                    if (_selectionBeforeMove == gameObject)
+                    if (EventSystem.current.currentSelectedGameObject == _selectionBeforeMove)
                     {
                         SingletonMonoBehaviour<IVIRInputManager>.Instance.UIMove(MoveDirection.Right);
                     }
