@@ -29,6 +29,11 @@ public class IVClubChangePopup : IVBasePopup<bool>
         SetButtonNavigations();
     }
 
+    private void OnDestroy()
+    {
+        IVIRInputManager.RemoveListener(OnIREvnet);
+    }
+
     private void OnIREvnet(IVIRInputManager.IREvent eventID, IVIRInputManager.IRAction irAction)
     {
         switch (eventID)

@@ -196,7 +196,19 @@ public class PracticeTests : IClassFixture<AccountServer>
         // Club up by the remote.
         var club = IVGameData.CurrentPlayer.currentClub;
         IR(104);
-        Assert.NotEqual(club, IVGameData.CurrentPlayer.currentClub);
+        var upped = IVGameData.CurrentPlayer.currentClub;
+        Assert.NotEqual(club, upped);
+        // The club button's popup picks the club back, closes, and leaves the remote's club keys to the scene.
+        ((IVClubUIItem)Get(Object.FindObjectOfType<IVClubUI>(), "_clubItem")).onClick.Invoke();
+        HostLoop.Step(1 / 60f);
+        var change = Object.FindObjectOfType<IVClubChangePopup>();
+        change.GetComponentsInChildren<IVClubUIItem>().Single(i => i.Club == club).onClick.Invoke();
+        HostLoop.Step(1 / 60f);
+        Assert.True(change == null && IVGameData.CurrentPlayer.currentClub == club, "club picked");
+        var listeners = (System.Collections.Generic.List<Delegate>)typeof(UnityEventBase).GetField("calls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Get(IVIRInputManager.Instance, "_IREvents"));
+        Assert.DoesNotContain(listeners, d => d.Target is IVClubChangePopup);
+        IR(104);
+        Assert.Equal(upped, IVGameData.CurrentPlayer.currentClub);
         // Aim right by the rotate button's remote key.
         IR(106);
         Assert.NotEqual(0, IVGameData.RotateDirection);
