@@ -210,6 +210,7 @@ public class IVCubemapController : MonoBehaviour
         catch (System.Exception e)
         {
             Debug.LogException(e);
+            texture.State = IVCubemapTexture.ImageState.Error;
             yield break;
         }
 
@@ -287,6 +288,11 @@ public class IVCubemapController : MonoBehaviour
 
                 SingletonMonoBehaviour<IVErrorManager>.Instance.RaiseError(e, retryCallback);
             }
+            else
+            {
+                // No retry comes, so the callers' waits end on the error.
+                texture.State = IVCubemapTexture.ImageState.Error;
+            }
             return;
         }
 
@@ -301,6 +307,7 @@ public class IVCubemapController : MonoBehaviour
         catch (System.Exception e)
         {
             Debug.LogException(e);
+            texture.State = IVCubemapTexture.ImageState.Error;
             return;
         }
 
@@ -317,6 +324,9 @@ public class IVCubemapController : MonoBehaviour
     protected async UniTask SetImage(IVCubemapTexture texture, Renderer[] renderers)
     {
         await UniTask.WaitUntil(() => texture.State >= IVCubemapTexture.ImageState.Decompressed);
+        // A failed image keeps the cube's last textures.
+        if (texture.State == IVCubemapTexture.ImageState.Error)
+            return;
 
         try
         {

@@ -33,7 +33,7 @@ public class IVCubemapTexture
 
     public Texture2D[] ColorTexture { get; private set; }
     public Texture2D[] DepthTexture { get; private set; }
-    public ImageState State { get; protected set; }
+    public ImageState State { get; set; }
 
     public UnityEngine.Object IV_LOCK_OBJECT = new UnityEngine.Object();
 

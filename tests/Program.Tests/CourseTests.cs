@@ -114,6 +114,10 @@ public class CourseTests : CoursePlay, IClassFixture<AccountServer>
         var yaw = cam.eulerAngles.y;
         IR(106);
         Assert.True(IVGameData.RotateDirection > 0 && Mathf.Approximately(Mathf.DeltaAngle(yaw, cam.eulerAngles.y), IVGameData.RotateDirection), "turned right");
+        // A bound picture that the CDN lacks (its error is ignored) still ends the bound cube's setup.
+        var cubes = UnityEngine.Object.FindObjectOfType<IVCubemapController>();
+        cubes.StartCoroutine(cubes.SetupBoundCubemap(IVGameData.CurrentPlayer.nextShotURL.Replace("/map_c/", "/none/"), Vector3.zero));
+        Assert.True(Run(() => cubes.SetBoundCubeDone, 10), "bound cube set up");
     }
 
     static void LoadGame() => LoadGame("Game", IVSceneEnum.GAME_SCENE);
