@@ -606,6 +606,7 @@ public class IVGameSettingManager : SingletonMonoBehaviour<IVGameSettingManager>
             case IVGameSettingEnum.NP_Putting:
             case IVGameSettingEnum.NP_GreenLevel:
             case IVGameSettingEnum.PT_DistanceMode:
+            case IVGameSettingEnum.GM_NumOfPlayer:
             case IVGameSettingEnum.GM_WindStrength:
             case IVGameSettingEnum.GM_AutoPutt:
             case IVGameSettingEnum.GM_PlayerOrder:
@@ -625,7 +626,6 @@ public class IVGameSettingManager : SingletonMonoBehaviour<IVGameSettingManager>
             case IVGameSettingEnum.NP_DistanceMin:
             case IVGameSettingEnum.NP_DistanceMax:
             case IVGameSettingEnum.NP_DistanceFixed:
-            case IVGameSettingEnum.GM_NumOfPlayer:
                 // Indexes 0 to 19, 20 entries.
                 return new List<object> {0,1,2,3,4,5,6,7,8,9,10,11,12,13,14,15,16,17,18,19,};
             case IVGameSettingEnum.PT_DistanceMin:

@@ -103,6 +103,12 @@ public class SettingsTests : IDisposable
                 Assert.True(popup == null, setting + " popup closes");
             }
         }
+        // The player count's options are its own values, which the setter takes.
+        foreach (var count in IVGameSettingManager.GetGameSettingOptionList(IVGameSettingEnum.GM_NumOfPlayer))
+        {
+            IVGameSettingManager.SetGameSettingWithGameSettingEnum(IVGameSettingEnum.GM_NumOfPlayer, count);
+            Assert.Equal(count, Value("GM_NumOfPlayer"));
+        }
         // Kept in PlayerPrefs when the program quits.
         IVGameSettingManager.SoundEffect = OnOffOption.Off;
         var quit = typeof(IVGameSettingManager).GetMethod("OnApplicationQuit", BindingFlags.Instance | BindingFlags.NonPublic);
