@@ -99,18 +99,18 @@ public class IVAstcDecorder
             if (data == null || data.Length == 0 || callback == null)
                 throw new Exception("Null Reference!!");
 
-            // Six face buffers of 2048 by 1536 by 4 = 12,582,912 bytes each are allocated on first
-            // use only.
-            if (rawdataCube[0] == null)
-            {
-                for (int i = 0; i < 6; ++i)
-                {
-                    rawdataCube[i] = new byte[12582912];
-
-                }
-            }
             lock (_lock)
             {
+                // Six face buffers of 2048 by 1536 by 4 = 12,582,912 bytes each are allocated on
+                // first use only, under the lock so that no caller decodes into a missing face.
+                if (rawdataCube[0] == null)
+                {
+                    for (int i = 0; i < 6; ++i)
+                    {
+                        rawdataCube[i] = new byte[12582912];
+
+                    }
+                }
                 if (IVCompatibilityManager.ASTC_DEC_SUPPORT == IVCompatibilityManager.SupportASTCDecode.SupportAVX2) //AVX2사용
                 {
                     astcdec_decode_cube_avx2(data[0], data[1], data[2], data[3], data[4], data[5],
